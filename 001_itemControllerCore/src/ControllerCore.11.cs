@@ -30,7 +30,7 @@ namespace item.ControllerCore
                         case ComObjectType.FUNCTIONAOUT1:
                             ComObject ScalingObject = Get(
                                 (Object.ID == ComObjectType.FUNCTIONAOUT0) ?
-                                ComObjectType.PROZESSDATENUMRECHNUNGSART0 : ComObjectType.PROZESSDATENUMRECHNUNGSART1);
+                                ComObjectType.SCALEAOUT0 : ComObjectType.SCALEAOUT1);
                             // The selected analog output function sets the unit type of its
                             // matching scaling object, 0 or 1.
                             ScalingObject.SetAnalogUnitType(Object.GetValue<uint>());
@@ -95,7 +95,7 @@ namespace item.ControllerCore
                     case ComObjectType.FUNCTIONAOUT1:
                         ComObject ScalingObject = Get(
                             (Object.ID == ComObjectType.FUNCTIONAOUT0) ?
-                            ComObjectType.PROZESSDATENUMRECHNUNGSART0 : ComObjectType.PROZESSDATENUMRECHNUNGSART1);
+                            ComObjectType.SCALEAOUT0 : ComObjectType.SCALEAOUT1);
                         // Force new Read from Controller
                         ScalingObject.ClearFlag(ComStatusFlags.VALID);
                         RaiseComObjectChangedEvent(ScalingObject.ID);

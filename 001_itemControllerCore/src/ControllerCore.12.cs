@@ -1,4 +1,3 @@
-using item.ControllerCore.Data;
 using item.Logger;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Resources;
 using System.Threading;
 
-using item.Communication;
 using item.Translation;
 
 using item.Logger;

@@ -4,12 +4,8 @@ using System.Xml.Serialization;
 using System.Diagnostics;
 using item.Translation;
 using item.Logger;
-using item.CommunicationImplementation;
-using ControllerHardwareLib;
-using ControllerSoftwareLib;
+using LogLib;
 using item.ControllerCore.ScriptEngine;
-using item.ControllerCore.Helper;
-using item.ControllerCore.DelegateDefinition;
 
 namespace item.ControllerCore {
     /// <summary>

@@ -1,8 +1,8 @@
-using item.ControllerCore.IlmuComAPI;
 using item.ControllerCore.ScriptEngine;
 using item.Logger;
 using item.Translation;
-using item.Translation.TranslationEngine;
+using static item.Translation.TranslationEngine;
+using LogLib;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -258,7 +258,7 @@ namespace item.ControllerCore
             if (ServiceLoadAllComObjects)
             {
                 //This one does the whole magic of loading a complete set of parameters, described via SPI objects into an internally used buffer
-                LoadAllComObjectsFromController(throwOnFailure: false);
+                LoadAllComObjectsFromController(includePositions: false);
             }
             else
             {

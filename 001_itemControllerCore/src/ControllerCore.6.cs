@@ -140,7 +140,7 @@ namespace item.ControllerCore
                         while(++delay < 20)
                         {
                             System.Threading.Thread.Sleep(250);
-                            if(Connection.Connect(ComDeviceType.NONE) != ComStatus.DISCONNECTED)
+                            if(Connection.Connect(ComDeviceType.NONE) != ComDeviceType.NONE)
                             {
                                 this.Connection.ClearConnection();
                                 this.ComStatus = ComStatus.CONNECTED;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Globalization;
 using System.Threading.Tasks;
 
-using item.ComDevice;
 
 namespace item.ControllerCore
 {

@@ -1,5 +1,4 @@
 using item.Logger;
-using item.TypeConverters;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -706,7 +705,7 @@ namespace item.ControllerCore
                     Get(ComObjectType.PRODNOGEARBOX).SetValue(Data.iMS.ApplicationParameters.ProductNumber_Gearbox, false);
                     Get(ComObjectType.PRODNOLINEARUNIT).SetValue(Data.iMS.ApplicationParameters.ProductNumber_LinearUnit, false);
                     Get(ComObjectType.PRODNOMOTOR).SetValue(Data.iMS.ApplicationParameters.ProductNumber_Motor, false);
-                    SetBasicComponentSetup(Data.iMS.ApplicationParameters.ProductNumber_Gearbox, Data.iMS.ApplicationParameters.ProductNumber_LinearUnit, Data.iMS.ApplicationParameters.ProductNumber_Motor);
+                    SetBasicComponentSetup(Data.iMS.ApplicationParameters.ProductNumber_Gearbox, Data.iMS.ApplicationParameters.ProductNumber_LinearUnit, Data.iMS.ApplicationParameters.ProductNumber_Motor, GetComObjectValue<int>(ComObjectType.PRODNOTEMPSENSOR), GetComObjectValue<int>(ComObjectType.PRODNOLIMITSWITCH));
                 }
                 #endregion
 
@@ -979,9 +978,9 @@ namespace item.ControllerCore
 
             // The stored decimal counts are negated before GetCANFactors turns them into a
             // multiplier and a decimal count.
-            SByte CANPosDecimals = (SByte)-ComObjects[ComObjectType.CANPOSDECIMALS].GetValue<int>();
-            SByte CANSpeedDecimals = (SByte)-ComObjects[ComObjectType.CANSPEEDDECIMALS].GetValue<int>();
-            SByte CANAccelDecimals = (SByte)-ComObjects[ComObjectType.CANACCELDECIMALS].GetValue<int>();
+            SByte CANPosDecimals = (SByte)(-ComObjects[ComObjectType.CANPOSDECIMALS].GetValue<int>());
+            SByte CANSpeedDecimals = (SByte)(-ComObjects[ComObjectType.CANSPEEDDECIMALS].GetValue<int>());
+            SByte CANAccelDecimals = (SByte)(-ComObjects[ComObjectType.CANACCELDECIMALS].GetValue<int>());
 
             Int32 GearRatio = (int)CurrentGearbox.GearReduction;
 

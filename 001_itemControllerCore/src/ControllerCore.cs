@@ -1,9 +1,6 @@
 using System;
 using System.Threading;
-using FeatureSwitchData;
 
-using item.CsvReader;
-using item.Modbus;
 using log4net;
 using System.Net.Sockets;
 
@@ -16,7 +13,7 @@ namespace item.ControllerCore
     {
         #region Interface Implementation
 
-        private MovementStatus _MovementStatus = null;
+        private MovementStatus _MovementStatus = MovementStatus.IDLE;
         private MovementMode _MovementMode;
         private string _Name;        
 

@@ -101,10 +101,10 @@ namespace item.ControllerCore
             }
 
             //Register
-            iMS.RegisterWriter.Add(new ComObjectGeneric() { Name = "SomeRegister", RegisterType = RegisterType.Walk32AHB, Index = 15, SubIndex = 1, DataSize = 32, Value = 123456789 });
+            iMS.RegisterWriter.Add(new ComObjectGeneric() { Name = "SomeRegister", RegisterType = (int)RegisterType.Walk32AHB, Index = 15, SubIndex = 1, DataSize = 32, Value = 123456789 });
             // Both register entries carry the same index 15, subindex 1 and value, so a reader
             // gets two writes to one register.
-            iMS.RegisterWriter.Add(new ComObjectGeneric() { Name = "AnotherRegister", RegisterType = RegisterType.Walk32AHB, Index = 15, SubIndex = 1, DataSize = 32, Value = 123456789 });
+            iMS.RegisterWriter.Add(new ComObjectGeneric() { Name = "AnotherRegister", RegisterType = (int)RegisterType.Walk32AHB, Index = 15, SubIndex = 1, DataSize = 32, Value = 123456789 });
 
             // .iMD-Datei => iMD
             Shared.ApplicationParameters.ProductNumber_Gearbox = Service.GetComObjectValue<int>(ComObjectType.PRODNOGEARBOX);

@@ -116,5 +116,11 @@ namespace item.ControllerCore
         TotalFeedConstantInvalidatedPositions = 60,
         NoWrite_BackupNoValidSerial = 61,
         MovementFailed_WrongMode = 62,
+        NoReadAll_Datachanged = 63,
+        MessfahrtFailed_UnableToEnableController = 64,
+        MessfahrtFailed = 65,
+        MessfahrtAbortedForException = 66,
+        ConnectingToDevice = 67,
+        Connection_TriedTooManyTimes = 68,
     };
 }

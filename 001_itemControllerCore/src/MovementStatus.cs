@@ -15,6 +15,8 @@ namespace item.ControllerCore
 		NOREFERENCE = 6,
 		NOENABLE = 7,
 		NOSWITCH = 8,
-		EXCEPTION = 9
+		EXCEPTION = 9,
+		REFERENCED = 10,
+		MOTORFAULT = 11
 	}
 }

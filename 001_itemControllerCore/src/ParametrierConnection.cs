@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.IO.Ports;
 using System.Threading;
-using item.SerComLib;
 using item.Logger;
 using System.Diagnostics;
 

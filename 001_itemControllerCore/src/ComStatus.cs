@@ -1,0 +1,10 @@
+namespace item.ControllerCore
+{
+	public enum ComStatus
+	{
+		OFFLINE,
+		TRYCONNECTION,
+		CONNECTED,
+		DISCONNECTED
+	}
+}

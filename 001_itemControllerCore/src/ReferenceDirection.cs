@@ -1,0 +1,10 @@
+namespace item.ControllerCore
+{
+	public enum ReferenceDirection
+	{
+		CURRENTLY_SET,
+		POSITIVE,
+		NEGATIVE,
+		NO_MOVEMENT
+	}
+}

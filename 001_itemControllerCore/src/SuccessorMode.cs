@@ -1,0 +1,9 @@
+namespace item.ControllerCore
+{
+	public enum SuccessorMode
+	{
+		None,
+		Static,
+		Dynamic
+	}
+}

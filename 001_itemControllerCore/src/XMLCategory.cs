@@ -1,0 +1,24 @@
+namespace item.ControllerCore
+{
+	/// <summary>
+	/// The section a ComObject is saved under; NOCATEGORY (0) means none.
+	/// </summary>
+	public enum XMLCategory
+	{
+		NOCATEGORY = 0,
+		APPLICATIONPARAMETERS,
+		DEVICEPARAMETERS,
+		CONTROLLERPARAMETERS,
+		COMMPARAMETERS,
+		IOCONFIGURATION,
+		ERRORMANAGEMENT,
+		MOTORIDENT,
+		POSITIONING,
+		RAMPPARAMETERS,
+		REFERENCE,
+		SAFETYPARAMETERS,
+		SIGNALS,
+		CANOPEN,
+		PROFIBUS
+	}
+}

@@ -1,0 +1,12 @@
+namespace item.Logger
+{
+    public enum LogType
+    {
+        Debug,
+        Info,
+        Success,
+        Warn,
+        Error,
+        Fatal
+    }
+}
