@@ -1069,7 +1069,7 @@ namespace item.ControllerCore
 
             // Special: We have to set the communication Parameters to default...
             ComObject ProfiComm = ComObjects[ComObjectType.PROFICOMM];
-            int SaveProfiComm = ProfiComm.GetValue<int>();
+            uint SaveProfiComm = ProfiComm.GetValue<uint>();
             le = WriteComObject(ProfiComm, 0x10000);
             ProfiComm.SetValue(SaveProfiComm);
 
@@ -1091,7 +1091,7 @@ namespace item.ControllerCore
                                 // SendComObjectToController_Internal. It is applied here under the
                                 // object's lock, and it also changes the stored values, not just
                                 // the values sent.
-                                if (Object.GetValue<int>() == 0 && ComObjects[(ComObjectType)((int)Object.ID + 1)].GetValue<int>() == 0)
+                                if (Object.GetValue<double>() == 0 && ComObjects[(ComObjectType)((int)Object.ID + 1)].GetValue<double>() == 0)
                                 {
                                     Object.SetValue(-1);
                                     ComObjects[(ComObjectType)((int)Object.ID + 1)].SetValue(-1);

@@ -482,7 +482,7 @@ namespace item.ControllerCore
                 //There is CPU time left and we found an invalid index, go and read the position
                 _Position = GetPositionFromController(_LastInvalidOrNullIndex);
                 //Raise exposed event on position cache change
-                PositionChanged?.Invoke(this, _Position);
+                if (_Position != null) PositionChanged?.Invoke(this, _Position);
                 //Use this read to determine the position read progress
                 if (CacheReads < MAXPOSITIONS)
                 {
@@ -500,7 +500,7 @@ namespace item.ControllerCore
                 //There is CPU time left but there are no new positions available, but we found one that is invalid - renew!
                 _Position = GetPositionFromController(_LastInvalidIndex);
                 //Raise exposed event on position cache change
-                PositionChanged?.Invoke(this, _Position);
+                if (_Position != null) PositionChanged?.Invoke(this, _Position);
                 //Use this read to determine the position read progress
                 if (CacheReads < MAXPOSITIONS)
                 {
@@ -515,8 +515,10 @@ namespace item.ControllerCore
             else
             {
                 // Nothing left in this part of the table: the next call scans from index 0 again,
-                // and the cache counts as full.
+                // and the cache counts as full. CacheReads is capped too, so reading the invalid
+                // slots this pass skipped does not drop the progress below 100 again.
                 LastCachedPositionIndex = -1;
+                CacheReads = MAXPOSITIONS;
                 PositionCachePercentage = 100;
             }
         }
@@ -1037,9 +1039,10 @@ namespace item.ControllerCore
                 try
                 {
                     // The stop flag is set before disconnecting, so the loop ends instead of
-                    // starting a new connection attempt.
+                    // starting a new connection attempt. The link is closed as Disconnect closes
+                    // it: status OFFLINE and the Disconnected event.
                     StopThread = true;
-                    Connection?.Disconnect();
+                    if (Connection != null) OnStopConnection(Permanently: true);
                     if (ParametrierThread != null)
                     {
                         // The thread gets 500 ms to finish its current pass before Abort is used.

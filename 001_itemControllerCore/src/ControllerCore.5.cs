@@ -325,6 +325,8 @@ namespace item.ControllerCore
 		public List<PositionInfo> GetPositionDataList()
 		{
 			List<PositionInfo> list = new List<PositionInfo>();
+			// The background loop adds to the cache under this lock while it fills it.
+			lock (PointerAccessLocker)
 			foreach (var item in PositionData.Values)
 			{
 				list.Add(item.Clone());

@@ -261,7 +261,7 @@ namespace item.ControllerCore
             }
 
             /// Nur True wenn es um aktive Bewegungskommandos geht. Ansonsten wird nur noch der Stop ausgeführt
-            if (Movement != MovementMode.NormalStop)
+            if (Movement != MovementMode.NormalStop && Movement != MovementMode.NotAus)
             {
                 /// <summary>
                 /// Statuswort vorbereiten
@@ -520,7 +520,7 @@ namespace item.ControllerCore
             // stop clears it.
             LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + Movement.ToString(), 47, false, LogType.Info);
             this.MovementMode = Movement;
-            if (Movement != MovementMode.NormalStop)
+            if (Movement != MovementMode.NormalStop && Movement != MovementMode.NotAus)
             {
                 this.MovementStatus = MovementStatus.STARTED;
                 MovementActive = true;

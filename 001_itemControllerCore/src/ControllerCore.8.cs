@@ -106,6 +106,7 @@ namespace item.ControllerCore
             if (ComObjects.ContainsKey(ObjectType))
             {
                 ComObjects[ObjectType].SetUnitType(UnitType);
+                RaiseComObjectUnitChangedEvent(ObjectType);
             }
         }
 

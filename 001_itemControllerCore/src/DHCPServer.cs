@@ -33,13 +33,17 @@ namespace item.ControllerCore
         public event Action<DHCPMessageStruct, string> DiscoverReceived, RequestReceived, OfferReceived;
 
         /// <summary>
-        /// onfiguration start IP Address of DHCP Server
+        /// onfiguration start IP Address of DHCP Server (environment variable DHCP_START_IPADDRESS)
         /// </summary>
-        static string START_IPADDRESS = "192.168.0.230";
+        static string START_IPADDRESS = Environment.GetEnvironmentVariable("DHCP_START_IPADDRESS") ?? "192.168.0.230";
         /// <summary>
-        /// onfiguration end IP Address of DHCP Server
+        /// onfiguration end IP Address of DHCP Server (environment variable DHCP_STOP_IPADDRESS)
         /// </summary>
-        static string STOP_IPADDRESS = "192.168.0.255";
+        static string STOP_IPADDRESS = Environment.GetEnvironmentVariable("DHCP_STOP_IPADDRESS") ?? "192.168.0.255";
+        /// <summary>
+        /// Replies are sent to this address, port 68 unless given as "ip:port" (environment variable DHCP_REPLY_IPADDRESS)
+        /// </summary>
+        static string REPLY_IPADDRESS = Environment.GetEnvironmentVariable("DHCP_REPLY_IPADDRESS") ?? "255.255.255.255";
         /// <summary>
         /// Lease time in seconds
         /// </summary>
@@ -60,7 +64,7 @@ namespace item.ControllerCore
                 {
                     // The handlers are attached only when the server is first created, so calling
                     // StartDHCPServer again does not subscribe them twice.
-                    UDPClient = new UDP_Server(true, "255.255.255.255", 67, true, "255.255.255.255", 67, 68);
+                    UDPClient = new UDP_Server(true, "255.255.255.255", 67, true, REPLY_IPADDRESS, 67, 68);
                     UDPClient.OnDataReceived += UDPClient_OnDataReceived;
                     UDPClient.OnLogMessage += UDPClient_OnLogMessage;
                 }
@@ -68,7 +72,7 @@ namespace item.ControllerCore
                 {
                     // Same arguments as in the creation branch, so a restart reopens the
                     // connection with identical settings.
-                    UDPClient.OpenConnection(true, "255.255.255.255", 67, true, "255.255.255.255", 67, 68);
+                    UDPClient.OpenConnection(true, "255.255.255.255", 67, true, REPLY_IPADDRESS, 67, 68);
                 }
                 LogMessage?.Invoke(this, new LogMessageEventArgs() { Message = "DHCP Server started", ReportToUser = true, EventType = LogType.Info });
             }

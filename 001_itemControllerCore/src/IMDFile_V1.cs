@@ -202,24 +202,27 @@ namespace item.ControllerCore
             public XmlSchema GetSchema() { return (null); }
 
             /// <summary>
-            /// Requires ComObjects to already contain MOTIONTYPE and the three product-number
-            /// entries; if any is missing the dictionary lookup throws KeyNotFoundException.
+            /// Requires ComObjects to already contain MOTIONTYPE; if it is missing the dictionary
+            /// lookup throws KeyNotFoundException. The serializer has already written the iMS
+            /// element around this content.
             /// TotalFeedConstant and the integers use ToString under the current culture.
             /// </summary>
             public void WriteXml(XmlWriter writer)
             {
-                writer.WriteStartElement("iMS");
                 writer.WriteStartElement("ApplicationParameters");
                 
                 writer.WriteElementString("MotionType", ComObjects[ComObjectType.MOTIONTYPE].Value);
                 writer.WriteElementString("TotalFeedConstant", ApplicationParameters.TotalFeedConstant.ToString());
 
-                writer.WriteElementString("prodno_linearunit", ComObjects[ComObjectType.PRODNOLINEARUNIT].Value);
-                writer.WriteElementString("prodno_gearbox", ComObjects[ComObjectType.PRODNOGEARBOX].Value);
-                writer.WriteElementString("prodno_motor", ComObjects[ComObjectType.PRODNOMOTOR].Value);
+                writer.WriteElementString("prodno_linearunit", ApplicationParameters.ProductNumber_LinearUnit.ToString());
+                writer.WriteElementString("prodno_gearbox", ApplicationParameters.ProductNumber_Gearbox.ToString());
+                writer.WriteElementString("prodno_motor", ApplicationParameters.ProductNumber_Motor.ToString());
                 writer.WriteEndElement();
-                // WriteXml writes no elements for ComObjects other than the four looked up above,
-                // while ReadXml below handles named parameter groups.
+                // The ComObjects are written as one named parameter group, which ReadXml below
+                // reads back by their enum names.
+                writer.WriteStartElement("DeviceParameters");
+                foreach (ComObjectInfo c in ComObjects.Values) writer.WriteElementString(c.Name, c.Value);
+                writer.WriteEndElement();
                 foreach (ControllerPositionInfo x in Positions)
                 {
                     // The index is padded to three digits, for example 7 becomes Position_007, so
@@ -243,7 +246,6 @@ namespace item.ControllerCore
                     writer.WriteElementString("PositionToleranceTime", x.ToleranceTime.ToString());
                     writer.WriteEndElement();
                 }
-                writer.WriteEndElement();
             }
 
             /// <summary>
@@ -437,6 +439,11 @@ namespace item.ControllerCore
             :this()
         {
             iMS.ApplicationParameters.TotalFeedConstant = ComObject.ConvertDoubleToControllerINT(ComUnitType.FEEDCONSTANT, Service.TotalFeedConstant, 1, 1);
+            // The product numbers are flagged NOTSAVEDTOIMS, so they are taken here and not from
+            // the ComObjects below.
+            iMS.ApplicationParameters.ProductNumber_LinearUnit = Service.GetComObjectValue<int>(ComObjectType.PRODNOLINEARUNIT);
+            iMS.ApplicationParameters.ProductNumber_Gearbox = Service.GetComObjectValue<int>(ComObjectType.PRODNOGEARBOX);
+            iMS.ApplicationParameters.ProductNumber_Motor = Service.GetComObjectValue<int>(ComObjectType.PRODNOMOTOR);
 
             foreach (var com in Service.GetComObjectListInternal().OrderBy(x => (Int32)x.ID))
             {

@@ -378,6 +378,7 @@ namespace item.ControllerCore
         {
             IMDFile_V1.ControllerPositionInfo Info = new IMDFile_V1.ControllerPositionInfo()
             {
+                Index = Data.Index,
                 Controlword = (int)Data.Controlword,
                 Controlword2 = (int)Data.Controlword2,
                 CurrentGain = ComObject.ConvertDoubleToControllerINT(ComUnitType.TORQUEFEEDFORWARD, Data.CurrentGain, 1, 1),

@@ -172,12 +172,12 @@ namespace item.ControllerCore
                 if (connected)
                 {
                     if (udpClient.Send(sendBytes, sendBytes.Length) > 0)
-                        return (Int32)sendBytes.Length;
+                        return (Int32)data.Length;
                 }
                 else
                 {
                     if (udpClient.Send(sendBytes, sendBytes.Length, IPAddr.ToString(), Port) > 0)
-                        return (Int32)sendBytes.Length;
+                        return (Int32)data.Length;
                 }
             }
             catch (Exception)

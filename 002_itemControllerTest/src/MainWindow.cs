@@ -42,7 +42,7 @@ namespace itemControllerTest
 		{
 			AvaloniaXamlLoader.Load(this);
 
-			Controller = new ControllerCore(ControllerCoreMode.full, LoggingMode.debug, false, "EN");
+			Controller = new ControllerCore(ControllerCoreMode.full, LoggingMode.Debug, false, "EN");
 			Controller.Connected += Controller_Connected;
 			Controller.Disconnected += Controller_Disconnected;
 			Controller.LogMessage += Controller_LogMessage;
@@ -54,16 +54,15 @@ namespace itemControllerTest
 			// Subscribe to some ILMU lists
 			Controller.Subscribe(new List<SubscriptionRequest>
 			{
-				new SubscriptionRequest{ ComObject = ComObjectType.pos_value, IntervalInMS = 250, SendHistory = false},
-				new SubscriptionRequest{ ComObject = ComObjectType.speed_act_scaled_16bit, IntervalInMS = 250, SendHistory = false},
-				new SubscriptionRequest{ ComObject = ComObjectType.zsw1, IntervalInMS = 250, SendHistory = false},
-				new SubscriptionRequest{ ComObject = ComObjectType.pos_command_value, IntervalInMS = 250, SendHistory = false},
-				new SubscriptionRequest{ ComObject = ComObjectType.stw2, IntervalInMS = 250, SendHistory = false},
-				new SubscriptionRequest{ ComObject = ComObjectType.pos_value_absolute_encoder_full, IntervalInMS = 250, SendHistory = false},
-				new SubscriptionRequest{ ComObject = ComObjectType.pos_value_absolute_encoder_single, IntervalInMS = 250, SendHistory = false},
-				new SubscriptionRequest{ ComObject = ComObjectType.speed_command_value, IntervalInMS = 250, SendHistory = false},
-				new SubscriptionRequest{ ComObject = ComObjectType.warn_1, IntervalInMS = 250, SendHistory = false},
-				new SubscriptionRequest{ ComObject = ComObjectType.torque, IntervalInMS = 250, SendHistory = false}
+				new SubscriptionRequest{ ComObject = ComObjectType.POSACTUAL, IntervalInMS = 250, SendHistory = false},
+				new SubscriptionRequest{ ComObject = ComObjectType.SPEEDACTUAL, IntervalInMS = 250, SendHistory = false},
+				new SubscriptionRequest{ ComObject = ComObjectType.PROFIBUSSTATUSWORD, IntervalInMS = 250, SendHistory = false},
+				new SubscriptionRequest{ ComObject = ComObjectType.LAGESOLLWERT, IntervalInMS = 250, SendHistory = false},
+				new SubscriptionRequest{ ComObject = ComObjectType.PROFIBUSCONTROLWORD, IntervalInMS = 250, SendHistory = false},
+				new SubscriptionRequest{ ComObject = ComObjectType.RESOLVER_ABSOLUTE_POSITION, IntervalInMS = 250, SendHistory = false},
+				new SubscriptionRequest{ ComObject = ComObjectType.GEBERWINKELACTUAL, IntervalInMS = 250, SendHistory = false},
+				new SubscriptionRequest{ ComObject = ComObjectType.DREHZAHLSOLLWERT, IntervalInMS = 250, SendHistory = false},
+				new SubscriptionRequest{ ComObject = ComObjectType.TORQUEACTUAL, IntervalInMS = 250, SendHistory = false}
 			});
 		}
 
@@ -78,34 +77,34 @@ namespace itemControllerTest
 		{
 			switch (register.ID)
 			{
-				case ComObjectType.Statusword:
+				case ComObjectType.STATUSWORD:
 
 					uint Statusword = register.GetValue<uint>();
 					this.LastStatusWord = Statusword;
 					break;
 
-				case ComObjectType.speed_act_scaled_16bit:
+				case ComObjectType.SPEEDACTUAL:
 					break;
 
-				case ComObjectType.zsw1:
+				case ComObjectType.PROFIBUSSTATUSWORD:
 					break;
 
-				case ComObjectType.pos_value:
+				case ComObjectType.POSACTUAL:
 					break;
 
-				case ComObjectType.pos_command_value:
+				case ComObjectType.LAGESOLLWERT:
 					break;
 
-				case ComObjectType.pos_value_absolute_encoder_single:
+				case ComObjectType.GEBERWINKELACTUAL:
 					break;
 
-				case ComObjectType.speed_command_value:
+				case ComObjectType.DREHZAHLSOLLWERT:
 					break;
 
-				case ComObjectType.torque:
+				case ComObjectType.TORQUEACTUAL:
 					break;
 
-				case ComObjectType.err_1:
+				case ComObjectType.ERRORS_MAIN_1_32:
 					break;
 			}
 		}
@@ -148,8 +147,11 @@ namespace itemControllerTest
 		{
 			Console.WriteLine("Searching for item Linear Motion Units...");
 
-			Dictionary<string, ConnectionInfo> FoundControllers = await Controller.DetectILMUHardwareAsync(new List<string> { "192.168.0.0" }, new List<int> { 8802 });
-			Console.WriteLine("Found " + FoundControllers.Count + " controller(s) on IP range 192.168.0.0");
+			// Scan range and port: environment variables ILMU_SCAN_RANGE / ILMU_SCAN_PORT, else 192.168.0.0 / 8802
+			string ScanRange = Environment.GetEnvironmentVariable("ILMU_SCAN_RANGE") ?? "192.168.0.0";
+			int ScanPort = int.TryParse(Environment.GetEnvironmentVariable("ILMU_SCAN_PORT"), out int p) ? p : 8802;
+			Dictionary<string, ConnectionInfo> FoundControllers = await Controller.DetectILMUHardwareAsync(new List<string> { ScanRange }, new List<int> { ScanPort });
+			Console.WriteLine("Found " + FoundControllers.Count + " controller(s) on IP range " + ScanRange);
 
 			if (FoundControllers.Count > 0)
 			{
@@ -183,8 +185,8 @@ namespace itemControllerTest
 			try { TorqueLimit = double.Parse(((TextBox)FindControl<TextBox>("TextboxLimit")).Text.Replace(',', '.'), CultureInfo.InvariantCulture); } catch (Exception e0) { }
 
 
-			double SoftwareEndswitchMaximum = await Controller.GetComObjectValueAsync<double>(ComObjectType.Endschalter_SW_Max_Value);
-			double SoftwareEndswitchMinimum = await Controller.GetComObjectValueAsync<double>(ComObjectType.Endschalter_SW_Min_Value);
+			double SoftwareEndswitchMaximum = await Controller.GetComObjectValueAsync<double>(ComObjectType.SWENDSWITCHMAXIMUMH);
+			double SoftwareEndswitchMinimum = await Controller.GetComObjectValueAsync<double>(ComObjectType.SWENDSWITCHMINIMUMH);
 			Position = Math.Min(SoftwareEndswitchMaximum - 0.5, Math.Max(SoftwareEndswitchMinimum + 0.5, Position));
 
 
@@ -209,13 +211,13 @@ namespace itemControllerTest
 		/// </summary>
 		private async Task<LogErrorCodes> MovementMethod1_ManualWithTorqueLimit(double Position, double Speed, double Acceleration, double TorqueLimit)
 		{
-			PositionControlword2 ControlWord2 = (PositionControlword2)await Controller.GetComObjectValueAsync<double>(ComObjectType.Controlword2, 0, ComObjectType.PosListIndex);
+			PositionControlword2 ControlWord2 = (PositionControlword2)await Controller.GetComObjectValueAsync<uint>(ComObjectType.POSITIONPOINTER, 0, ComObjectType.POSITIONCONTROLWORD2);
 
 			ControlWord2 |= PositionControlword2.SetTorqueFlagWarn;
 			ControlWord2 &= ~(PositionControlword2.AbortTorqueLimited | PositionControlword2.AbortLatchTorqueLimited);
 
 
-			PositionControlword ControlWord = PositionControlword.StartWithAbsoluteMotion | PositionControlword.ImmediateStart | PositionControlword.NoIntermediateStop;
+			PositionControlword ControlWord = PositionControlword.PositioningType1 | PositionControlword.StartPositioningMode1 | PositionControlword.CantStopAfterSet;
 			await Controller.WritePositionDataAsync(0, new PositionInfo
 			{
 				Endpos = Position,
@@ -248,7 +250,7 @@ namespace itemControllerTest
 			}, false);
 
 
-			LogErrorCodes MoveResultCode = await Controller.SendMovementCommandToControllerAsync(MovementMode.ba_IgnoreLN_LoadPosLine, 0, 0, 0, PositioningMode.direct_Controlword, true);
+			LogErrorCodes MoveResultCode = await Controller.SendMovementCommandToControllerAsync(MovementMode.MoveToWaypoint, 0, 0, 0, PositioningMode.NoChange, true);
 
 			return MoveResultCode;
 		}
@@ -259,7 +261,7 @@ namespace itemControllerTest
 		/// </summary>
 		private async Task<LogErrorCodes> MovementMethod2_AutomaticPositioning(double Position, double Speed, double Acceleration)
 		{
-			LogErrorCodes MoveResultCode = await Controller.SendMovementCommandToControllerAsync(MovementMode.ephd_IgnoreLN_HandMotionWithPosBorders, Position, Speed, Acceleration, PositioningMode.direct_Controlword, true);
+			LogErrorCodes MoveResultCode = await Controller.SendMovementCommandToControllerAsync(MovementMode.MoveToPosition, Position, Speed, Acceleration, PositioningMode.NoChange, true);
 			return MoveResultCode;
 		}
 
@@ -268,9 +270,9 @@ namespace itemControllerTest
 		{
 			await Controller.ClearWarningsAndErrorsAsync();
 			await Controller.SetClearanceSelectorAsync(ReglerFreigabeSelector.regler_Controlword);
-			var error = await Controller.SendDeviceCommandToControllerAsync(IlmuCmd.RF_mit_Kl_Geber_ein);
+			var error = await Controller.SendDeviceCommandToControllerAsync(IlmuCmd.EnableController);
 
-			if (error == LogErrorCodes.E_KLEMMEN_INVALID)
+			if (error == LogErrorCodes.CommandTimeout)
 			{
 				Console.WriteLine("Controller can not be enabled. Check if Din4 + Din5 are set up properly.");
 			}
@@ -279,13 +281,13 @@ namespace itemControllerTest
 
 		private async void ButtonDisable_Click(Object sender, RoutedEventArgs e)
 		{
-			await Controller.SendDeviceCommandToControllerAsync(IlmuCmd.RF_mit_Kl_Geber_aus);
+			await Controller.SendDeviceCommandToControllerAsync(IlmuCmd.DisableController);
 		}
 
 
 		private async void ButtonReference_Click(Object sender, RoutedEventArgs e)
 		{
-			await Controller.StartReferencingAsync(ReferenceDirection.positive, true);
+			await Controller.StartReferencingAsync(ReferenceDirection.POSITIVE, true);
 		}
 
 
@@ -293,6 +295,10 @@ namespace itemControllerTest
 		{
 			await Controller.SendMovementStopToControllerAsync();
 		}
+
+
+		// FindControl is an extension method since Avalonia 11
+		private T FindControl<T>(string name) where T : Control => ControlExtensions.FindControl<T>(this, name);
 
 
 		private void UpdateConnectionStatus()

@@ -1,6 +1,5 @@
 using System;
 using Avalonia;
-using Avalonia.Logging.Serilog;
 using Avalonia.Controls;
 
 namespace itemControllerTest
@@ -21,8 +20,8 @@ namespace itemControllerTest
 
 		private static void Console_CancelKeyPress(object sender, ConsoleCancelEventArgs e)
 		{
-			// mainWnd is null until AppMain runs, so an early Ctrl+C throws here.
-			mainWnd.OnWindowClose();
+			// mainWnd is null until AppMain runs, so an early Ctrl+C has nothing to close.
+			mainWnd?.OnWindowClose();
 			// Cancelling keeps the process alive after Ctrl+C so the disconnect started above can
 			// run.
 			e.Cancel = true;
@@ -39,7 +38,7 @@ namespace itemControllerTest
 		public static AppBuilder BuildAvaloniaApp()
 			=> AppBuilder.Configure<App>()
 				.UsePlatformDetect()
-				.LogToDebug();
+				.LogToTrace();
 
 		/// <summary>
 		/// Runs the window's message loop until it closes.

@@ -71,9 +71,9 @@ namespace item.ControllerCore.ScriptEngine
             IsRunning = true;
             CommandStarted = DateTime.UtcNow;
 
-            // A timeout of zero or less makes the loop wait with no limit. It spins without
-            // sleeping, so it keeps one core busy while it waits.
-            while(HowLongMS <= 0 || (DateTime.UtcNow - CommandStarted).TotalMilliseconds < HowLongMS)
+            // A timeout of zero or less makes the loop wait with no limit, until StopScript clears
+            // ScriptRunning. It spins without sleeping, so it keeps one core busy while it waits.
+            while(ScriptEngine.ScriptRunning && (HowLongMS <= 0 || (DateTime.UtcNow - CommandStarted).TotalMilliseconds < HowLongMS))
             {                
                 if(ScriptEngine.Signals.ContainsKey(SignalID) && ScriptEngine.Signals[SignalID] == true)
                 {

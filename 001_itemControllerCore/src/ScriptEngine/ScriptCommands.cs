@@ -113,6 +113,9 @@ namespace item.ControllerCore.ScriptEngine
                         case ScriptCommandType.MOVEWP:
                             command = new ScriptCommand_MOVEWP();
                             break;
+                        case ScriptCommandType.SETDOUT:
+                            command = new ScriptCommand_SETDOUT();
+                            break;
                     }
 
                     break;
@@ -430,14 +433,15 @@ namespace item.ControllerCore.ScriptEngine
         }
 
         /// <summary>
-        /// Spins on the calling thread until DurationMS has passed, then always returns OK.
+        /// Spins on the calling thread until DurationMS has passed or StopScript clears ScriptRunning,
+        /// then always returns OK.
         /// </summary>
         public override LogErrorCodes Execute()
         {
             IsRunning = true;
             CommandStarted = DateTime.UtcNow;
 
-            while ((DateTime.UtcNow - CommandStarted).TotalMilliseconds < DurationMS) ; //busy wait for the duration, no sleep here as we have no task time to give away yet!
+            while (ScriptEngine.ScriptRunning && (DateTime.UtcNow - CommandStarted).TotalMilliseconds < DurationMS) ; //busy wait for the duration, no sleep here as we have no task time to give away yet!
           
             IsRunning = false;
             return LogErrorCodes.OK;
@@ -823,8 +827,9 @@ namespace item.ControllerCore.ScriptEngine
             CommandStarted = DateTime.UtcNow;
 
             // With HowLongMS at 0 or below the loop waits for the input with no limit. Otherwise
-            // it returns CommandTimeout once the time has passed without the input going high.
-            while (HowLongMS <= 0.0 || (DateTime.UtcNow - CommandStarted).TotalMilliseconds < HowLongMS)            //busy wait until input is set or time is up, no sleep here as we have no task time to give away yet!
+            // it returns CommandTimeout once the time has passed without the input going high,
+            // or once StopScript has cleared ScriptRunning.
+            while (ScriptEngine.ScriptRunning && (HowLongMS <= 0.0 || (DateTime.UtcNow - CommandStarted).TotalMilliseconds < HowLongMS))            //busy wait until input is set or time is up, no sleep here as we have no task time to give away yet!
                 if (ScriptEngine.GetDigitalIn(DIN))
                 {
                     IsRunning = false;

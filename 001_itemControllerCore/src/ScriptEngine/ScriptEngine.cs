@@ -19,9 +19,9 @@ namespace item.ControllerCore.ScriptEngine
         internal List<ScriptCommand> Script;
         /// <summary>
         /// Shared between the script thread and callers of SendScriptSignal and Start/StopScript,
-        /// with no locking.
+        /// so it is a ConcurrentDictionary.
         /// </summary>
-        internal Dictionary<int, bool> Signals = new Dictionary<int, bool>();
+        internal System.Collections.Concurrent.ConcurrentDictionary<int, bool> Signals = new System.Collections.Concurrent.ConcurrentDictionary<int, bool>();
         internal int CurrentCommand;
         internal DateTime ScriptStarted;
         internal volatile bool ScriptRunning;
@@ -156,10 +156,9 @@ namespace item.ControllerCore.ScriptEngine
             this.Signals.Clear();
             if(ScriptEngineThread != null)
             {                
-                // Gives the thread 250 ms to leave its loop before it is aborted. Thread.Abort
-                // throws PlatformNotSupportedException on .NET Core.
-                if (!ScriptEngineThread.Join(250))
-                    ScriptEngineThread.Abort();
+                // ScriptRunning is false now, so the thread leaves its loop after the current
+                // command; the waiting commands check it too.
+                ScriptEngineThread.Join();
                 ScriptEngineThread = null;
             }
         }
