@@ -26,6 +26,7 @@ public class ConnectionTests
         Assert.Equal("12345", info.Serial);
         Assert.Equal("STAND-IN", info.Name);
         Assert.Equal("STND", info.Model);
+        Assert.Equal(core.GetMotorList().Single(m => m.ProductNumber == 1001).Name, info.MotorName);
     }
 
     [Fact]

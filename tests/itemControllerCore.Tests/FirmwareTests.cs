@@ -8,15 +8,6 @@ public class FirmwareTests
 {
     const int SERIALNUMBER = 728;
 
-    static ControllerCore Connect(StandIn device)
-    {
-        var core = new ControllerCore(ControllerCoreMode.full);
-        using var connected = new ManualResetEventSlim();
-        core.Connected += c => connected.Set();
-        Assert.Equal(LogErrorCodes.OK, core.Connect(device.Url));
-        Assert.True(connected.Wait(5000));
-        return core;
-    }
 
     /// <summary>An S0 header, `data` S1 records and an S9 end record, checksums computed.</summary>
     static string[] SRecords(int data)
@@ -46,7 +37,7 @@ public class FirmwareTests
         string[] lines = SRecords(1);
         string file = WriteFile(lines);
         using var device = new StandIn();
-        using var core = Connect(device);
+        using var core = device.Connect();
 
         Assert.Equal(0, core.FirmwareDownload(file));
         File.Delete(file);
@@ -60,7 +51,7 @@ public class FirmwareTests
     public void MissingFileReturnsMinusTwo()
     {
         using var device = new StandIn();
-        using var core = Connect(device);
+        using var core = device.Connect();
 
         Assert.Equal(-2, core.FirmwareDownload(Path.Combine(Path.GetTempPath(), $"missing-{Guid.NewGuid():N}.s19")));
         Assert.Empty(device.Device.FirmwareRecords);
@@ -72,7 +63,7 @@ public class FirmwareTests
         string file = WriteFile(SRecords(1));
         using var device = new StandIn();
         device.Device.FirmwareError = 0x1A2;
-        using var core = Connect(device);
+        using var core = device.Connect();
 
         Assert.Equal(0x1A2, core.FirmwareDownload(file));
         File.Delete(file);
@@ -85,7 +76,7 @@ public class FirmwareTests
         string[] lines = SRecords(5000);
         string file = WriteFile(lines);
         using var device = new StandIn();
-        using var core = Connect(device);
+        using var core = device.Connect();
 
         var download = Task.Run(() => core.FirmwareDownload(file));
         int count = 0;

@@ -187,6 +187,14 @@ public class MovementTests
 
         Assert.Equal(LogErrorCodes.OK, core.WriteComObject(ComObjectType.IDENTCONTROL, 0x10));
         Assert.Equal(LogErrorCodes.OK, await core.WaitForIdentStartAndEndAsync(2000));
+
+        // The extents run references back and forth along a 500 mm rail (TFC 100)
+        device.Device.Rail = 500 * 65536 / 100;
+        Assert.Equal(LogErrorCodes.OK, core.SendDeviceCommandToController(IlmuCmd.EnableController));
+        Assert.Equal(LogErrorCodes.OK, core.SendMovementCommandToController(MovementMode.CalibrateExtents));
+        Assert.Equal(MovementStatus.NORMALEND, core.MovementStatus);
+        Assert.Equal(503, core.GetComObjectValue<double>(ComObjectType.TOTALDISTANCE), 1);
+        Assert.Equal(483, core.GetComObjectValue<double>(ComObjectType.USABLEDISTANCE), 1);
     }
 
     [Fact]

@@ -12,17 +12,6 @@ public class PositionTableTests
     const int CONTROLWORD = 1424, SUCCESSOR = 1427, ENDH = 1428, ENDL = 1429, SPEED = 1430, CONTROLWORD2 = 1443;
 
     /// <summary>Connects core to the stand-in and waits until the connect sequence has finished.</summary>
-    static ControllerCore Connect(StandIn device, ControllerCore core = null)
-    {
-        core ??= new ControllerCore(ControllerCoreMode.full);
-        using var connected = new ManualResetEventSlim();
-        Action<ControllerCore> set = c => connected.Set();
-        core.Connected += set;
-        Assert.Equal(LogErrorCodes.OK, core.Connect(device.Url));
-        Assert.True(connected.Wait(5000));
-        core.Connected -= set;
-        return core;
-    }
 
     /// <summary>End position of a slot in mm from its ENDH/ENDL registers (32.32, feed constant 100).</summary>
     static double EndposOnDevice(StandIn device, int slot) =>
@@ -44,7 +33,7 @@ public class PositionTableTests
     public async Task WrittenPositionIsReadBackFromCacheAndController()
     {
         using var device = new StandIn();
-        using var core = Connect(device);
+        using var core = device.Connect();
         var written = new PositionInfo
         {
             Endpos = 123.45, Speed = 50, Accel = 500, Decel = 400, TorqueThreshold = 1.5,
@@ -67,7 +56,7 @@ public class PositionTableTests
 
         // A new connection starts with an empty cache, so this reads the slot from the controller
         Assert.Equal(LogErrorCodes.OK, core.Disconnect());
-        Connect(device, core);
+        device.Connect(core);
         AssertSame(written, await core.ReadPositionIfValidAsync(5));
         AssertSame(written, await core.ReadPositionAsync(5));
     }
@@ -84,7 +73,7 @@ public class PositionTableTests
         PositionInfo slot3 = null;
         core.PositionChanged += (c, p) => { if (p.Index == 3) slot3 = p; };
 
-        Connect(device, core);
+        device.Connect(core);
 
         Assert.True(full.Wait(10000));
         Thread.Sleep(200);
@@ -98,7 +87,7 @@ public class PositionTableTests
     public async Task SetPositionSetsTheModeBitsAndSuccessors()
     {
         using var device = new StandIn();
-        using var core = Connect(device);
+        using var core = device.Connect();
 
         foreach (var mode in new[] { PositioningMode.PosAppend, PositioningMode.PosReplace, PositioningMode.PosIgnore })
         {
@@ -129,7 +118,7 @@ public class PositionTableTests
     public async Task DeleteAndResetPositionChangeItsValidity()
     {
         using var device = new StandIn();
-        using var core = Connect(device);
+        using var core = device.Connect();
         var cw = PositionControlword.AutoStopOn | PositionControlword.StartPositioningMode2;
         core.WritePositionData(7, new PositionInfo { Endpos = 80, Successor = 9, Controlword = cw });
         core.WritePositionData(8, new PositionInfo { Endpos = 80, Successor = 9, Controlword = cw });
@@ -152,7 +141,7 @@ public class PositionTableTests
     public async Task DeleteAllPositionsClearsEveryUserSlot()
     {
         using var device = new StandIn();
-        using var core = Connect(device);
+        using var core = device.Connect();
         foreach (int slot in new[] { 1, 100, 255 })
             core.WritePositionData(slot, new PositionInfo { Endpos = 10 + slot, Successor = 2, Controlword = PositionControlword.AutoStopOn });
 
@@ -173,7 +162,7 @@ public class PositionTableTests
     public async Task SuccessorsAndSuccessorModeEditTheSlot()
     {
         using var device = new StandIn();
-        using var core = Connect(device);
+        using var core = device.Connect();
         core.WritePositionData(12, new PositionInfo { Endpos = 30 });
 
         Assert.Equal(LogErrorCodes.OK, await core.SetPositionSuccessorsAsync(12, 4, 6));
@@ -195,7 +184,7 @@ public class PositionTableTests
     public async Task ControlwordBitsAreSetAndCleared()
     {
         using var device = new StandIn();
-        using var core = Connect(device);
+        using var core = device.Connect();
         core.WritePositionData(12, new PositionInfo { Endpos = 30, Controlword = PositionControlword.StartPositioningMode1 });
 
         Assert.Equal(LogErrorCodes.OK, await core.SetPositionControlwordBitAsync(12, PositionControlword.AutoStopOn, true));
@@ -213,7 +202,7 @@ public class PositionTableTests
     public async Task ReferencingPositionsWithAndWithoutInvalidOnes()
     {
         using var device = new StandIn();
-        using var core = Connect(device);
+        using var core = device.Connect();
         core.WritePositionData(20, new PositionInfo { Endpos = 10, Successor = 30 });
         core.WritePositionData(21, new PositionInfo { Endpos = 20, Successor = 30 << 16 });
         // An invalid slot (end position exactly 0) whose successor also points to 30
@@ -227,7 +216,7 @@ public class PositionTableTests
     public async Task InvalidSlotReadsAsNull()
     {
         using var device = new StandIn();
-        using var core = Connect(device);
+        using var core = device.Connect();
         // Slot 40 was never written (end position 0); slot 41 names it as successor
         core.WritePositionData(41, new PositionInfo { Endpos = 15, Successor = 40 });
 
@@ -242,7 +231,7 @@ public class PositionTableTests
     {
         using var device = new StandIn();
         device[1506] = 0;   // PRODNOGEARBOX: no gearbox yet
-        using var core = Connect(device);
+        using var core = device.Connect();
         // No backup was taken on this controller yet
         Assert.Equal(LogErrorCodes.NoWrite_BackupNoValidSerial, await core.WritePositionBackupIntoControllerAsync());
         core.WritePositionData(5, new PositionInfo { Endpos = 100, Speed = 20 });

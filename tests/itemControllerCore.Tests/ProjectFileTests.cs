@@ -10,15 +10,6 @@ public class ProjectFileTests
     // PRODNOMOTOR, -LINEARUNIT, -GEARBOX, -TEMPSENSOR (follows the motor), -LIMITSWITCH
     static readonly int[] ProductNumbers = { 1504, 1505, 1506, 1507, 1514 };
 
-    static ControllerCore Connect(StandIn device)
-    {
-        var core = new ControllerCore(ControllerCoreMode.full);
-        using var connected = new ManualResetEventSlim();
-        core.Connected += c => connected.Set();
-        Assert.Equal(LogErrorCodes.OK, core.Connect(device.Url));
-        Assert.True(connected.Wait(5000));
-        return core;
-    }
 
     /// <summary>Loads the file with one part switched on into a stand-in without these product numbers.</summary>
     static async Task<StandIn> LoadPart(string file, int[] productNumbers, bool productInfo, bool controllerSettings, bool positions)
@@ -29,7 +20,7 @@ public class ProjectFileTests
             device[nr] = 0;
             device.Device.FactoryValues.Remove((nr, 0, 0));
         }
-        using var core = Connect(device);
+        using var core = device.Connect();
         Assert.Equal(LogErrorCodes.OK, await core.LoadiMSiMDFileAsync(file, productInfo, controllerSettings, positions));
         return device;
     }
@@ -42,7 +33,7 @@ public class ProjectFileTests
         string file = Path.Combine(Path.GetTempPath(), $"project-{Guid.NewGuid():N}.{extension}");
         using var source = new StandIn();
         source[SPEEDCONTROLBITS] = 5;
-        using (var core = Connect(source))
+        using (var core = source.Connect())
         {
             Assert.Equal(LogErrorCodes.OK, core.WritePositionData(5, new PositionInfo { Index = 5, Endpos = 100, Speed = 50, Accel = 500, Decel = 500 }));
             Assert.Equal(LogErrorCodes.OK, await core.SaveiMSiMDFileAsync(file, version));

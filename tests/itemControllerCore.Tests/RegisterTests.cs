@@ -10,15 +10,6 @@ namespace itemControllerCore.Tests;
 /// </summary>
 public class RegisterTests
 {
-    static ControllerCore Connect(StandIn device, ControllerCoreMode mode = ControllerCoreMode.full)
-    {
-        var core = new ControllerCore(mode);
-        using var connected = new ManualResetEventSlim();
-        core.Connected += c => connected.Set();
-        Assert.Equal(LogErrorCodes.OK, core.Connect(device.Url));
-        Assert.True(connected.Wait(3000));
-        return core;
-    }
 
     [Fact]
     public async Task ReadsPlainPairArrayAndRawObjects()
@@ -27,7 +18,7 @@ public class RegisterTests
         device[427] = 5 * 65536;                                       // POSACTUAL: 5 * 100 mm
         device[1328] = 1; device[1329] = unchecked((int)0x80000000);   // SWENDSWITCHMAXIMUM H/L: 1.5 * 100 mm
         device.Device[1430, 0, 3] = 122880;                            // POSITIONSPEED of slot 3: 50 mm/s
-        using var core = Connect(device);
+        using var core = device.Connect();
 
         Assert.Equal(500.0, core.GetComObjectValue<double>(ComObjectType.POSACTUAL));
         Assert.Equal(500.0, await core.GetComObjectValueAsync(ComObjectType.POSACTUAL));
@@ -52,10 +43,10 @@ public class RegisterTests
     public void StatusFollowsTheInputsStatusAndErrorRegisters()
     {
         using var device = new StandIn();
-        using var core = Connect(device);
+        using var core = device.Connect();
         core.AlwaysReadInterval = 20;
 
-        Assert.True(core.IsDinEnabled(4));
+        Assert.True(SpinWait.SpinUntil(() => core.IsDinEnabled(4), 2000));
         Assert.False(core.IsDinEnabled(0));
         device[1100] = 0x02;                                           // DIGITALINPUTS: din 0 only
         Assert.True(SpinWait.SpinUntil(() => core.IsDinEnabled(0) && !core.IsDinEnabled(4), 1000));
@@ -71,7 +62,7 @@ public class RegisterTests
     public async Task WritesIntUIntDoubleStringPointerAndRawObjects()
     {
         using var device = new StandIn();
-        using var core = Connect(device);
+        using var core = device.Connect();
 
         Assert.Equal(LogErrorCodes.OK, core.WriteComObject(ComObjectType.CUSTOMERID, -7));
         Assert.Equal(-7, device[783]);
@@ -104,7 +95,7 @@ public class RegisterTests
     public void WriteOutsideTheLimitsIsRefused()
     {
         using var device = new StandIn();
-        using var core = Connect(device);
+        using var core = device.Connect();
         device[73] = 20000;                                            // I2TTIME 2.0, device limit 10.0
 
         Assert.Equal(LogErrorCodes.NoWrite_ErrorReturned, core.WriteComObject(ComObjectType.I2TTIME, 20.0));
@@ -115,7 +106,7 @@ public class RegisterTests
     public void WriteToAReadOnlyObjectIsRefused()
     {
         using var device = new StandIn();
-        using var core = Connect(device);
+        using var core = device.Connect();
         device[377] = 24576;                                           // SPEEDACTUAL 10 mm/s
 
         Assert.Equal(LogErrorCodes.NoWrite_ErrorReturned, core.WriteComObject(ComObjectType.SPEEDACTUAL, 20.0));
@@ -126,7 +117,7 @@ public class RegisterTests
     public void WriteInReadOnlyModeIsRefused()
     {
         using var device = new StandIn();
-        using var core = Connect(device, ControllerCoreMode.JustWatching_ReadOnly);
+        using var core = device.Connect(new ControllerCore(ControllerCoreMode.JustWatching_ReadOnly));
         device[783] = 5;                                               // CUSTOMERID
 
         Assert.Equal(LogErrorCodes.NoWrite_NoPermission, core.WriteComObject(ComObjectType.CUSTOMERID, 6));
@@ -137,7 +128,7 @@ public class RegisterTests
     public void ChangedRegistersRaiseChangeEvents()
     {
         using var device = new StandIn();
-        using var core = Connect(device);
+        using var core = device.Connect();
         using var changed = new ManualResetEventSlim();
         using var arrayChanged = new ManualResetEventSlim();
         core.RegisterChanged += (c, o) => { if (o.ID == ComObjectType.POSACTUAL && o.GetValue<double>() == 100.0) changed.Set(); };
@@ -157,7 +148,7 @@ public class RegisterTests
     public void SubscribedObjectsAreReadUntilUnsubscribed()
     {
         using var device = new StandIn();
-        using var core = Connect(device);
+        using var core = device.Connect();
         var speeds = new ConcurrentQueue<double>();
         List<SubscriptionDataPoint> history = null;
         core.RegisterChanged += (c, o) => { if (o.ID == ComObjectType.SPEEDACTUAL) speeds.Enqueue(o.GetValue<double>()); };
@@ -184,7 +175,7 @@ public class RegisterTests
     public async Task TelegramStructureIsEditedAndRead()
     {
         using var device = new StandIn();
-        using var core = Connect(device);
+        using var core = device.Connect();
         TelegramStructure changed = null;
         core.TelegramStructureChanged += (c, t) => changed = t;
 
@@ -212,7 +203,7 @@ public class RegisterTests
     public void SubscribedTelegramsDeliverTheirData()
     {
         using var device = new StandIn();
-        using var core = Connect(device);
+        using var core = device.Connect();
         core.EditTelegramStructure(ProfiBusTelegramType.Send1, ProfiBusDataSlot.Slot0, ProfiBusPNU.STATUSWORD1, 0);
         core.EditTelegramStructure(ProfiBusTelegramType.Send1, ProfiBusDataSlot.Slot1, ProfiBusPNU.ACTUALPOSITION, 0);
         core.EditTelegramStructure(ProfiBusTelegramType.Receive1, ProfiBusDataSlot.Slot0, ProfiBusPNU.CONTROLWORD1, 0);

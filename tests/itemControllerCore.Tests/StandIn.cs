@@ -1,5 +1,7 @@
 using System.Diagnostics;
+using item.ControllerCore;
 using Stubs;
+using Xunit;
 
 namespace itemControllerCore.Tests;
 
@@ -24,6 +26,19 @@ public sealed class StandIn : IDisposable
     {
         get => Device[index, sub];
         set => Device[index, sub] = value;
+    }
+
+    /// <summary>Connects a core (a new one in full mode by default) and waits for its Connected event.</summary>
+    public ControllerCore Connect(ControllerCore core = null)
+    {
+        core ??= new ControllerCore(ControllerCoreMode.full);
+        using var connected = new ManualResetEventSlim();
+        Action<ControllerCore> set = c => connected.Set();
+        core.Connected += set;
+        Assert.Equal(LogErrorCodes.OK, core.Connect(Url));
+        Assert.True(connected.Wait(5000));
+        core.Connected -= set;
+        return core;
     }
 
     /// <summary>
