@@ -13,8 +13,7 @@ public class MovementTests
 
     static ControllerCore Connect(StandIn device, bool enable = true)
     {
-        var core = new ControllerCore(ControllerCoreMode.full);
-        Assert.Equal(LogErrorCodes.OK, core.Connect(device.Url));
+        var core = device.Connect();
         if (enable) Assert.Equal(LogErrorCodes.OK, core.SendDeviceCommandToController(IlmuCmd.EnableController));
         return core;
     }
