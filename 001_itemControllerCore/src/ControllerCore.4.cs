@@ -774,7 +774,7 @@ namespace item.ControllerCore
         /// </summary>
         /// <param name="text">Text to be translated.</param>
         /// <returns>Translated string or given one if no translation could be provided.</returns>
-        private string Translate(string text) => Engine.TranslateString(text);
+        private string Translate(string text) { try { return Engine.TranslateString(text); } catch { return text; } }
 
         /// <summary>
         /// Told you! Selects a given language, so it can be used for translations. You should however note, that if your language does not provide a standard

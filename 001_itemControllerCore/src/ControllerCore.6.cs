@@ -195,7 +195,7 @@ namespace item.ControllerCore
 
                 case IlmuCmd.RestoreTempObjectsAndDisconnect:
                     this.RestoreObjects();
-                    this.Connection.Disconnect();
+                    OnStopConnection(Permanently: true);
                     break;
 
                 case IlmuCmd.DeviceSetFactoryValuesWithoutCommParas:

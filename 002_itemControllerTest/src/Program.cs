@@ -30,7 +30,7 @@ namespace itemControllerTest
 
 		private static void CurrentDomain_ProcessExit(object sender, EventArgs e)
 		{
-			mainWnd.OnWindowClose();
+			mainWnd?.OnWindowClose();
 		}
 
 
@@ -41,12 +41,14 @@ namespace itemControllerTest
 				.LogToTrace();
 
 		/// <summary>
-		/// Runs the window's message loop until it closes.
+		/// Runs the window's message loop until it closes, then disconnects: ProcessExit comes only
+		/// after the core's poll thread has ended, and that thread ends only on a disconnect.
 		/// </summary>
 		private static void AppMain(Application app, string[] args)
 		{
 			mainWnd = new MainWindow();
 			app.Run(mainWnd);
+			mainWnd.OnWindowClose();
 		}
 	}
 }

@@ -55,8 +55,8 @@ public class ConnectionTests
     public void ConnectByUrlIdentifiesTheController()
     {
         using var device = new StandIn();
-        using var core = new ControllerCore(ControllerCoreMode.full);
         using var connected = new ManualResetEventSlim();
+        using var core = new ControllerCore(ControllerCoreMode.full);
         int statusChanges = 0;
         core.Connected += c => connected.Set();
         core.ConnectStatusChanged += c => Interlocked.Increment(ref statusChanges);
@@ -80,9 +80,9 @@ public class ConnectionTests
     public async Task ConnectByUdpParametersAndDisconnect()
     {
         using var device = new StandIn();
-        using var core = new ControllerCore(ControllerCoreMode.full);
         using var connected = new ManualResetEventSlim();
         using var disconnected = new ManualResetEventSlim();
+        using var core = new ControllerCore(ControllerCoreMode.full);
         core.Connected += c => connected.Set();
         core.Disconnected += c => disconnected.Set();
 
@@ -100,8 +100,8 @@ public class ConnectionTests
     {
         using var device = new StandIn();
         string port = device.StartSerial();
-        using var core = new ControllerCore(ControllerCoreMode.full);
         using var connected = new ManualResetEventSlim();
+        using var core = new ControllerCore(ControllerCoreMode.full);
         core.Connected += c => connected.Set();
 
         Assert.Equal(LogErrorCodes.OK, core.Connect(ComDeviceType.RS232, COMPort: port));

@@ -44,8 +44,23 @@ public class MovementTests
         Assert.Equal(ComStatus.CONNECTED, core.ComStatus);
         Assert.Equal(0, device[706]);
         Assert.Equal(12345u, core.GetComObjectValue<uint>(ComObjectType.SERIALNUMBER));
+    }
+
+    [Fact]
+    public void RestoreTempObjectsAndDisconnectEndsTheConnection()
+    {
+        using var device = new StandIn();
+        using var disconnected = new ManualResetEventSlim();
+        using var core = Connect(device, enable: false);
+        core.Disconnected += c => disconnected.Set();
 
         Assert.Equal(LogErrorCodes.OK, core.SendDeviceCommandToController(IlmuCmd.RestoreTempObjectsAndDisconnect));
+        int requests = 0;
+        device.Device.Trace = (request, answer) => Interlocked.Increment(ref requests);
+        Thread.Sleep(300);
+
+        Assert.True(disconnected.IsSet);
+        Assert.Equal((false, ComStatus.OFFLINE, 0), (core.IsConnected, core.ComStatus, requests));
     }
 
     [Fact]
@@ -127,8 +142,8 @@ public class MovementTests
     public async Task SpeedTorqueJogAndStopsReachTheStandIn()
     {
         using var device = new StandIn();
-        using var core = Connect(device);
         using var ended = new SemaphoreSlim(0);
+        using var core = Connect(device);
         core.MovementStatusChanged += c => { if (c.MovementStatus == MovementStatus.NORMALEND) ended.Release(); };
 
         Assert.Equal(LogErrorCodes.OK, core.SendMovementCommandToController(MovementMode.MoveRPMForward));
@@ -255,9 +270,9 @@ public class MovementTests
     public async Task SetErrorIsReportedBlocksMovesIsDumpedAndCleared()
     {
         using var device = new StandIn();
+        using var reported = new SemaphoreSlim(0);
         using var core = Connect(device);
         var reports = new List<List<string>>();
-        using var reported = new SemaphoreSlim(0);
         core.ErrorsReported += (c, list) => { lock (reports) reports.Add(list); reported.Release(); };
 
         device.Device.RaiseError(2);
@@ -287,6 +302,28 @@ public class MovementTests
         lock (reports) Assert.Empty(reports.Last());
         Thread.Sleep(300);
         Assert.False(core.HasError);
+    }
+
+    [Fact]
+    public async Task AnUntranslatedErrorCodeIsReportedAndDumped()
+    {
+        using var device = new StandIn();
+        using var reported = new SemaphoreSlim(0);
+        using var core = Connect(device);
+        core.ErrorsReported += (c, list) => { if (list.Count > 0) reported.Release(); };
+
+        device.Device.RaiseError(5, 3);
+        Assert.True(await reported.WaitAsync(2000));
+        Assert.Equal(new[] { "05-03 Error_05-03" }, core.CurrentErrorCodes);
+
+        SpinWait.SpinUntil(() => device[704] > device.Device[627, 0, 0], 2000);
+        try
+        {
+            Assert.Equal(LogErrorCodes.OK, await core.DumpErrorsAsync());
+            var error = Assert.Single(ErrorDump.DeserializeFromXML("ErrorDumpLog.xml").Errors);
+            Assert.Equal(("05-03", "Error_05-03"), (error.Code, error.Msg));
+        }
+        finally { File.Delete("ErrorDumpLog.xml"); }
     }
 
     [Fact]

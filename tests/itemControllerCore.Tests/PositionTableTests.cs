@@ -66,9 +66,9 @@ public class PositionTableTests
     {
         using var device = new StandIn();
         device.Device[ENDH, 0, 3] = 1;   // one valid slot behind invalid ones
+        using var full = new ManualResetEventSlim();
         using var core = new ControllerCore(ControllerCoreMode.full);
         var percentages = new List<int>();
-        using var full = new ManualResetEventSlim();
         core.PositionCachePercentageChanged += (c, p) => { lock (percentages) percentages.Add(p); if (p == 100) full.Set(); };
         PositionInfo slot3 = null;
         core.PositionChanged += (c, p) => { if (p.Index == 3) slot3 = p; };

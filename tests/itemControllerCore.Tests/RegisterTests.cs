@@ -128,9 +128,9 @@ public class RegisterTests
     public void ChangedRegistersRaiseChangeEvents()
     {
         using var device = new StandIn();
-        using var core = device.Connect();
         using var changed = new ManualResetEventSlim();
         using var arrayChanged = new ManualResetEventSlim();
+        using var core = device.Connect();
         core.RegisterChanged += (c, o) => { if (o.ID == ComObjectType.POSACTUAL && o.GetValue<double>() == 100.0) changed.Set(); };
         core.ArrayRegisterChanged += (c, o, n, p) =>
         {
@@ -203,6 +203,7 @@ public class RegisterTests
     public void SubscribedTelegramsDeliverTheirData()
     {
         using var device = new StandIn();
+        using var received = new ManualResetEventSlim();
         using var core = device.Connect();
         core.EditTelegramStructure(ProfiBusTelegramType.Send1, ProfiBusDataSlot.Slot0, ProfiBusPNU.STATUSWORD1, 0);
         core.EditTelegramStructure(ProfiBusTelegramType.Send1, ProfiBusDataSlot.Slot1, ProfiBusPNU.ACTUALPOSITION, 0);
@@ -210,7 +211,6 @@ public class RegisterTests
         device[427] = -65536;                                          // POSACTUAL
         device[64, 4] = 0x0F;                                          // PROFIBUSCONTROLWORD
         TelegramPackage package = null;
-        using var received = new ManualResetEventSlim();
         core.TelegramDataSend += (c, p) => { package = p; received.Set(); };
 
         core.SubscribeToTelegram();

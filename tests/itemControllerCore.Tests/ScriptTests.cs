@@ -55,13 +55,13 @@ public class ScriptTests
     {
         using var device = new StandIn();
         device.Device.MoveTime = device.Device.ReferencingTime = TimeSpan.FromMilliseconds(50);
+        using var signal2 = new ManualResetEventSlim();
+        using var completed = new ManualResetEventSlim();
         using var core = new ControllerCore(ControllerCoreMode.full);
         Assert.Equal(LogErrorCodes.OK, core.Connect(device.Url));
 
         // At each SIGNAL: id, source, status word, position, digital outputs
         var atSignal = new List<(object Id, uint Source, int Status, int Pos, int Dout)>();
-        using var signal2 = new ManualResetEventSlim();
-        using var completed = new ManualResetEventSlim();
         var log = new List<string>();
         core.ScriptSignal += (c, e) =>
         {
@@ -106,15 +106,41 @@ public class ScriptTests
         Assert.Equal(LogErrorCodes.OK, core.Connect(device.Url));
         var log = new List<string>();
         core.LogScriptOutput += (c, e) => { lock (log) log.Add(e.Message); };
-        core.LoadScript(Script("WAITSIGNAL 1", "SETDOUT 0 TRUE"));
 
-        Assert.True(core.StartScript());
-        Thread.Sleep(100);
-        core.StopScript();
+        // The second WAITSIGNAL sees its signal taken (false) while the stop clears the signals
+        for (int round = 0; round < 10; round++)
+        {
+            core.LoadScript(Script("WAITSIGNAL 1", "WAITSIGNAL 1", "SETDOUT 0 TRUE"));
+            Assert.True(core.StartScript());
+            core.SendScriptSignal(Signal(1));
+            Thread.Sleep(20);
+            core.StopScript();
+        }
 
         core.SendScriptSignal(Signal(1));
         Thread.Sleep(100);
         Assert.Equal(0, device[DOUTFUNCTIONS]);      // SETDOUT never ran
         lock (log) Assert.DoesNotContain("COMPLETED", log);
+    }
+
+    [Fact]
+    public void AScriptSignalHandlerStopsItsOwnScript()
+    {
+        using var device = new StandIn();
+        using var stopped = new ManualResetEventSlim();
+        using var core = new ControllerCore(ControllerCoreMode.full);
+        Assert.Equal(LogErrorCodes.OK, core.Connect(device.Url));
+        core.ScriptSignal += (c, e) => { c.StopScript(); stopped.Set(); };
+        core.LoadScript(Script("SIGNAL 777 1", "SETDOUT 0 TRUE"));
+
+        Assert.True(core.StartScript());
+        Assert.True(stopped.Wait(2000));
+        Thread.Sleep(100);
+        Assert.Equal(0, device[DOUTFUNCTIONS]);      // SETDOUT never ran
+
+        core.LoadScript(Script("SETDOUT 0 TRUE"));
+        Assert.True(core.StartScript());
+        Assert.True(SpinWait.SpinUntil(() => device[DOUTFUNCTIONS] != 0, 2000));
+        core.StopScript();
     }
 }

@@ -75,10 +75,10 @@ namespace item.ControllerCore.ScriptEngine
             // ScriptRunning. It spins without sleeping, so it keeps one core busy while it waits.
             while(ScriptEngine.ScriptRunning && (HowLongMS <= 0 || (DateTime.UtcNow - CommandStarted).TotalMilliseconds < HowLongMS))
             {                
-                if(ScriptEngine.Signals.ContainsKey(SignalID) && ScriptEngine.Signals[SignalID] == true)
+                // Taking the signal clears it in one step, so each SIGNAL frees only one
+                // WAITSIGNAL, and a StopScript that clears Signals meanwhile can't break the read.
+                if(ScriptEngine.Signals.TryUpdate(SignalID, false, true))
                 {
-                    // Taking the signal clears it, so each SIGNAL frees only one WAITSIGNAL.
-                    ScriptEngine.Signals[SignalID] = false;
                     IsRunning = false;
                     return LogErrorCodes.OK;
                 }

@@ -154,7 +154,9 @@ namespace item.ControllerCore.ScriptEngine
             ScriptRunning = false;
             ScriptStarted = DateTime.MinValue;
             this.Signals.Clear();
-            if(ScriptEngineThread != null)
+            // A ScriptSignal handler runs on the script thread itself, which can't wait for its own
+            // end; it keeps the reference, so a later stop waits for it.
+            if(ScriptEngineThread != null && ScriptEngineThread != Thread.CurrentThread)
             {                
                 // ScriptRunning is false now, so the thread leaves its loop after the current
                 // command; the waiting commands check it too.
