@@ -79,7 +79,9 @@ public class MovementTests
         Assert.Equal(LogErrorCodes.OK, core.SendDeviceCommandToController(IlmuCmd.DisableController));
         Assert.Equal(LogErrorCodes.OK, await off);
 
-        // An auto-parameterisation run switches the power stage on and off again
+        // An auto-parameterisation run switches the power stage on and off again; a long run lets
+        // a wait that starts late on a loaded machine still see it on
+        device.Device.CalibrationTime = TimeSpan.FromMilliseconds(800);
         Assert.Equal(LogErrorCodes.OK, core.WriteComObject(ComObjectType.AUTOPARAM, 1));
         Assert.Equal(LogErrorCodes.OK, await core.WaitForPowerStageToggleOnAndThenOffAsync(2000));
         Assert.Equal(LogErrorCodes.OK, core.WriteComObject(ComObjectType.AUTOPARAM, 2));
@@ -199,6 +201,7 @@ public class MovementTests
         Assert.Equal(IdentMOKError.NoError, core.IdentMOKError);
         Assert.Equal(MovementStatus.REFERENCED, core.MovementStatus);
 
+        device.Device.CalibrationTime = TimeSpan.FromMilliseconds(800);   // the wait below may start late
         Assert.Equal(LogErrorCodes.OK, core.WriteComObject(ComObjectType.IDENTCONTROL, 0x10));
         Assert.Equal(LogErrorCodes.OK, await core.WaitForIdentStartAndEndAsync(2000));
 
