@@ -179,10 +179,10 @@ namespace itemControllerTest
 			bool HasTorqueLimit = ((CheckBox)FindControl<CheckBox>("CheckboxTorqueLimited")).IsChecked == true;
 
 
-			try { Position = double.Parse(((TextBox)FindControl<TextBox>("TextboxPosition")).Text.Replace(',', '.'), CultureInfo.InvariantCulture); } catch (Exception e0) { }
-			try { Speed = double.Parse(((TextBox)FindControl<TextBox>("TextboxSpeed")).Text.Replace(',', '.'), CultureInfo.InvariantCulture); } catch (Exception e0) { }
-			try { Acceleration = double.Parse(((TextBox)FindControl<TextBox>("TextboxAcceleration")).Text.Replace(',', '.'), CultureInfo.InvariantCulture); } catch (Exception e0) { }
-			try { TorqueLimit = double.Parse(((TextBox)FindControl<TextBox>("TextboxLimit")).Text.Replace(',', '.'), CultureInfo.InvariantCulture); } catch (Exception e0) { }
+			try { Position = double.Parse(((TextBox)FindControl<TextBox>("TextboxPosition")).Text.Replace(',', '.'), CultureInfo.InvariantCulture); } catch (Exception e0) { Console.WriteLine("Invalid position: " + e0.Message); return; }
+			try { Speed = double.Parse(((TextBox)FindControl<TextBox>("TextboxSpeed")).Text.Replace(',', '.'), CultureInfo.InvariantCulture); } catch (Exception e0) { Console.WriteLine("Invalid speed: " + e0.Message); return; }
+			try { Acceleration = double.Parse(((TextBox)FindControl<TextBox>("TextboxAcceleration")).Text.Replace(',', '.'), CultureInfo.InvariantCulture); } catch (Exception e0) { Console.WriteLine("Invalid acceleration: " + e0.Message); return; }
+			try { TorqueLimit = double.Parse(((TextBox)FindControl<TextBox>("TextboxLimit")).Text.Replace(',', '.'), CultureInfo.InvariantCulture); } catch (Exception e0) { if (HasTorqueLimit) { Console.WriteLine("Invalid torque limit: " + e0.Message); return; } }
 
 
 			double SoftwareEndswitchMaximum = await Controller.GetComObjectValueAsync<double>(ComObjectType.SWENDSWITCHMAXIMUMH);

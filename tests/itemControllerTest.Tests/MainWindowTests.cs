@@ -50,4 +50,28 @@ public class MainWindowTests
         Assert.Contains("ILMU Connected", console.ToString());
         Assert.Equal(Color.FromRgb(0, 255, 0), ((SolidColorBrush)button.Background).Color);
     }
+
+    [AvaloniaFact]
+    public void Move_RefusesAPositionThatIsNotANumber()
+    {
+        var console = new StringWriter();
+        Console.SetOut(TextWriter.Synchronized(console));
+
+        var window = new MainWindow();
+        window.Show();
+        window.FindControl<TextBox>("TextboxPosition").Text = "abc";
+        window.FindControl<Button>("ButtonMove").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+
+        var deadline = DateTime.UtcNow.AddSeconds(20);
+        while (!console.ToString().Contains("Invalid position") && !console.ToString().Contains("Movement Result") && DateTime.UtcNow < deadline)
+        {
+            Dispatcher.UIThread.RunJobs();
+            Thread.Sleep(50);
+        }
+        window.OnWindowClose();
+        window.Close();
+
+        Assert.Contains("Invalid position", console.ToString());
+        Assert.DoesNotContain("Movement Result", console.ToString());
+    }
 }
