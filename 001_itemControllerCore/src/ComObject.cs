@@ -796,13 +796,13 @@ namespace item.ControllerCore {
         public Boolean SetValue(object value, Boolean SetTemporary = false) {
             // Enums are unboxed as int, which only works for enums with an int underlying type.
             if (value.GetType() == typeof(double))
-                return SetValue((double)value, false);
+                return SetValue((double)value, SetTemporary);
             else if (value.GetType() == typeof(int) || value.GetType().IsEnum)
-                return SetValue((int)value, false);
+                return SetValue((int)value, SetTemporary);
             else if (value.GetType() == typeof(uint))
-                return SetValue((uint)value, false);
+                return SetValue((uint)value, SetTemporary);
             else if (value.GetType() == typeof(string))
-                return SetValue((string)value, false);
+                return SetValue((string)value, SetTemporary);
             else
                 return (false);
         }
@@ -856,9 +856,9 @@ namespace item.ControllerCore {
             // A non-negative int is routed to the uint path. A negative int for a uint object
             // falls through and is stored as its bit pattern.
             if (OutVariableType == typeof(uint) && value >= 0) {
-                return (SetValue((uint)value, false));
+                return (SetValue((uint)value, SetTemporary));
             } else if (OutVariableType == typeof(double)) {
-                return (SetValue((double)value, false));
+                return (SetValue((double)value, SetTemporary));
             }
 
             // Int objects with any unit other than NONE or IPADDRESS are refused, except for the
@@ -897,14 +897,14 @@ namespace item.ControllerCore {
                     // without the prefix. Other text is parsed as decimal using the current
                     // culture.
                     if (value.Contains("0x"))
-                        return (SetValue(Convert.ToInt32(value, 16)));
+                        return (SetValue(Convert.ToInt32(value, 16), SetTemporary));
                     else
-                        return (SetValue(Convert.ToInt32(value)));
+                        return (SetValue(Convert.ToInt32(value), SetTemporary));
                 } else if (OutVariableType == typeof(uint)) {
                     if (value.Contains("0x"))
-                        return (SetValue(Convert.ToUInt32(value, 16)));
+                        return (SetValue(Convert.ToUInt32(value, 16), SetTemporary));
                     else
-                        return (SetValue(Convert.ToUInt32(value)));
+                        return (SetValue(Convert.ToUInt32(value), SetTemporary));
                 } else if (OutVariableType == typeof(double)) {
                     // When both separators are present, "." is treated as the thousands separator
                     // and "," as the decimal point. For example, "1.234,5" becomes "1234.5". A
@@ -915,7 +915,7 @@ namespace item.ControllerCore {
                     } else if (value.Contains(",")) {
                         value = value.Replace(",", ".");
                     }
-                    return (SetValue(Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture)));
+                    return (SetValue(Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture), SetTemporary));
                 } else {
                     throw new Exception("SetValue (string): Trying to set ComObject with an unknown OutVariableType");
                 }
@@ -1001,6 +1001,7 @@ namespace item.ControllerCore {
                 }
                 IntValue = Low;
             } catch (Exception) {
+                return (false);
             }
 
             return (true);
@@ -1069,8 +1070,10 @@ namespace item.ControllerCore {
                 if (OutUnitType == ComUnitType.POSH) {
                     ComObjectType comObjectID = (ComObjectType)((int)(ID) + 1);
                     LComObject = Service.Get(comObjectID);
-                    if (LComObject != null) LComObject.IntValueH = value;
-                    IntValueH = value;
+                    // The high word setter raises no flags, so CHANGED is raised here when the
+                    // high word moves.
+                    if (LComObject != null && LComObject.IntValueH != value) { LComObject.IntValueH = value; LComObject.SetFlag(ComStatusFlags.CHANGED); }
+                    if (IntValueH != value) { IntValueH = value; SetFlag(ComStatusFlags.CHANGED); }
                 } else {
                     ComObjectType comObjectID = (ComObjectType)((int)(ID) - 1);
                     LComObject = Service.Get(comObjectID);
@@ -1085,7 +1088,7 @@ namespace item.ControllerCore {
         }
 
         internal Boolean SetValueFromController(UInt32 value, Boolean SetTemporary = false) {
-            SetValueFromController((int)value, false);
+            SetValueFromController((int)value, SetTemporary);
 
             return (true);
         }
@@ -1303,7 +1306,7 @@ namespace item.ControllerCore {
             writer.WriteAttributeString("ID", ID.ToString());
             // The value is written in its output type. A double uses the current culture of
             // ToString, and ReadXml turns a "," back into a decimal point.
-            writer.WriteAttributeString("Value", GetValue().ToString());
+            writer.WriteAttributeString("Value", GetValue()?.ToString());
             writer.WriteEndElement();
         }
 
@@ -1313,6 +1316,7 @@ namespace item.ControllerCore {
 
             if (wasEmpty)
                 return;
+            reader.MoveToContent();
 
             // Read one element (or more in case of IXmlSerializable)...
             if (reader.HasAttributes) {
@@ -1320,8 +1324,8 @@ namespace item.ControllerCore {
                 string comObjectID = reader.GetAttribute("ID");
                 string value = reader.GetAttribute("Value");
 
-                // The ID attribute must be a number here, although WriteXml writes the enum name.
-                this.ID = (ComObjectType)int.Parse(comObjectID);
+                // The ID attribute may be the enum name that WriteXml writes or a number.
+                this.ID = (ComObjectType)Enum.Parse(typeof(ComObjectType), comObjectID);
 
                 switch (Type.ToLower()) {
                     case "can":
@@ -1370,6 +1374,7 @@ namespace item.ControllerCore {
                         }
                     }
                 }
+                reader.Skip();
             }
 
             // ReadEndElement expects the reader to sit on the closing tag after a single child

@@ -21,6 +21,7 @@ namespace item.ControllerCore
                 case ComDeviceType.NONE:
                     return "none://";
                 case ComDeviceType.USB:
+                    return "usb://" + USBIndex.ToString();
                 case ComDeviceType.AUTO:
                 default:
                     return "auto://" + IP + ":" + Port.ToString() + "|" + COMPort + "|" + USBIndex.ToString();

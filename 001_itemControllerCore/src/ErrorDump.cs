@@ -92,6 +92,10 @@ namespace item.ControllerCore
             }
         }
 
+        /// <summary>
+        /// Returns null when the dump cannot be read or does not fit, so a failure is not taken
+        /// for a dump without entries.
+        /// </summary>
         public static ErrorDump DeserializeFromXML(System.Xml.XmlReader reader)
         {
             try
@@ -101,11 +105,15 @@ namespace item.ControllerCore
             }
             catch (Exception)
             {
-                return new ErrorDump();
+                return null;
             }
 
         }
 
+        /// <summary>
+        /// Returns null when the dump cannot be read or does not fit, so a failure is not taken
+        /// for a dump without entries.
+        /// </summary>
         public static ErrorDump DeserializeFromXML(String filename)
         {
             try
@@ -118,7 +126,7 @@ namespace item.ControllerCore
             }
             catch (Exception)
             {
-                return new ErrorDump();
+                return null;
 
             }
         }
