@@ -389,7 +389,7 @@ namespace item.ControllerCore
             WriteComObject(ComObjectType.POSITIONPOINTER, 256, ComObjectType.POSITIONDECEL, 3000);
             WriteComObject(ComObjectType.POSITIONPOINTER, 256, ComObjectType.POSITIONRUCKFREI, 5);
             // Waypoint: 257 Tipp Speed -
-            WriteComObject(ComObjectType.POSITIONPOINTER, 257, ComObjectType.POSITIONSPEED, 5);
+            WriteComObject(ComObjectType.POSITIONPOINTER, 257, ComObjectType.POSITIONSPEED, 100);
             WriteComObject(ComObjectType.POSITIONPOINTER, 257, ComObjectType.POSITIONACCEL, 3000);
             WriteComObject(ComObjectType.POSITIONPOINTER, 257, ComObjectType.POSITIONDECEL, 3000);
             WriteComObject(ComObjectType.POSITIONPOINTER, 257, ComObjectType.POSITIONRUCKFREI, 5);

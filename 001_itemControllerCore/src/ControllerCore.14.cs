@@ -143,7 +143,10 @@ namespace item.ControllerCore
                             else if (GetComObjectValue<uint>(ComObjectType.BETRIEBSART) != (uint)BetriebsArt.Positioning)
                             {
                                 if (!ForceMode)
+                                {
+                                    MessfahrtStop(MovementStatus.ERROR);
                                     return LogErrorCodes.MovementFailed_WrongMode;
+                                }
                                 WriteComObject(ComObjectType.BETRIEBSART, (uint)BetriebsArt.Positioning);
                                 WaitForOperatingModeToggle(500, BetriebsArt.Positioning);
                             }

@@ -262,18 +262,18 @@ namespace item.ControllerCore {
                 get => totalFeedConstant; 
                 set {
 
-                    totalFeedConstant = value;
-
                     // Assigning NaN or 0 throws here. Negative and infinite values are accepted.
                     // The same rule holds for TorqueConstant, CANFeedConstant and
                     // ProfibusFeedConstant, which all start at 100.
-                    if (Double.IsNaN(totalFeedConstant)) {
+                    if (Double.IsNaN(value)) {
                         throw new Exception($"TotalFeedConstant was assigned a NaN");
                     }
 
-                    if (totalFeedConstant == 0) {
+                    if (value == 0) {
                         throw new Exception($"TotalFeedConstant was assigned 0");
                     }
+
+                    totalFeedConstant = value;
                 } 
             }
 
@@ -282,14 +282,14 @@ namespace item.ControllerCore {
                 get => torqueConstant; 
                 set {
 
-                    torqueConstant = value;
-
-                    if (Double.IsNaN(torqueConstant)) {
+                    if (Double.IsNaN(value)) {
                         throw new Exception($"TorqueConstant was assigned a NaN");
                     }
-                    if(torqueConstant == 0) {
+                    if(value == 0) {
                         throw new Exception($"TorqueConstant was assigned 0");
                     }
+
+                    torqueConstant = value;
                 } 
             }
 
@@ -297,14 +297,15 @@ namespace item.ControllerCore {
             internal double CANFeedConstant {
                 get => canFeedConstant;
                 set {
-                    canFeedConstant = value;
                     
-                    if (Double.IsNaN(canFeedConstant)) {
+                    if (Double.IsNaN(value)) {
                         throw new Exception($"CANFeedConstant was assigned a NaN");
                     }
-                    if (canFeedConstant == 0) {
+                    if (value == 0) {
                         throw new Exception($"CANFeedConstant was assigned 0");
                     }
+
+                    canFeedConstant = value;
                 }
             }
 
@@ -312,14 +313,15 @@ namespace item.ControllerCore {
             internal double ProfibusFeedConstant {
                 get => profibusFeedConstant;
                 set {
-                    profibusFeedConstant = value;
 
-                    if (Double.IsNaN(profibusFeedConstant)) {
+                    if (Double.IsNaN(value)) {
                         throw new Exception($"ProfibusFeedConstant was assigned a NaN");
                     }
-                    if (profibusFeedConstant == 0) {
+                    if (value == 0) {
                         throw new Exception($"ProfibusFeedConstant was assigned 0");
                     }
+
+                    profibusFeedConstant = value;
                 }
             }
 

@@ -540,9 +540,9 @@ namespace item.ControllerCore
 
             //Prepare a new error code list, if there is nothing to report, then take the short path!
             List<string> _ErrorCodes = null;
-            // The list is only built when one of the three main words is above 0. A word with only
-            // the sign bit set is negative and so counts as no error.
-            if (_E1 > 0 || _E2 > 0 || _E3 > 0)
+            // The list is only built when one of the three main words is not 0. A word with only
+            // the sign bit set (error 32, 64 or 96) is negative and still counts as an error.
+            if (_E1 != 0 || _E2 != 0 || _E3 != 0)
             {
                 _ErrorCodes = new List<string>();
                 //Append all error codes, reported atm.

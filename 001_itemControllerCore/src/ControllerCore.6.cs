@@ -337,6 +337,7 @@ namespace item.ControllerCore
                     ExecuteAndMergeError(ref ReturnValue , WaitForIdentStartAndEnd(120000));
 
                     LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + MovementMode.NormalStop.ToString(), 47, false, LogType.Info);
+                    this.MovementMode = MovementMode.NormalStop;
 
                     ReadComObjectFromController_Internal(ComObjectType.IDENTSTATUS);
                     ReadComObjectFromController_Internal(ComObjectType.CURRENTGAIN);

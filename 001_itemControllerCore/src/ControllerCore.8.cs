@@ -329,6 +329,12 @@ namespace item.ControllerCore
             lock (PointerAccessLocker)
             {
                 LogEvent("DeletePosition: " + PositionIndex, 0, true, LogType.Debug, null);
+                // The pointer is written before the cache entry is replaced, so if that write fails
+                // the method returns with the cache unchanged, and no PositionChanged is raised.
+                if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) !=
+                    (int) LogErrorCodes.OK)
+                    return LogErrorCodes.NoWrite_ErrorReturned;
+
                 PositionData[PositionIndex] = new PositionInfo(TotalFeedConstant) { Index = PositionIndex };
                 data = PositionData[PositionIndex];
 
@@ -338,13 +344,6 @@ namespace item.ControllerCore
                                                                (data.IsInvalid ? 2 : 1))));
                 data.LastReadSuccessor = System.DateTime.UtcNow;
                 data.LastReadEndpos = System.DateTime.UtcNow;
-
-                // The cache entry is replaced before the pointer write, so if that write fails the
-                // method returns with a blank local entry while the controller still holds the old
-                // data, and no PositionChanged is raised.
-                if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) !=
-                    (int) LogErrorCodes.OK)
-                    return LogErrorCodes.NoWrite_ErrorReturned;
 
                 ExecuteAndMergeError(ref ret, WriteComObject(ComObjectType.POSITIONCONTROLWORD, data.Controlword));
                 ExecuteAndMergeError(ref ret, WriteComObject(ComObjectType.POSITIONSUCCESSOR, data.Successor));
@@ -441,6 +440,10 @@ namespace item.ControllerCore
             lock (PointerAccessLocker)
             {
                 LogEvent("ResetPosition: " + PositionIndex, 0, true, LogType.Debug, null);
+                if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) !=
+                    (int) LogErrorCodes.OK)
+                    return LogErrorCodes.NoWrite_ErrorReturned;
+
                 PositionData[PositionIndex] = new PositionInfo(TotalFeedConstant) { Index = PositionIndex };
                 data = PositionData[PositionIndex];
 
@@ -450,10 +453,6 @@ namespace item.ControllerCore
                                                                (data.IsInvalid ? 2 : 1))));
                 data.LastReadSuccessor = System.DateTime.UtcNow;
                 data.LastReadEndpos = System.DateTime.UtcNow;
-
-                if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) !=
-                    (int) LogErrorCodes.OK)
-                    return LogErrorCodes.NoWrite_ErrorReturned;
 
                 //Read Successor value, that should not change when reading a new position
                 data.Successor = this.GetComObjectValue<uint>(ComObjectType.POSITIONSUCCESSOR);

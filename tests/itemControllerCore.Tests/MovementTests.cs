@@ -330,6 +330,19 @@ public class MovementTests
     }
 
     [Fact]
+    public void TheHighestErrorOfAMainWordIsReported()
+    {
+        using var device = new StandIn();
+        using var core = Connect(device, enable: false);
+
+        device.Device.RaiseError(32);
+        device.Device.RaiseError(96);
+        Assert.True(SpinWait.SpinUntil(() => core.CurrentErrorCodes.Count == 2, 3000));
+        Assert.Equal(new[] { "32-00 Error_32-00", "96-00 Error_96-00" }, core.CurrentErrorCodes);
+        Assert.True(core.HasError);
+    }
+
+    [Fact]
     public void MovementIsRefusedWithTheCodesOfTheCode()
     {
         using var device = new StandIn();
@@ -344,6 +357,11 @@ public class MovementTests
         Assert.Equal(LogErrorCodes.OK, core.WriteComObject(ComObjectType.BETRIEBSART, (uint)BetriebsArt.ControlledByRPM));
         Assert.Equal(LogErrorCodes.MovementFailed_WrongMode, core.SendMovementCommandToController(MovementMode.JogForward, ForceMode: false));
         Assert.Equal(1, device[Reglerfreigabe, 1]);
+
+        // A refused extents run ends, so the next one is refused for the mode again, not as already started
+        Assert.Equal(LogErrorCodes.MovementFailed_WrongMode, core.SendMovementCommandToController(MovementMode.CalibrateExtents, ForceMode: false));
+        Assert.Equal((MovementMode.NormalStop, MovementStatus.ERROR), (core.MovementMode, core.MovementStatus));
+        Assert.Equal(LogErrorCodes.MovementFailed_WrongMode, core.SendMovementCommandToController(MovementMode.CalibrateExtents, ForceMode: false));
     }
 
     [Fact]

@@ -142,6 +142,14 @@ public class RegisterTests
         device.Device[625, 0, 1] = 0x03000000;                         // ERRORBUFFER_NR entry 1
         core.GetComObjectValue(ComObjectType.ERRORINDEX, 1, ComObjectType.ERRORBUFFER_NR);
         Assert.True(arrayChanged.IsSet);
+
+        // Both halves of a record's end position are written per record and reported alike
+        var endHalves = new ConcurrentQueue<ComObjectType>();
+        core.RegisterChanged += (c, o) => { if (o.ID is ComObjectType.POSITIONENDH or ComObjectType.POSITIONENDL) endHalves.Enqueue(o.ID); };
+        Assert.Equal(LogErrorCodes.OK, core.WriteComObject(ComObjectType.POSITIONPOINTER, 5, ComObjectType.POSITIONENDH, 12.0));
+        Assert.Equal(LogErrorCodes.OK, core.WriteComObject(ComObjectType.POSITIONPOINTER, 5, ComObjectType.POSITIONENDL, 0.5));
+        Assert.Equal((int)(0.5 / 100 * 4294967296.0), device.Device[1429, 0, 5]);
+        Assert.Equal(new[] { ComObjectType.POSITIONENDH, ComObjectType.POSITIONENDL }, endHalves.Distinct());
     }
 
     [Fact]
