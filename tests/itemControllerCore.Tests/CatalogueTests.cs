@@ -1,4 +1,5 @@
 using item.ControllerCore;
+using item.Translation;
 using Xunit;
 
 namespace itemControllerCore.Tests;
@@ -83,6 +84,8 @@ public class CatalogueTests
         {
             Assert.True(core.SetLanguage("de"));
             Assert.Equal("mm/s", core.GetComObjectUnit(ComObjectType.SPEEDACTUAL));
+            Assert.Equal("Furlongs", TranslationEngine.Engine.TranslateString("Unit_Furlongs"));   // no entry: the key's suffix
+            Assert.Equal("Furlongs", TranslationEngine.Engine.TranslateString("Furlongs"));
             Assert.False(core.SetLanguage("xx"));
         }
         finally { core.SetLanguage("en"); }

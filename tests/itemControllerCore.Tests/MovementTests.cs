@@ -317,14 +317,14 @@ public class MovementTests
 
         device.Device.RaiseError(5, 3);
         Assert.True(await reported.WaitAsync(2000));
-        Assert.Equal(new[] { "05-03 Error_05-03" }, core.CurrentErrorCodes);
+        Assert.Equal(new[] { "05-03 05-03" }, core.CurrentErrorCodes);
 
         SpinWait.SpinUntil(() => device[704] > device.Device[627, 0, 0], 2000);
         try
         {
             Assert.Equal(LogErrorCodes.OK, await core.DumpErrorsAsync());
             var error = Assert.Single(ErrorDump.DeserializeFromXML("ErrorDumpLog.xml").Errors);
-            Assert.Equal(("05-03", "Error_05-03"), (error.Code, error.Msg));
+            Assert.Equal(("05-03", "05-03"), (error.Code, error.Msg));
         }
         finally { File.Delete("ErrorDumpLog.xml"); }
     }

@@ -51,6 +51,18 @@ public class ScriptTests
     }
 
     [Fact]
+    public void MoveAndWaypointKeepTheirDefaultsForMissingNumbers()
+    {
+        using var core = new ControllerCore(ControllerCoreMode.full);
+
+        Assert.Empty(core.LoadScript(Script("MOVE 100 MM", "SETWP 264 200 MM APPEND", "SETWP 265 200 50 500 APPEND MM")));
+        var listing = core.GetScript().Split("\r\n");
+        Assert.Equal("0 MOVE 100 MM 100 MM/S 3000 MM/S2 PosAppend", listing[1]);
+        Assert.Equal("1 SETWP 264 200 MM 100 MM/S 3000 MM/S2 PosAppend S1: -1 S2: -1 EndSpeed: 0", listing[2]);
+        Assert.Equal("2 SETWP 265 200 MM 50 MM/S 500 MM/S2 PosAppend S1: -1 S2: -1 EndSpeed: 0", listing[3]);
+    }
+
+    [Fact]
     public void StartScriptRunsTheCommandsOnTheController()
     {
         using var device = new StandIn();
@@ -70,9 +82,9 @@ public class ScriptTests
         };
         core.LogScriptOutput += (c, e) => { lock (log) log.Add(e.Message); if (e.Message == "COMPLETED") completed.Set(); };
 
-        Assert.Empty(core.LoadScript(Script("ENABLE ", "REF ", "PAUSE 100 MS", "MOVE 100 MM 50 MM/S 500 MM/S2 REPLACE", "PAUSE 100 MS", "SIGNAL 777 1",
+        Assert.Empty(core.LoadScript(Script("ENABLE", "REF", "PAUSE 100 MS", "MOVE 100 MM 50 MM/S 500 MM/S2 REPLACE", "PAUSE 100 MS", "SIGNAL 777 1",
             "SETWP 264 200 50 500 APPEND -1 -1 0", "MOVEWP 264", "PAUSE 100 MS", "GOTO SKIP", "SETDOUT 2 TRUE", "SKIP:", "SETDOUT 1 TRUE",
-            "SIGNAL 777 2", "WAITSIGNAL 3", "WAITDIN 2", "WAITDIN 1 50 MS", "DISABLE ", "RESET ")));
+            "SIGNAL 777 2", "WAITSIGNAL 3", "WAITDIN 2", "WAITDIN 1 50 MS", "DISABLE", "RESET")));
         try
         {
             Assert.True(core.StartScript());
@@ -102,7 +114,7 @@ public class ScriptTests
     {
         using var device = new StandIn();
         using var core = new ControllerCore(ControllerCoreMode.full);
-        Assert.Throws<NullReferenceException>(() => core.StartScript());   // nothing loaded yet
+        Assert.False(core.StartScript());   // nothing loaded yet
         Assert.Equal(LogErrorCodes.OK, core.Connect(device.Url));
         var log = new List<string>();
         core.LogScriptOutput += (c, e) => { lock (log) log.Add(e.Message); };

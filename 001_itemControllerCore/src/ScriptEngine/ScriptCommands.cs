@@ -33,10 +33,6 @@ namespace item.ControllerCore.ScriptEngine
 
             LineError = null;
 
-            // A single word without a space, such as "REF", returns null here with no LineError.
-            // Argument-less commands are recognised only when a space follows them.
-            if (!line.Contains(" ") && !line.EndsWith(":")) return null;
-
             // Everything below, including labels, units and mode keywords, compares against upper
             // case. The Parse methods rely on this.
             line = line.ToUpper();
@@ -56,8 +52,8 @@ namespace item.ControllerCore.ScriptEngine
 
 
 
-            // rip off possible unit or value
-            string cmd = ScriptParser.Translate(line.Substring(0, line.IndexOf(' ')));
+            // rip off possible unit or value; a single word such as "REF" is the command itself
+            string cmd = ScriptParser.Translate(line.Split(' ')[0]);
             // The translated first word must equal an enum name exactly.
             string[] names = Enum.GetNames(typeof(ScriptCommandType));
 
@@ -259,8 +255,7 @@ namespace item.ControllerCore.ScriptEngine
 
         public override string Parse(string line) //MOVE 500 MM 2000 MM/S 20000 MM/S2 REPLACE
         {
-            // Defaults survive only when no tokens remain to scan. double.TryParse writes 0 on
-            // every failed attempt, so "MOVE 500 MM" ends with Speed 0, not 100.
+            // Defaults survive when no number is found for them, so "MOVE 500 MM" keeps Speed 100.
             Position = 0.0;
             Speed = 100.0;
             Accel = 3000.0;
@@ -281,8 +276,9 @@ namespace item.ControllerCore.ScriptEngine
             // MM/S2 REPLACE" gives Position 500, Speed 2000, Accel 20000 and Mode PosReplace.
             while (vals.Length > consumed)  // parse following parameters
             {
-                if (double.TryParse(vals[consumed].Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out Speed))
+                if (double.TryParse(vals[consumed].Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out double speed))
                 {
+                    Speed = speed;
                     consumed++;
                     break;
                 }
@@ -292,8 +288,9 @@ namespace item.ControllerCore.ScriptEngine
 
             while (vals.Length > consumed)  // parse following parameters
             {
-                if (double.TryParse(vals[consumed].Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out Accel))
+                if (double.TryParse(vals[consumed].Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out double accel))
                 {
+                    Accel = accel;
                     consumed++;
                     break;
                 }
@@ -590,14 +587,14 @@ namespace item.ControllerCore.ScriptEngine
 
             double.TryParse(vals[2].Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out Position);  // Postion double to parse, ignore point
 
-            // The scans mirror MOVE. A failed int or double parse writes 0, so Successor1,
-            // Successor2, Speed or Accel become 0 rather than keeping -1 or their defaults when
-            // later tokens do not parse.
+            // The scans mirror MOVE. A field keeps its default, such as -1 for Successor1 and
+            // Successor2, when no number is found for it.
             int consumed = 3;
             while (vals.Length > consumed)  // parse following parameters
             {
-                if (double.TryParse(vals[consumed].Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out Speed))
+                if (double.TryParse(vals[consumed].Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out double speed))
                 {
+                    Speed = speed;
                     consumed++;
                     break;
                 }
@@ -607,8 +604,9 @@ namespace item.ControllerCore.ScriptEngine
 
             while (vals.Length > consumed)  // parse following parameters
             {
-                if (double.TryParse(vals[consumed].Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out Accel))
+                if (double.TryParse(vals[consumed].Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out double accel))
                 {
+                    Accel = accel;
                     consumed++;
                     break;
                 }
@@ -643,8 +641,9 @@ namespace item.ControllerCore.ScriptEngine
 
             while (vals.Length > consumed)  // parse following parameters
             {
-                if (int.TryParse(vals[consumed], NumberStyles.Number, CultureInfo.InvariantCulture, out Successor1))
+                if (int.TryParse(vals[consumed], NumberStyles.Number, CultureInfo.InvariantCulture, out int successor1))
                 {
+                    Successor1 = successor1;
                     consumed++;
                     break;
                 }
@@ -654,8 +653,9 @@ namespace item.ControllerCore.ScriptEngine
 
             while (vals.Length > consumed)  // parse following parameters
             {
-                if (int.TryParse(vals[consumed], NumberStyles.Number, CultureInfo.InvariantCulture, out Successor2))
+                if (int.TryParse(vals[consumed], NumberStyles.Number, CultureInfo.InvariantCulture, out int successor2))
                 {
+                    Successor2 = successor2;
                     consumed++;
                     break;
                 }

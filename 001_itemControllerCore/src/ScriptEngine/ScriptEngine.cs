@@ -139,8 +139,8 @@ namespace item.ControllerCore.ScriptEngine
 
         internal bool StartScript()
         {
-            // Throws if no script has been loaded, because Script is still null.
-            if (Script.Count == 0)
+            // Nothing to start if no script has been loaded, while Script is still null.
+            if (Script == null || Script.Count == 0)
                 return false;
             this.Signals.Clear();
             ScriptStarted = DateTime.UtcNow;
@@ -169,15 +169,18 @@ namespace item.ControllerCore.ScriptEngine
         {
             try
             {
-                // Only the "SIGNAL" key sets a flag. Any other key, or a Value that does not unbox
-                // to int, is silently ignored.
+                // Only the "SIGNAL" key sets a flag. Any other key is silently ignored, and a Value
+                // that does not unbox to int is reported as a warning.
                 if (signal.Key == "SIGNAL")
                 {
                     int signalNR = (int)signal.Value;
                     this.Signals[signalNR] = true;
                 }
             }
-            catch(Exception) { }
+            catch(Exception ex)
+            {
+                this.LogMessage?.Invoke(this, new LogMessageEventArgs() { EventType = LogType.Warn, ReportToUser = true, Message = "Script Signal '" + signal?.Value + "' ignored: " + ex.Message, Exception = ex });
+            }
         }
 
         internal int GetTagIndex(string tag)

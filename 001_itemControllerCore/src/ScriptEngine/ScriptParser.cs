@@ -21,7 +21,8 @@ namespace item.ControllerCore.ScriptEngine
             List<ScriptCommand> rslt = new List<ScriptCommand>();
 
             // Only CRLF splits lines. A script with bare LF line endings is read as one line.
-            string[] lines = input.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+            // Blank lines are kept, so each error is keyed by its line in the source text.
+            string[] lines = input.Split(new string[] { "\r\n" }, StringSplitOptions.None);
 
             for (int i = 0; i < lines.Length; ++i)
             {

@@ -83,12 +83,10 @@ namespace item.Translation
                 {
 
                 }
-                // An empty or whitespace-only value counts as missing, the same as no entry.
+                // An empty or whitespace-only value counts as missing, the same as no entry. A
+                // missing key falls back to its part after the last '_', or to the key itself.
                 if (string.IsNullOrWhiteSpace(val))
                 {
-                    if (!string.IsNullOrWhiteSpace(key))
-                        throw new Exception("Missing translation key: " + key + " in culture: " + culture.DisplayName);
-
                     try
                     {
                         if(key.Contains('_'))
