@@ -773,7 +773,7 @@ namespace item.ControllerCore
         /// Fetches a translation for the string provided.
         /// </summary>
         /// <param name="text">Text to be translated.</param>
-        /// <returns>Translated string or given one if no translation could be provided.</returns>
+        /// <returns>Translated string, the engine's fallback for a missing entry, or the given one if translating fails.</returns>
         private string Translate(string text) { try { return Engine.TranslateString(text); } catch { return text; } }
 
         /// <summary>

@@ -33,6 +33,9 @@ namespace item.ControllerCore.ScriptEngine
 
             LineError = null;
 
+            // A blank line returns null here with no LineError.
+            if (string.IsNullOrWhiteSpace(line)) return null;
+
             // Everything below, including labels, units and mode keywords, compares against upper
             // case. The Parse methods rely on this.
             line = line.ToUpper();
