@@ -487,12 +487,12 @@ namespace item.ControllerCore
 			// instead.
 			if (Monitor.TryEnter(this.DetectionLocker))
 			{
+				ControllerCoreMode oldServiceMode = ServiceMode;
 				try
 				{
 					// Any open connection is closed, and the core is switched to read-only while
 					// probing. The previous mode is restored before returning.
 					Disconnect();
-					ControllerCoreMode oldServiceMode = ServiceMode;
 					ServiceMode = ControllerCoreMode.JustWatching_ReadOnly;
 
 					Dictionary<string, ConnectionInfo> dic = new Dictionary<string, ConnectionInfo>();
@@ -501,11 +501,11 @@ namespace item.ControllerCore
 					DetectILMUDevices_Serial(dic);
 					DetectILMUDevices_UDP(IP, Port, dic);
 
-					ServiceMode = oldServiceMode;
 					return dic;
 				}
 				finally
 				{
+					ServiceMode = oldServiceMode;
 					Monitor.Exit(DetectionLocker);
 				}
 			}
@@ -524,10 +524,10 @@ namespace item.ControllerCore
 		{
 			lock (DetectionLocker)
 			{
+				ControllerCoreMode oldServiceMode = ServiceMode;
 				try
 				{
 					Disconnect();
-					ControllerCoreMode oldServiceMode = ServiceMode;
 					ServiceMode = ControllerCoreMode.JustWatching_ReadOnly;
 
 					// A device found on serial returns early, so UDP is only probed when serial
@@ -536,18 +536,20 @@ namespace item.ControllerCore
 
 					if (ret != null)
 					{
-						ServiceMode = oldServiceMode;
 						return ret;
 					}
 
 					ret = FindILMUDevice_UDP(IP, Port, Serial);
-					ServiceMode = oldServiceMode;
 
 					return ret;
 				}
 				catch
 				{
 
+				}
+				finally
+				{
+					ServiceMode = oldServiceMode;
 				}
 			}
 			return null;
@@ -565,11 +567,11 @@ namespace item.ControllerCore
 		{
 			lock (DetectionLocker)
 			{
+				ControllerCoreMode oldServiceMode = ServiceMode;
 				try
 				{
 					bool success = false;
 					Disconnect();
-					ControllerCoreMode oldServiceMode = ServiceMode;
 					ServiceMode = ControllerCoreMode.JustWatching_ReadOnly;
 
 					ConnectionURL cUrl = ConnectionURL.Parse(URL);
@@ -584,11 +586,14 @@ namespace item.ControllerCore
 						success = GetConnectionSerial() == Serial;
 					}
 
-					ServiceMode = oldServiceMode;
 					return success;
 				}
 				catch
 				{
+				}
+				finally
+				{
+					ServiceMode = oldServiceMode;
 				}
 			}
 

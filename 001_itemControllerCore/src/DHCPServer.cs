@@ -121,8 +121,8 @@ namespace item.ControllerCore
                 {
                     // A device asks for receiving IP (every 2s. if no answer)
                     case DHCPMessageType.DHCPDISCOVER:
-                        // The event and the offer go out for every DISCOVER; RepeatedPackage only
-                        // suppresses the log line.
+                        // The event goes out for every DISCOVER and the offer whenever an address is
+                        // free; RepeatedPackage only suppresses the log line.
                         DiscoverReceived?.Invoke(tmpDHCP, mac);
                         if (!RepeatedPackage(msgtype, mac)) LogMessage?.Invoke(this, new LogMessageEventArgs() { Message = $"DHCP -> DISCOVER received from: {mac}", ReportToUser = true, EventType = LogType.Info });
                         OfferIPAddress(tmpDHCP, mac);
@@ -202,6 +202,8 @@ namespace item.ControllerCore
         private void OfferIPAddress(DHCPMessageStruct RcvdDHCPMessage, string Mac)
         {
             RcvdDHCPMessage.dData.IPAddr = GetFreeIPAddress(Mac);
+            // No free address: no offer is sent.
+            if (string.IsNullOrWhiteSpace(RcvdDHCPMessage.dData.IPAddr)) return;
             RcvdDHCPMessage.dData.SubMask = "255.255.0.0";
             RcvdDHCPMessage.dData.LeaseTime = LEASE_TIME;
             RcvdDHCPMessage.dData.ServerName = "lanlaNia";
@@ -578,12 +580,11 @@ namespace item.ControllerCore
                         case DHCPOptionEnum.DomainName:
                             dataBytes = System.Text.Encoding.ASCII.GetBytes(ddHcps.dData.ServerName);
                             break;
-                        case DHCPOptionEnum.ServerIdentifier:
-                            dataBytes = IPAddress.Parse(ddHcps.dData.MyIP).GetAddressBytes();
-                            break;
+                        // already added above
+                        case DHCPOptionEnum.ServerIdentifier: break;
                         // Log Server IP-Address
                         case DHCPOptionEnum.LogServer:
-                            dataBytes = System.Text.Encoding.ASCII.GetBytes(ddHcps.dData.LogServerIP);
+                            dataBytes = IPAddress.Parse(ddHcps.dData.LogServerIP).GetAddressBytes();
                             break;
                         // not sent
                         case DHCPOptionEnum.NetBIOSoverTCPIPNameServer: break;
@@ -592,15 +593,15 @@ namespace item.ControllerCore
                         CreateOptionElement((DHCPOptionEnum)optionNumber, dataBytes, ref ddHcps.dStruct.D_options);
                 }
                 // Lease time in network byte order. Example: 2000 = 0x000007D0 gives
-                // {0x00,0x00,0x07,0xD0}. The same four bytes are used for lease, T1 and T2.
+                // {0x00,0x00,0x07,0xD0}. T1 is half the lease time and T2 seven eighths of it.
                 tmpStorage = new byte[4];
                 tmpStorage[3] = (byte)(ddHcps.dData.LeaseTime);
                 tmpStorage[2] = (byte)(ddHcps.dData.LeaseTime >> 8);
                 tmpStorage[1] = (byte)(ddHcps.dData.LeaseTime >> 16);
                 tmpStorage[0] = (byte)(ddHcps.dData.LeaseTime >> 24);
                 CreateOptionElement(DHCPOptionEnum.IPAddressLeaseTime, tmpStorage, ref ddHcps.dStruct.D_options);
-                CreateOptionElement(DHCPOptionEnum.RenewalTimeValue_T1, tmpStorage, ref ddHcps.dStruct.D_options);
-                CreateOptionElement(DHCPOptionEnum.RebindingTimeValue_T2, tmpStorage, ref ddHcps.dStruct.D_options);
+                CreateOptionElement(DHCPOptionEnum.RenewalTimeValue_T1, BitConverter.GetBytes(IPAddress.HostToNetworkOrder((int)(ddHcps.dData.LeaseTime / 2))), ref ddHcps.dStruct.D_options);
+                CreateOptionElement(DHCPOptionEnum.RebindingTimeValue_T2, BitConverter.GetBytes(IPAddress.HostToNetworkOrder((int)(ddHcps.dData.LeaseTime / 8 * 7))), ref ddHcps.dStruct.D_options);
 
                 // The End-Option must to be enclosed, refer RFC 1533 - 3.2
                 Array.Resize(ref ddHcps.dStruct.D_options, ddHcps.dStruct.D_options.Length + 1);

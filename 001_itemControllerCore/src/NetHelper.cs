@@ -219,7 +219,7 @@ namespace item.ControllerCore
                         var Ip = addresses[i].ToString();
                         if (Ip != "127.0.0.1" || hostName == "127.0.0.1" || hostName == "localhost")
                         {
-                            if (!Ip.StartsWith("192.168.") && !Ip.StartsWith("172.16.") && !Ip.StartsWith("10."))
+                            if (!Ip.StartsWith("192.168.") && !(Ip.StartsWith("172.") && (addresses[i].GetAddressBytes()[1] & 0xF0) == 16) && !Ip.StartsWith("10."))
                                 return new IPEndPoint(addresses[i], port);
                         }
                     }

@@ -210,6 +210,7 @@ namespace item.ControllerCore
                 ARSType = "";
                 ARSVersion = "";
                 HWConfig = "";
+                ComDevice = ComDeviceType.NONE;
             }
         }
 
@@ -296,8 +297,7 @@ namespace item.ControllerCore
                     // even when the current transport is UDP.
                     SerialConnection._serialPort.BaudRate = Baudrate;
                     ClearConnection();
-                    GetBoot();
-                    return true;
+                    return GetBoot();
                 }
                 return false;
             }
@@ -390,9 +390,9 @@ namespace item.ControllerCore
                 string buf = string.Format("BAUD{0}\r", Baudrate);
                 int count = WriteToSerialPort(buf);
                 int rcvdCount = ReadFromSerialPort(ref buf);
-                // Substring(0, 3) throws when the reply is shorter than 3 characters, for example
-                // on an empty read after a timeout.
-                if (buf.Substring(0, 3) == "OK!")
+                // A reply shorter than 3 characters, for example an empty line, counts as a
+                // refusal.
+                if (buf.StartsWith("OK!"))
                 {
                     return true;
                 }
@@ -1018,9 +1018,9 @@ namespace item.ControllerCore
         {
             lock (WriteReadLocker)
             {
-                // A leading '>' prompt is dropped before the reply is parsed. buf[0] throws on an
-                // empty reply.
-                if (buf[0] == '>') buf = buf.Substring(1);
+                // A leading '>' prompt is dropped before the reply is parsed. An empty reply gives
+                // -1 below.
+                if (buf.Length > 0 && buf[0] == '>') buf = buf.Substring(1);
                 // Returns 0 for "OK!", the code parsed from "FWDERR:" plus 5 hex characters, or -1
                 // for any other reply.
                 if (buf.Length >= 4 && (buf.Substring(0, 3) == "OK!")) return 0;

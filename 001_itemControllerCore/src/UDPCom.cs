@@ -25,8 +25,8 @@ namespace item.ControllerCore
         private Int32 SequenceNumber;
 
         /// <summary>
-        /// Set only by Connect. When true, Send uses the connected default remote; otherwise it
-        /// addresses IPAddr and Port explicitly.
+        /// Set by Connect and cleared by Close. When true, Send uses the connected default remote;
+        /// otherwise it addresses IPAddr and Port explicitly.
         /// </summary>
         private bool connected = false;
 
@@ -138,6 +138,7 @@ namespace item.ControllerCore
             {
             }
             udpClient = null;
+            connected = false;
         }
 
         /// <summary>

@@ -80,11 +80,11 @@ namespace item.ControllerCore
                 if (NetworkThread != null)
                 {
                     // The old loop sees Closing at its next check, leaves, and closes both sockets
-                    // on its way out. Join waits at most 100 ms.
+                    // on its way out. Join waits until it has, unless this runs on that thread.
                     Closing = true;
                     try
                     {
-                        NetworkThread.Join(100);
+                        if (NetworkThread != Thread.CurrentThread) NetworkThread.Join();
                     }
                     catch (Exception) { }                    
                 }
@@ -133,10 +133,10 @@ namespace item.ControllerCore
 
             if (NetworkThread != null)
             {
-                // Waits at most 1 s. The sockets are closed here either way, and the thread also
-                // closes them when it exits. Both close methods do nothing when the field is
-                // already null.
-                NetworkThread.Join(1000);
+                // Waits until the thread has ended, unless this runs on that thread. The sockets
+                // are closed here either way, and the thread also closes them when it exits. Both
+                // close methods do nothing when the field is already null.
+                if (NetworkThread != Thread.CurrentThread) NetworkThread.Join();
                 NetworkThread = null;
             }
 

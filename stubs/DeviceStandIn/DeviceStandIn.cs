@@ -137,6 +137,8 @@ namespace Stubs
         public Action<string, string> Trace;
         /// <summary>Non-zero: every firmware record is refused with FWDERR and this code (5 hex digits).</summary>
         public int FirmwareError;
+        /// <summary>Requests starting with one of these get an empty answer (UDP: the bare header, serial: a bare CR).</summary>
+        public string[] EmptyAnswers = { };
         /// <summary>The parameter set INIT! (factory values) restarts from.</summary>
         public Dictionary<(int Index, int Sub, int Slot), int> FactoryValues = Defaults();
         /// <summary>The firmware records received since the last FWDS, in order (S0 record first).</summary>
@@ -203,7 +205,7 @@ namespace Stubs
                     // Echo the 20-char header (sequence number) before the answer
                     string answer = Handle(request.Substring(20));
                     if (answer == null) continue;
-                    reply = request.Substring(0, 20) + answer + "\r";
+                    reply = request.Substring(0, 20) + (answer.Length > 0 ? answer + "\r" : "");
                 }
                 try { udp.SendTo(Encoding.ASCII.GetBytes(reply), from); }
                 catch (Exception) { }
@@ -283,6 +285,7 @@ namespace Stubs
                 Tick();
                 try
                 {
+                    if (EmptyAnswers.Any(cmd.StartsWith)) return "";
                     if (cmd.StartsWith("OR:") || cmd.StartsWith("ON:") || cmd.StartsWith("OX:")) return KORead(cmd);
                     if (cmd.StartsWith("OW:")) return KOWrite(cmd);
                     if (cmd.StartsWith("?")) return SDORead(cmd);

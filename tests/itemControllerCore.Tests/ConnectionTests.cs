@@ -113,6 +113,22 @@ public class ConnectionTests
     }
 
     [Fact]
+    public void ConnectOverRs232SurvivesAnEmptyBaudRateAnswer()
+    {
+        using var device = new StandIn();
+        device.Device.EmptyAnswers = new[] { "BAUD" };
+        string port = device.StartSerial();
+        using var connected = new ManualResetEventSlim();
+        using var core = new ControllerCore(ControllerCoreMode.full);
+        core.Connected += c => connected.Set();
+
+        Assert.Equal(LogErrorCodes.OK, core.Connect(ComDeviceType.RS232, COMPort: port));
+
+        Assert.True(connected.Wait(3000));
+        Assert.Equal(Serial, core.SerialNumber);
+    }
+
+    [Fact]
     public void DisposeClosesTheConnection()
     {
         using var device = new StandIn();

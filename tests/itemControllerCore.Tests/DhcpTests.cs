@@ -78,8 +78,8 @@ public class DhcpTests
             var o = Options(offer);
             Assert.Equal(new byte[] { 2 }, o[53]);
             Assert.Equal(new byte[] { 0, 0, 7, 0xD0 }, o[51]);   // lease 2000 s
-            Assert.Equal(o[51], o[58]);
-            Assert.Equal(o[51], o[59]);
+            Assert.Equal(new byte[] { 0, 0, 3, 0xE8 }, o[58]);  // T1 1000 s
+            Assert.Equal(new byte[] { 0, 0, 6, 0xD6 }, o[59]);  // T2 1750 s
             Assert.Equal(new byte[] { 255, 255, 0, 0 }, o[1]);
             Assert.Equal(new byte[4], o[3]);
             Assert.Equal("lanlaNia", System.Text.Encoding.ASCII.GetString(o[15]));
@@ -114,6 +114,35 @@ public class DhcpTests
             var second = Exchange(client, Message(1, 2));
             Assert.Equal(FreeIP, new IPAddress(first.Skip(16).Take(4).ToArray()).ToString());
             Assert.Equal(first.Skip(16).Take(4), second.Skip(16).Take(4));
+        }
+        finally { core.StopDHCPServer(); }
+    }
+
+    [Fact]
+    public void RestartWaitsForTheBusyNetworkThread()
+    {
+        using var core = new ControllerCore(ControllerCoreMode.full);
+        using var client = Client();
+        using var busy = new ManualResetEventSlim();
+        Thread network = null;
+        core.LogMessage += (s, e) =>
+        {
+            if (!e.Message.Contains("DISCOVER received")) return;
+            network = Thread.CurrentThread;
+            busy.Set();
+            Thread.Sleep(1000);
+        };
+        core.StartDHCPServer();
+        try
+        {
+            var request = Message(1, 3);
+            using (var sender = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                sender.Send(request, request.Length, new IPEndPoint(IPAddress.Loopback, 67));
+            Assert.True(busy.Wait(10000));
+
+            core.StartDHCPServer();
+
+            Assert.False(network.IsAlive);
         }
         finally { core.StopDHCPServer(); }
     }

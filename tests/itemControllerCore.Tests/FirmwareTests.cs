@@ -71,6 +71,18 @@ public class FirmwareTests
     }
 
     [Fact]
+    public void EmptyAnswerReturnsMinusOne()
+    {
+        string file = WriteFile(SRecords(1));
+        using var device = new StandIn();
+        device.Device.EmptyAnswers = new[] { "FWD" };
+        using var core = device.Connect();
+
+        Assert.Equal(-1, core.FirmwareDownload(file));
+        File.Delete(file);
+    }
+
+    [Fact]
     public async Task ControlFromAnotherThreadCountsAndCancels()
     {
         string[] lines = SRecords(5000);
