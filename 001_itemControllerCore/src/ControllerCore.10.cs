@@ -13,8 +13,9 @@ namespace item.ControllerCore
     {
         #region Private Methods
 
-        private void ProcessIMDv2Data(IMDFile_V2 Data, bool ProductInfo = true, bool ControllerSettings = true, bool Positions = true)
+        private LogErrorCodes ProcessIMDv2Data(IMDFile_V2 Data, bool ProductInfo = true, bool ControllerSettings = true, bool Positions = true)
         {
+            LogErrorCodes ret = LogErrorCodes.OK;
             PauseUpdating();
             try
             {
@@ -121,11 +122,16 @@ namespace item.ControllerCore
                 SendDeviceCommandToController(IlmuCmd.SaveData);
                 if (ProductInfo) SendDeviceCommandToController(IlmuCmd.DeviceReset);
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                LogEvent("Importing iMD/iMS file failed", (int)LogErrorCodes.NoWrite_UnknownError, true, LogType.Error, ex);
+                ret = LogErrorCodes.NoWrite_UnknownError;
+            }
 
             // This runs even when the import throws, because the exception is caught above, so
             // updating is always resumed.
             ResumeUpdating();
+            return ret;
         }
 
         // dhcpServer Callbacks
@@ -620,11 +626,11 @@ namespace item.ControllerCore
                 // caller from moving the pointer in between.
                 if ((int)WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != 0) return LogErrorCodes.NoWrite_ErrorReturned;
 
-                WriteComObject(ComObjectType.POSITIONENDH, data.Endpos);
-                WriteComObject(ComObjectType.POSITIONSPEED, data.Speed);
-                WriteComObject(ComObjectType.POSITIONENDSPEED, data.Endspeed);
-                WriteComObject(ComObjectType.POSITIONACCEL, data.Accel);
-                WriteComObject(ComObjectType.POSITIONDECEL, data.Decel);
+                ExecuteAndMergeError(ref error, WriteComObject(ComObjectType.POSITIONENDH, data.Endpos));
+                ExecuteAndMergeError(ref error, WriteComObject(ComObjectType.POSITIONSPEED, data.Speed));
+                ExecuteAndMergeError(ref error, WriteComObject(ComObjectType.POSITIONENDSPEED, data.Endspeed));
+                ExecuteAndMergeError(ref error, WriteComObject(ComObjectType.POSITIONACCEL, data.Accel));
+                ExecuteAndMergeError(ref error, WriteComObject(ComObjectType.POSITIONDECEL, data.Decel));
 
                 return error;
             }

@@ -367,6 +367,7 @@ namespace item.ControllerCore
                 if (ReturnCode == (int)ParametrierResult.PARAMETRIER_OK)
                 {
                     Object.ClearFlag(ComStatusFlags.PARAMCHANGED);
+#if DEBUG
                     if (Object.ID == ComObjectType.CONFIGWORD224)
                     {
                         if ((Object.GetValue<uint>() & 0x40000) != 0 ||
@@ -375,6 +376,7 @@ namespace item.ControllerCore
                             Debugger.Break();
                         }
                     }
+#endif
 
                     return LogErrorCodes.OK;
                 }
@@ -1014,10 +1016,11 @@ namespace item.ControllerCore
 
         /// <summary>
         /// Events are paused for the whole load and resumed even if it throws. Any exception is
-        /// swallowed, and the result is always OK.
+        /// logged and returned as NoRead_UnknownError.
         /// </summary>
         private LogErrorCodes LoadAllComObjectsFromController(bool includePositions = false)
         {
+            LogErrorCodes ret = LogErrorCodes.OK;
             PauseUpdating();
             try
             {
@@ -1030,12 +1033,13 @@ namespace item.ControllerCore
                 CheckObjects();
                 RaiseEventForAllComObjects();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                LogEvent("Loading all objects from the controller failed", (int)LogErrorCodes.NoRead_UnknownError, true, LogType.Error, ex);
+                ret = LogErrorCodes.NoRead_UnknownError;
             }
             ResumeUpdating();
-            return LogErrorCodes.OK;
+            return ret;
         }
 
 

@@ -161,8 +161,8 @@ namespace item.ControllerCore
             if (string.IsNullOrWhiteSpace(Name)) return;
             int[] array;
             // Names longer than 12 characters are cut to fit the three 32-bit words.
-            if (Name.Length > 12) array = ConvertToIntegerArray(Name.Substring(0, 12));
-            else array = ConvertToIntegerArray(Name);
+            if (Name.Length > 12) Name = Name.Substring(0, 12);
+            array = ConvertToIntegerArray(Name);
             // Every unused word is written as 0, so no leftover characters from a longer previous
             // name remain on the controller.
             if (array.Length != 0) WriteComObject(ComObjects[ComObjectType.ILMUNAME1], array[0]);
@@ -311,10 +311,10 @@ namespace item.ControllerCore
                 Div = Div / 2;
             }
             int stop = (int)Math.Min(Num, Div);
-            // Only odd trial divisors below stop/3 are tried. stop is divided down together with
-            // the pair so the bound tightens as factors are removed. Example: 1500/1000 becomes
-            // 3/2 after the halving and has stop 2, so this loop never runs.
-            for (int i = 3; i < stop / 3d; i += 2)
+            // Odd trial divisors up to stop are tried. stop is divided down together with the
+            // pair so the bound tightens as factors are removed. Example: 25/10 has no common
+            // factor 2 and becomes 5/2 at divisor 5.
+            for (int i = 3; i <= stop; i += 2)
             {
                 while (Num % i == 0 && Div % i == 0)
                 {
@@ -447,7 +447,7 @@ namespace item.ControllerCore
         private void LoadProductDataFile(string Filename)
         {
             if(obraVels == null)
-                obraVels = obraVelData.DeserializeFromXML("obraVelList.xml");
+                obraVels = obraVelData.DeserializeFromXML(Filename);
             if (obraVels == null || obraVels.LinearUnitList.Count == 0)
             {
                 ReadDefaultProductDataFile();

@@ -287,11 +287,11 @@ namespace item.ControllerCore
 			if (BackupControllerSerial != SerialNumber)
 				return LogErrorCodes.NoWrite_BackupNoValidSerial;
 
-			// Indices 0 to 254 are written. The return value is OK whenever the serial check
-			// passes, because individual write results are not collected.
+			// Indices 0 to 254 are written. The last failing write result of any index is
+			// returned.
 			for (int i = 0; i < 255; i++)
 			{
-				WritePositionTotalFeedConstantDependables(i);
+				ExecuteAndMergeError(ref logerr, WritePositionTotalFeedConstantDependables(i));
 			}
 
 			return logerr;

@@ -194,6 +194,8 @@ namespace item.ControllerCore
                 ret = GetTelegramStructure(type);
             else
                 ret = CachedTelegramStructure[type];
+            // A layout that could not be read is passed on empty, so listeners never receive null.
+            if (ret == null) return new TelegramStructure() { TelegramType = type, DataString = Data };
             ret.DataString = Data;
             // Skips the two-character telegram prefix such as "E1" or "F2" that ReadTelegramData
             // uses to pick the type.
@@ -244,7 +246,12 @@ namespace item.ControllerCore
                     Offset += (Int32)(TDS.Length * 2);
                 }
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                // Slots from the one that failed onward are cleared, so no value of the previous
+                // telegram is passed on as current data.
+                foreach (TelegramDataSlot TDS in ret.Structure.Values.Where(x => 2 + x.Offset * 2 >= Offset)) TDS.Value = null;
+            }
             return ret;
         }
 
@@ -463,8 +470,8 @@ namespace item.ControllerCore
         {
             try
             {
-                // The result only reports invalidated positions. Failures of the individual setup
-                // steps below are not merged into it, and only an exception turns it into
+                // The result reports invalidated positions. A failing component step ends the
+                // setup before anything is saved and, like an exception, turns it into
                 // NoWrite_UnknownError.
                 LogErrorCodes ret = LogErrorCodes.OK;
                 //Make a backup of positions, if total feed constant changes, also a backup, unless we should case corrupt them, we write them back later if required
@@ -482,11 +489,11 @@ namespace item.ControllerCore
                 // The sub-steps get ConvertPositions = false so positions are written back only
                 // once, at the end, against the final feed constant. The motor step suppresses its
                 // own save and reset, which happen once in ApplySafetyModule.
-                SetNewGearbox(GearboxProductNumber, false, false);
-                SetNewLinearMotionUnit(LinearUnitProductNumber, false, false);
-                SetNewMotor(MotorProductNumber, true);
+                if (SetNewGearbox(GearboxProductNumber, false, false) == LogErrorCodes.NoWrite_UnknownError) return LogErrorCodes.NoWrite_UnknownError;
+                if (SetNewLinearMotionUnit(LinearUnitProductNumber, false, false) == LogErrorCodes.NoWrite_UnknownError) return LogErrorCodes.NoWrite_UnknownError;
+                if (SetNewMotor(MotorProductNumber, true) == LogErrorCodes.NoWrite_UnknownError) return LogErrorCodes.NoWrite_UnknownError;
 
-                SetNewLimitSwitch(LimitSwitchProductNumber);
+                if (SetNewLimitSwitch(LimitSwitchProductNumber) == LogErrorCodes.NoWrite_UnknownError) return LogErrorCodes.NoWrite_UnknownError;
 
                 WriteProfinetDevicename(ComObjectType.PROFINETNAMEPOINTER, ComObjectType.PROFINETNAMEDATA, "item-device");
                 

@@ -38,9 +38,8 @@ namespace item.ControllerCore
                 newPosCNTRLinfo.SuccessorMode = mode;
                 newControlword = newPosCNTRLinfo.ControlwordInt32;
                 ExecuteAndMergeError(ref ret, WriteComObject(ComObjectType.POSITIONCONTROLWORD, newControlword));
-                // The cache gets the new control word even if the write failed, because the merged
-                // error is only returned and not checked here.
-                pos.ControlwordInt32 = newControlword;
+                // The cache gets the new control word only if the write succeeded.
+                if (ret == LogErrorCodes.OK) pos.ControlwordInt32 = newControlword;
             }
             // The event is raised outside the lock and with a clone, so handlers can call back
             // into pointer functions without deadlocking and cannot alter the cached entry.
@@ -459,9 +458,7 @@ namespace item.ControllerCore
             // 0.
             if (readSuccess == 1)
             {
-                // The format string has only two placeholders, so the result value passed third is
-                // never printed.
-                LogEvent(string.Format("Read: {0} = {1:0.#}", Index.ToString(), SubIndex.ToString(), result.ToString()), 45, false, LogType.Debug);
+                LogEvent(string.Format("Read: {0}:{1} = {2}", Index.ToString(), SubIndex.ToString(), result.ToString()), 45, false, LogType.Debug);
                 return result;
             }
             else if (readSuccess == 0)
@@ -570,8 +567,10 @@ namespace item.ControllerCore
 
         public bool IsSubscribed(ComObjectType ComObject)
         {
-            // This is read without SubscriptionLocker.
-            return SubscribedComObjects.ContainsKey(ComObject);
+            lock (SubscriptionLocker)
+            {
+                return SubscribedComObjects.ContainsKey(ComObject);
+            }
         }
 
         public void SubscribeToTelegram()
@@ -622,7 +621,7 @@ namespace item.ControllerCore
                     ret = IMDFile_V1.DeserializeFromXML(this, Filename, out d1);
                     if (ret == LogErrorCodes.OK && d1 != null)
                     {
-                        ProcessIMDv1Data(d1, ProductInfo, ControllerSettings, Positions);
+                        ret = ProcessIMDv1Data(d1, ProductInfo, ControllerSettings, Positions);
                     }
                     break;
                 case 2:
@@ -638,7 +637,7 @@ namespace item.ControllerCore
                         ProjectComment = d2.Project.comment;
                         if (ret == LogErrorCodes.OK && d2 != null)
                         {
-                            ProcessIMDv2Data(d2, ProductInfo, ControllerSettings, Positions);
+                            ret = ProcessIMDv2Data(d2, ProductInfo, ControllerSettings, Positions);
                         }
                     }
                     break;
@@ -673,8 +672,9 @@ namespace item.ControllerCore
             return ret;
         }
 
-        private void ProcessIMDv1Data(IMDFile_V1 Data, bool ProductInfo = true, bool ControllerSettings = true, bool Positions = true)
+        private LogErrorCodes ProcessIMDv1Data(IMDFile_V1 Data, bool ProductInfo = true, bool ControllerSettings = true, bool Positions = true)
         {
+            LogErrorCodes ret = LogErrorCodes.OK;
             // Periodic updating is paused so that background reads do not move the position
             // pointer or overwrite values while the import writes. ResumeUpdating runs after the
             // catch, so it is reached on every path.
@@ -754,11 +754,13 @@ namespace item.ControllerCore
                 SendDeviceCommandToController(IlmuCmd.SaveData);
                 if (ProductInfo) SendDeviceCommandToController(IlmuCmd.DeviceReset);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                LogEvent("Importing iMD/iMS file failed", (int)LogErrorCodes.NoWrite_UnknownError, true, LogType.Error, ex);
+                ret = LogErrorCodes.NoWrite_UnknownError;
             }
             ResumeUpdating();
+            return ret;
         }
 
         /// <summary>
@@ -929,6 +931,8 @@ namespace item.ControllerCore
                                 break;
                             }
                         }
+                        // A device that never reported its boot state is reported as -1.
+                        if (tries >= 30) result = -1;
                         DownloadLineCnt = 0;
                     }
                 }

@@ -137,6 +137,8 @@ namespace Stubs
         public Action<string, string> Trace;
         /// <summary>Non-zero: every firmware record is refused with FWDERR and this code (5 hex digits).</summary>
         public int FirmwareError;
+        /// <summary>Registers (index, sub-index) whose writes are refused like those of a read-only register.</summary>
+        public HashSet<(int Index, int Sub)> Refused = new();
         /// <summary>The parameter set INIT! (factory values) restarts from.</summary>
         public Dictionary<(int Index, int Sub, int Slot), int> FactoryValues = Defaults();
         /// <summary>The firmware records received since the last FWDS, in order (S0 record first).</summary>
@@ -329,7 +331,7 @@ namespace Stubs
             int sub = p.Length == 4 ? int.Parse(p[1]) : 0;
             int index = Convert.ToInt32(p[p.Length - 2], 16);
             int value = (int)Convert.ToUInt32(p[p.Length - 1], 16);
-            if (ReadOnly.Contains((index, sub))) return "ER:00050000";
+            if (ReadOnly.Contains((index, sub)) || Refused.Contains((index, sub))) return "ER:00050000";
             if (Limits.TryGetValue((index, sub), out var limit) && (value < limit.Min || value > limit.Max)) return value < limit.Min ? "ER:00000002" : "ER:00000003";
             Set(index, sub, value);
             AfterWrite(index, sub, value);

@@ -177,6 +177,9 @@ public class CatalogueTests
         Assert.Equal(LogErrorCodes.MotorParameters_MotorNotFound, core.WriteMotorParametersToAngleEncoder(Unknown));
         Assert.Equal(4, nulls);
         Assert.Equal(Motor, device[PRODNOMOTOR]);
+        // The setup stops at the unknown gearbox: nothing is applied or saved
+        Assert.Equal(LogErrorCodes.NoWrite_UnknownError, core.SetBasicComponentSetup(Unknown, LinearUnit, Motor, TempSensor, LimitSwitch, SuppressReset: true));
+        Assert.Equal(0, device[1872]); // FSMCONTROL
     }
 
     [Fact]

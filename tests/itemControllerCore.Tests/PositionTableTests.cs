@@ -243,5 +243,9 @@ public class PositionTableTests
         Assert.NotEqual(100, feed);
         Assert.Equal(100, EndposOnDevice(device, 5) / 100 * feed, 3);
         Assert.Equal(100, core.ReadPosition(5).Endpos, 3);
+
+        // A write of the backup that the controller refuses is reported
+        device.Device.Refused.Add((1430, 0));   // POSITIONSPEED
+        Assert.Equal(LogErrorCodes.NoWrite_ErrorReturned, core.WritePositionBackupIntoController());
     }
 }

@@ -72,6 +72,19 @@ public class ProjectFileTests
     }
 
     [Fact]
+    public void ImportThatFailsMidwayIsReported()
+    {
+        // Version 1 without a feed constant: the feed constant 0 cannot be applied
+        string file = Path.Combine(Path.GetTempPath(), $"project-{Guid.NewGuid():N}.iMS");
+        File.WriteAllText(file, "<item_C_Series><Version>1</Version><iMS><ApplicationParameters><prodno_motor>1001</prodno_motor></ApplicationParameters></iMS></item_C_Series>");
+        using var device = new StandIn();
+        using var core = device.Connect();
+
+        Assert.Equal(LogErrorCodes.NoWrite_UnknownError, core.LoadiMSiMDFile(file));
+        File.Delete(file);
+    }
+
+    [Fact]
     public void DocumentThatDoesNotFitIsBadFormat()
     {
         // No FileVersion: logged and read as version 2, where a product number must be a number

@@ -224,4 +224,22 @@ public class RegisterTests
         Assert.Equal(ProfiBusTelegramType.Receive1, package.TelegramFromSPS.TelegramType);
         Assert.Equal((ushort)0x0F, package.TelegramFromSPS.Structure[ProfiBusDataSlot.Slot0].Value);
     }
+
+    [Fact]
+    public void TelegramWhoseLayoutCannotBeReadArrivesEmpty()
+    {
+        using var device = new StandIn();
+        using var received = new ManualResetEventSlim();
+        using var core = device.Connect();
+        device.Device.Refused.Add((897, 0));                           // PROFINETSENDTELEGRAMPOINTER
+        TelegramPackage package = null;
+        core.TelegramDataSend += (c, p) => { package = p; received.Set(); };
+
+        core.SubscribeToTelegram();
+        Assert.True(received.Wait(5000));
+        core.UnsubscribeFromTelegram();
+
+        Assert.Equal(ProfiBusTelegramType.Send1, package.TelegramFromController.TelegramType);
+        Assert.Empty(package.TelegramFromController.Structure);
+    }
 }
