@@ -338,7 +338,7 @@ public class MovementTests
         device.Device.RaiseError(32);
         device.Device.RaiseError(96);
         Assert.True(SpinWait.SpinUntil(() => core.CurrentErrorCodes.Count == 2, 3000));
-        Assert.Equal(new[] { "32-00 Error_32-00", "96-00 Error_96-00" }, core.CurrentErrorCodes);
+        Assert.Equal(new[] { "32-00 32-00", "96-00 96-00" }, core.CurrentErrorCodes);
         Assert.True(core.HasError);
     }
 
