@@ -95,10 +95,13 @@ public class ConnectionTests
         Assert.False(core.IsConnected);
     }
 
-    [Fact]
-    public void ConnectOverRs232ByPortPath()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]   // an empty answer to the baud-rate command
+    public void ConnectOverRs232ByPortPath(bool emptyBaudRateAnswer)
     {
         using var device = new StandIn();
+        if (emptyBaudRateAnswer) device.Device.EmptyAnswers = new[] { "BAUD" };
         string port = device.StartSerial();
         using var connected = new ManualResetEventSlim();
         using var core = new ControllerCore(ControllerCoreMode.full);
@@ -110,22 +113,6 @@ public class ConnectionTests
         Assert.Equal(ComDeviceType.RS232, core.ConnectInfo.ConnectMethod);
         Assert.Equal(Serial, core.SerialNumber);
         Assert.Equal(LogErrorCodes.OK, core.Disconnect());
-    }
-
-    [Fact]
-    public void ConnectOverRs232SurvivesAnEmptyBaudRateAnswer()
-    {
-        using var device = new StandIn();
-        device.Device.EmptyAnswers = new[] { "BAUD" };
-        string port = device.StartSerial();
-        using var connected = new ManualResetEventSlim();
-        using var core = new ControllerCore(ControllerCoreMode.full);
-        core.Connected += c => connected.Set();
-
-        Assert.Equal(LogErrorCodes.OK, core.Connect(ComDeviceType.RS232, COMPort: port));
-
-        Assert.True(connected.Wait(3000));
-        Assert.Equal(Serial, core.SerialNumber);
     }
 
     [Fact]
