@@ -166,7 +166,7 @@ public class MovementTests
         Assert.Equal(LogErrorCodes.OK, core.SendMovementCommandToController(MovementMode.MoveForward));
         Assert.True(await ended.WaitAsync(3000));
         Assert.True(device[344] > 0 && device[377] > 0);
-        Assert.Equal(MovementMode.NormalStop, core.MovementMode);
+        Assert.True(SpinWait.SpinUntil(() => core.MovementMode == MovementMode.NormalStop, 2000));   // the mode switches right after the status event
 
         Assert.Equal(LogErrorCodes.OK, core.SendMovementCommandToController(MovementMode.JogBackwards));
         Assert.Equal(40, device[Reglerfreigabe, 1]);
