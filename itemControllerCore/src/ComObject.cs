@@ -470,7 +470,7 @@ namespace item.ControllerCore {
                         return Value / 4096.0;
                     case ComUnitType.PERCENT:
                         // 65536 raw counts equal 100 %, so raw 32768 gives 50.
-                        return ((double)Value / 655.36);
+                        return (Value / 655.36);
                     case ComUnitType.FEEDCONSTANT:
                     case ComUnitType.FACTOR:
                         return Value / 65536.0;
@@ -687,9 +687,9 @@ namespace item.ControllerCore {
             if (OutVariableType == typeof(double)) {
                 if (Value.GetType() == typeof(double)) {
                     if ((double)Value < MinValue)
-                        Value = (double)MinValue;
+                        Value = MinValue;
                     else if ((double)Value > MaxValue)
-                        Value = (double)MaxValue;
+                        Value = MaxValue;
                 }
 
                 return Value;
@@ -883,8 +883,7 @@ namespace item.ControllerCore {
             if (SetTemporary) { if (!HasFlag(ComStatusFlags.RESTORE)) StoreBackup(); }
 
             //SetTemporary wird später in ClearVariables abgefragt falls notwendig.
-            Int32 newValue = (Int32)value;
-            IntValue = newValue;
+            IntValue = (Int32)value;
 
             return (true);
         }
@@ -1166,8 +1165,7 @@ namespace item.ControllerCore {
                     var unitFactor = GetUnitFactor();
                     var AOUTRANGE = Service.GetComObjectValue<double>(ComObjectType.AOUTRANGE);
                     var AOUTRESOLUTION = Service.GetComObjectValue<double>(ComObjectType.AOUTRESOLUTION);
-                    var dValue = AOUTRANGE / (IntValue * unitFactor * AOUTRESOLUTION) * 4294967295.0;
-                    return (dValue);
+                    return (AOUTRANGE / (IntValue * unitFactor * AOUTRESOLUTION) * 4294967295.0);
                 }
                 if (OutUnitType == ComUnitType.POSL || OutUnitType == ComUnitType.POSH) {
                     // GetValue_64 returns feed units. Scaling by TotalFeedConstant gives the same
@@ -1180,7 +1178,7 @@ namespace item.ControllerCore {
             } catch (Exception e) {
                 // The failure is logged to the user under error code 59 and rethrown.
                 var errString = "GetValue_Double(): Conversion failed with FEEDCONSTANT: " + Service.TotalFeedConstant.ToString("0.0") + " and TorqueConstant: " + Service.TorqueConstant.ToString("0.0");
-                Service.LogEvent(errString, 59, true, LogType.Error, e);
+                Service.LogEvent(errString, (int)LogErrorCodes.ArithmeticOverflow, true, LogType.Error, e);
                 throw new Exception(errString, e);
             }
         }
@@ -1296,8 +1294,7 @@ namespace item.ControllerCore {
             // The low word is cast to uint before ORing, so its sign bit does not overwrite the
             // high word. High=-1 and Low=0 give -1.0.
             Int64 value = ((((long)IntValueH) << 32) | ((uint)IntValue));
-            double dValue = value / 4294967296.0;
-            return (dValue);
+            return (value / 4294967296.0);
         }
 
         public void WriteXml(XmlWriter writer) {
