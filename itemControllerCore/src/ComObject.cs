@@ -972,26 +972,26 @@ namespace item.ControllerCore {
                     High = (int)(iValue >> 32);
                     Low = (int)(iValue);
                 }
-                ComObject LComObject = null;
+                ComObject partnerComObject = null;
                 if (OutUnitType == ComUnitType.POSH) {
                     ComObjectType comObjectID = (ComObjectType)((int)(ID) + 1);
-                    LComObject = Service.Get(comObjectID);
+                    partnerComObject = Service.Get(comObjectID);
                 } else {
                     ComObjectType comObjectID = (ComObjectType)((int)(ID) - 1);
-                    LComObject = Service.Get(comObjectID);
+                    partnerComObject = Service.Get(comObjectID);
                 }
-                if (LComObject != null) {
+                if (partnerComObject != null) {
                     // When the high word changes, the low word is first written as Low+1 and then
                     // as Low. The low setter therefore always sees a difference and raises
                     // CHANGED, because the high setter raises no flags. At Low = int.MaxValue the
                     // +1 wraps to int.MinValue, which still differs.
-                    if (LComObject.IntValueH != High) {
-                        LComObject.IntValueH = High;
+                    if (partnerComObject.IntValueH != High) {
+                        partnerComObject.IntValueH = High;
                         // This is the partner object's copy of the pair. Both objects keep High
                         // and Low so that either one can rebuild the 64-bit value on its own.
-                        LComObject.IntValue = Low + 1;
+                        partnerComObject.IntValue = Low + 1;
                     }
-                    LComObject.IntValue = Low;
+                    partnerComObject.IntValue = Low;
                 }
 
                 if (IntValueH != High) {
@@ -1017,23 +1017,23 @@ namespace item.ControllerCore {
 
             if (SetTemporary) { if (!HasFlag(ComStatusFlags.RESTORE)) StoreBackup(); }
 
-            ComObject LComObject = null;
+            ComObject partnerComObject = null;
             if (OutUnitType == ComUnitType.POSH) {
                 ComObjectType comObjectID = (ComObjectType)((int)(ID) + 1);
-                LComObject = Service.Get(comObjectID);
+                partnerComObject = Service.Get(comObjectID);
             } else {
                 ComObjectType comObjectID = (ComObjectType)((int)(ID) - 1);
-                LComObject = Service.Get(comObjectID);
+                partnerComObject = Service.Get(comObjectID);
             }
 
-            if (LComObject != null) {
+            if (partnerComObject != null) {
                 // This is the same Low+1-then-Low order as in SetValue64(double). It keeps CHANGED
                 // raised on both objects when only the high word moves.
-                if (LComObject.IntValueH != High) {
-                    LComObject.IntValueH = High;
-                    LComObject.IntValue = Low + 1;
+                if (partnerComObject.IntValueH != High) {
+                    partnerComObject.IntValueH = High;
+                    partnerComObject.IntValue = Low + 1;
                 }
-                LComObject.IntValue = Low;
+                partnerComObject.IntValue = Low;
             }
 
             if (IntValueH != High) {
@@ -1065,18 +1065,18 @@ namespace item.ControllerCore {
             // A controller read of either half updates this object and its neighbour, so both keep
             // identical high and low words.
             if (OutUnitType == ComUnitType.POSH || OutUnitType == ComUnitType.POSL) {
-                ComObject LComObject = null;
+                ComObject partnerComObject = null;
                 if (OutUnitType == ComUnitType.POSH) {
                     ComObjectType comObjectID = (ComObjectType)((int)(ID) + 1);
-                    LComObject = Service.Get(comObjectID);
+                    partnerComObject = Service.Get(comObjectID);
                     // The high word setter raises no flags, so CHANGED is raised here when the
                     // high word moves.
-                    if (LComObject != null && LComObject.IntValueH != value) { LComObject.IntValueH = value; LComObject.SetFlag(ComStatusFlags.CHANGED); }
+                    if (partnerComObject != null && partnerComObject.IntValueH != value) { partnerComObject.IntValueH = value; partnerComObject.SetFlag(ComStatusFlags.CHANGED); }
                     if (IntValueH != value) { IntValueH = value; SetFlag(ComStatusFlags.CHANGED); }
                 } else {
                     ComObjectType comObjectID = (ComObjectType)((int)(ID) - 1);
-                    LComObject = Service.Get(comObjectID);
-                    if (LComObject != null) LComObject.IntValue = value;
+                    partnerComObject = Service.Get(comObjectID);
+                    if (partnerComObject != null) partnerComObject.IntValue = value;
                     IntValue = value;
                 }
             } else {
