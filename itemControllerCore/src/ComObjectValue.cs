@@ -134,7 +134,7 @@ namespace item.ControllerCore
         {
             if (source.OutVariableType == typeof(int))
             {
-                ComObject_INT o = new ComObject_INT() 
+                return new ComObject_INT() 
                 { 
                     Service = _Service, 
                     ID = source.ID, 
@@ -151,11 +151,10 @@ namespace item.ControllerCore
                     SubIndex = source.SubIndex,
                     Size = source.HasFlag(ComStatusFlags.DATASIZEBYTE) ? DataSize.Byte : (source.HasFlag(ComStatusFlags.DATASIZEWORD) ? DataSize.Word : DataSize.DWord),
                 };
-                return o;
             }
             else if (source.OutVariableType == typeof(uint))
             {
-                ComObject_UINT o = new ComObject_UINT()
+                return new ComObject_UINT()
                 {
                     Service = _Service,
                     ID = source.ID,
@@ -172,11 +171,10 @@ namespace item.ControllerCore
                     SubIndex = source.SubIndex,
                     Size = source.HasFlag(ComStatusFlags.DATASIZEBYTE) ? DataSize.Byte : (source.HasFlag(ComStatusFlags.DATASIZEWORD) ? DataSize.Word : DataSize.DWord),
                 };
-                return o;
             }
             else if (source.OutVariableType == typeof(double))
             {
-                ComObject_DOUBLE o = new ComObject_DOUBLE() 
+                return new ComObject_DOUBLE() 
                 { 
                     Service = _Service, 
                     ID = source.ID, 
@@ -193,11 +191,10 @@ namespace item.ControllerCore
                     SubIndex = source.SubIndex, 
                     Size = source.HasFlag(ComStatusFlags.DATASIZEBYTE) ? DataSize.Byte : (source.HasFlag(ComStatusFlags.DATASIZEWORD) ? DataSize.Word : DataSize.DWord), 
                 };
-                return o;
             }
             else if (source.OutVariableType == typeof(string))
             {
-                ComObject_STRING o = new ComObject_STRING() 
+                return new ComObject_STRING() 
                 { 
                     Service = _Service, 
                     ID = source.ID, 
@@ -214,7 +211,6 @@ namespace item.ControllerCore
                     SubIndex = source.SubIndex,
                     Size = source.HasFlag(ComStatusFlags.DATASIZEBYTE) ? DataSize.Byte : (source.HasFlag(ComStatusFlags.DATASIZEWORD) ? DataSize.Word : DataSize.DWord),
                 };
-                return o;
             }
             else
                 throw new Exception("ComObjectValue.CreateInvalid: Invalid OutVariableType: " + source.OutVariableType.ToString());
@@ -225,14 +221,12 @@ namespace item.ControllerCore
             // keeps only that integer's resolution. Feed and torque constants default to 1 when
             // not given.
             int IntValue = ComObject.ConvertDoubleToControllerINT(From, Value, TotalFeedConstant, TorqueConstant);
-            var v1 = ComObject.ConvertControllerINTToDoubleValue(To, IntValue, 0, TotalFeedConstant, TorqueConstant);
-            return v1;
+            return ComObject.ConvertControllerINTToDoubleValue(To, IntValue, 0, TotalFeedConstant, TorqueConstant);
         }
         public static double ConvertValue(ComUnitType From, ComUnitType To, double Value, ControllerCore Service)
         {
             int IntValue = ComObject.ConvertDoubleToControllerINT(From, Value, Service.TotalFeedConstant, Service.TorqueConstant);
-            var v1 = ComObject.ConvertControllerINTToDoubleValue(To, IntValue, 0, Service.TotalFeedConstant, Service.TorqueConstant);
-            return v1;
+            return ComObject.ConvertControllerINTToDoubleValue(To, IntValue, 0, Service.TotalFeedConstant, Service.TorqueConstant);
         }
         public double ConvertValue(ComUnitType To)
         {
@@ -335,9 +329,9 @@ namespace item.ControllerCore
         /// <summary>
         /// Only byte positions 0 to 3 of the 32-bit value exist.
         /// </summary>
-        private void ValidateIndex(int value)
+        private void ValidateIndex(int index)
         {
-            if (value < 0 || value > 3)
+            if (index < 0 || index > 3)
                 throw new Exception("Invalid index! Valid indices for bytes are between 0 and 3.");
         }
 
@@ -357,7 +351,7 @@ namespace item.ControllerCore
             int mask = 0xFF << (index * 8);
             // Clears the target byte and ORs in the new one. Example: Value 0x12345678 with
             // SetByte(1, 0xAB) uses mask 0xFF00 and gives 0x1234AB78.
-            Value = (int)(Value & ~mask) | (value << (index * 8));
+            Value = (Value & ~mask) | (value << (index * 8));
         }
 
         #endregion
@@ -442,9 +436,9 @@ namespace item.ControllerCore
 
         #region Bytes
 
-        private void ValidateIndex(int value)
+        private void ValidateIndex(int index)
         {
-            if (value < 0 || value > 3)
+            if (index < 0 || index > 3)
                 throw new Exception("Invalid index! Valid indices for bytes are between 0 and 3.");
         }
 
