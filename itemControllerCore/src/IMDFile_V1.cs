@@ -507,7 +507,7 @@ namespace item.ControllerCore
             catch (Exception E)
             {
                 NewData = null;
-                Service.LogEvent("Reading iMD/iMS file failed", 9, true, Logger.LogType.Error, E);
+                Service.LogEvent("Reading iMD/iMS file failed", (int)LogErrorCodes.IMD_IMS_Read_BadFormat, true, Logger.LogType.Error, E);
                 return LogErrorCodes.IMD_IMS_Read_BadFormat;
             }
         }
@@ -527,7 +527,7 @@ namespace item.ControllerCore
             }
             catch (Exception E)
             {
-                Service.LogEvent("Writing iMD/iMS file failed", 6, true, Logger.LogType.Error, E);
+                Service.LogEvent("Writing iMD/iMS file failed", (int)LogErrorCodes.IMD_IMS_Write_UnableToWrite, true, Logger.LogType.Error, E);
                 return LogErrorCodes.IMD_IMS_Write_UnableToWrite;
             }
         }

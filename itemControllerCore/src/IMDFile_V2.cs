@@ -168,19 +168,19 @@ namespace item.ControllerCore
             try {
                 XmlSerializer serializer = new XmlSerializer(typeof(IMDFile_V2));
                 using (TextReader reader = new StreamReader(filename)) {
-                    var memP = reader.ReadToEnd();
+                    var xmlText = reader.ReadToEnd();
 
                     // Self-closing elements are removed before parsing, so an empty element yields
                     // the field initialiser instead of an empty string or a parse error on numeric
                     // fields.
-                    var mem = Regex.Replace(memP, @"<[a-zA-Z].[^(><.\"")]+/>", new MatchEvaluator(RemoveText));
+                    var cleanedText = Regex.Replace(xmlText, @"<[a-zA-Z].[^(><.\"")]+/>", new MatchEvaluator(RemoveText));
                     // Elements with an open and a close tag and nothing between them are removed
                     // for the same reason.
-                    mem = Regex.Replace(mem, @"<[a-zA-Z].[^(><.\"")]+></[a-zA-Z].[^(><.\"")]+>", new MatchEvaluator(RemoveText));
+                    cleanedText = Regex.Replace(cleanedText, @"<[a-zA-Z].[^(><.\"")]+></[a-zA-Z].[^(><.\"")]+>", new MatchEvaluator(RemoveText));
 
                     // The cleaned text is re-encoded as UTF-8 because the serializer here reads
                     // from a byte stream.
-                    using (System.IO.MemoryStream memStream = new System.IO.MemoryStream(new UTF8Encoding().GetBytes(mem))) {
+                    using (System.IO.MemoryStream memStream = new System.IO.MemoryStream(new UTF8Encoding().GetBytes(cleanedText))) {
                         NewData = (IMDFile_V2)serializer.Deserialize(memStream);
                     }
                     return LogErrorCodes.OK;
@@ -188,7 +188,7 @@ namespace item.ControllerCore
             }
             catch (Exception exc) {
                 NewData = null;
-                Service.LogEvent("Reading iMD/iMS file failed", 9, true, LogType.Error, exc);
+                Service.LogEvent("Reading iMD/iMS file failed", (int)LogErrorCodes.IMD_IMS_Read_BadFormat, true, LogType.Error, exc);
                 return LogErrorCodes.IMD_IMS_Read_BadFormat;
             }
         }
@@ -210,7 +210,7 @@ namespace item.ControllerCore
                 return LogErrorCodes.OK;
             }
             catch (Exception exc) {
-                Service.LogEvent("Writing iMD/iMS file failed", 6, true, LogType.Error, exc);
+                Service.LogEvent("Writing iMD/iMS file failed", (int)LogErrorCodes.IMD_IMS_Write_UnableToWrite, true, LogType.Error, exc);
                 return LogErrorCodes.IMD_IMS_Write_UnableToWrite;
             }
 
