@@ -79,7 +79,7 @@ namespace item.ControllerCore
                     string value = Service.GetComObjectValue<string>(ComObjectType.ERRORACTIONINDEX, i, ComObjectType.ERRORACTION);
                     // IndexID 616 is the selector object and ID 617 the value object, so an entry
                     // is replayed by setting index i on 616, then the value on 617.
-                    iMS.ComObjectArrays.Add(new ComObjectArrayInfo() { IndexID = 616, Index = i, ID = 617, Value = value.ToString(), Name = ComObjectType.ERRORACTION.ToString() });
+                    iMS.ComObjectArrays.Add(new ComObjectArrayInfo() { IndexID = (int)ComObjectType.ERRORACTIONINDEX, Index = i, ID = (int)ComObjectType.ERRORACTION, Value = value.ToString(), Name = ComObjectType.ERRORACTION.ToString() });
                 }
             }
 
@@ -88,16 +88,16 @@ namespace item.ControllerCore
             for (int index = 0; index < 4; index++) {
                 string left = Service.GetComObjectValue<string>(ComObjectType.POSTRIGGERINDEX, index, ComObjectType.POSTRIGGERLEFT);
                 string right = Service.GetComObjectValue<string>(ComObjectType.POSTRIGGERINDEX, index, ComObjectType.POSTRIGGERRIGHT);
-                iMS.ComObjectArrays.Add(new ComObjectArrayInfo() { IndexID = 194, Index = index, ID = 196, Value = left.ToString(), Name = ComObjectType.POSTRIGGERLEFT.ToString() });
-                iMS.ComObjectArrays.Add(new ComObjectArrayInfo() { IndexID = 194, Index = index, ID = 197, Value = right.ToString(), Name = ComObjectType.POSTRIGGERRIGHT.ToString() });
+                iMS.ComObjectArrays.Add(new ComObjectArrayInfo() { IndexID = (int)ComObjectType.POSTRIGGERINDEX, Index = index, ID = (int)ComObjectType.POSTRIGGERLEFT, Value = left.ToString(), Name = ComObjectType.POSTRIGGERLEFT.ToString() });
+                iMS.ComObjectArrays.Add(new ComObjectArrayInfo() { IndexID = (int)ComObjectType.POSTRIGGERINDEX, Index = index, ID = (int)ComObjectType.POSTRIGGERRIGHT, Value = right.ToString(), Name = ComObjectType.POSTRIGGERRIGHT.ToString() });
             }
             // Four rotor triggers under selector 195 with value IDs 198 and 199, giving another
             // eight entries.
             for (int index = 0; index < 4; index++) {
                 string left = Service.GetComObjectValue<string>(ComObjectType.ROTORTRIGGERINDEX, index, ComObjectType.ROTORTRIGGERLEFT);
                 string right = Service.GetComObjectValue<string>(ComObjectType.ROTORTRIGGERINDEX, index, ComObjectType.ROTORTRIGGERRIGHT);
-                iMS.ComObjectArrays.Add(new ComObjectArrayInfo() { IndexID = 195, Index = index, ID = 198, Value = left.ToString(), Name = ComObjectType.ROTORTRIGGERLEFT.ToString() });
-                iMS.ComObjectArrays.Add(new ComObjectArrayInfo() { IndexID = 195, Index = index, ID = 199, Value = right.ToString(), Name = ComObjectType.ROTORTRIGGERRIGHT.ToString() });
+                iMS.ComObjectArrays.Add(new ComObjectArrayInfo() { IndexID = (int)ComObjectType.ROTORTRIGGERINDEX, Index = index, ID = (int)ComObjectType.ROTORTRIGGERLEFT, Value = left.ToString(), Name = ComObjectType.ROTORTRIGGERLEFT.ToString() });
+                iMS.ComObjectArrays.Add(new ComObjectArrayInfo() { IndexID = (int)ComObjectType.ROTORTRIGGERINDEX, Index = index, ID = (int)ComObjectType.ROTORTRIGGERRIGHT, Value = right.ToString(), Name = ComObjectType.ROTORTRIGGERRIGHT.ToString() });
             }
 
             //Register
