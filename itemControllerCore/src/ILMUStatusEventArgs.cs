@@ -299,9 +299,9 @@ namespace item.ControllerCore
                 binWriter.Write((Int32)IdentMOKError);
                 binWriter.Write((Int32)MovementStatus);
                 binWriter.Write((Int32)MovementMode);
-                binWriter.Write((Double)CurrentPosition);
-                binWriter.Write((Double)(MinPosition));
-                binWriter.Write((Double)(MaxPosition));
+                binWriter.Write(CurrentPosition);
+                binWriter.Write(MinPosition);
+                binWriter.Write(MaxPosition);
             }
         }
         /// <summary>
