@@ -45,7 +45,6 @@ namespace item.Translation
 
         private TranslationEngine()
         {
-            var t = Assembly.GetExecutingAssembly().GetManifestResourceNames();
             _TranslationProvider = new ResourceManager("item.ControllerCore.Translation.TextResources.Resources", Assembly.GetExecutingAssembly());
         }
 
