@@ -197,30 +197,30 @@ namespace item.ControllerCore
         /// </summary>
         public override int GetHashCode()
         {
-            int k = ConnectMethod.GetHashCode();
+            int hash = ConnectMethod.GetHashCode();
 
             switch (ConnectMethod)
             {
                 case ComDeviceType.USB:
-                    k = k * 397 ^ USBIndex.GetHashCode();
+                    hash = hash * 397 ^ USBIndex.GetHashCode();
                     break;
                 case ComDeviceType.UDP:
-                    k = k * 397 ^ IP.GetHashCode();
-                    k = k * 397 ^ Port.GetHashCode();
+                    hash = hash * 397 ^ IP.GetHashCode();
+                    hash = hash * 397 ^ Port.GetHashCode();
                     break;
                 case ComDeviceType.RS232:
-                    k = k * 397 ^ COMPort.GetHashCode();
+                    hash = hash * 397 ^ COMPort.GetHashCode();
                     break;
                 case ComDeviceType.NONE:
                     break;
                 default:
-                    k = k * 397 ^ IP.GetHashCode();
-                    k = k * 397 ^ Port.GetHashCode();
-                    k = k * 397 ^ COMPort.GetHashCode();
-                    k = k * 397 ^ USBIndex.GetHashCode();
+                    hash = hash * 397 ^ IP.GetHashCode();
+                    hash = hash * 397 ^ Port.GetHashCode();
+                    hash = hash * 397 ^ COMPort.GetHashCode();
+                    hash = hash * 397 ^ USBIndex.GetHashCode();
                     break;
             }
-            return k;
+            return hash;
         }
     }
 }
