@@ -537,9 +537,9 @@ namespace item.ControllerCore
         /// <summary>
         /// Creates the DHCP offer with actual OptionData, refer RFC 1533 - 3.2
         /// </summary>
-        /// <param name="ddHcps">received DHCP message from requesting device</param>
+        /// <param name="DHCPMessage">received DHCP message from requesting device</param>
         /// <param name="OptionReplyMsg">DHCP offer typ to send as response of request</param>
-        private void CreateOptionStruct(ref DHCPMessageStruct ddHcps, DHCPMessageType OptionReplyMsg)
+        private void CreateOptionStruct(ref DHCPMessageStruct DHCPMessage, DHCPMessageType OptionReplyMsg)
         {
             byte[] ParameterRequestList;
             byte[] tmpStorage;
@@ -547,15 +547,15 @@ namespace item.ControllerCore
             {
                 // The parameter request list must be read before D_options is cleared below,
                 // because it is taken from the received options.
-                ParameterRequestList = GetOptionData(DHCPOptionEnum.ParameterRequestList, ddHcps);
+                ParameterRequestList = GetOptionData(DHCPOptionEnum.ParameterRequestList, DHCPMessage);
                 // Clear Last Options
-                ddHcps.dStruct.D_options = null;
+                DHCPMessage.dStruct.D_options = null;
 
                 // Create DHCP Message Type: DHCPOFFER, refer RFC 1533 - 9.6
-                CreateOptionElement(DHCPOptionEnum.DHCPMessageType, new byte[] { (byte)OptionReplyMsg }, ref ddHcps.dStruct.D_options);
+                CreateOptionElement(DHCPOptionEnum.DHCPMessageType, new byte[] { (byte)OptionReplyMsg }, ref DHCPMessage.dStruct.D_options);
 
-                byte[] serverIdentifier = IPAddress.Parse(ddHcps.dData.MyIP).GetAddressBytes();
-                CreateOptionElement(DHCPOptionEnum.ServerIdentifier, serverIdentifier, ref ddHcps.dStruct.D_options);
+                byte[] serverIdentifier = IPAddress.Parse(DHCPMessage.dData.MyIP).GetAddressBytes();
+                CreateOptionElement(DHCPOptionEnum.ServerIdentifier, serverIdentifier, ref DHCPMessage.dStruct.D_options);
 
                 // Options are added in the order the device asked for them. Codes not listed in
                 // the switch are left out, and a missing request list adds nothing here.
@@ -566,46 +566,46 @@ namespace item.ControllerCore
                     {
                         // Subnetmask
                         case DHCPOptionEnum.SubnetMask:
-                            dataBytes = IPAddress.Parse(ddHcps.dData.SubMask).GetAddressBytes();
+                            dataBytes = IPAddress.Parse(DHCPMessage.dData.SubMask).GetAddressBytes();
                             break;
                         // Router IP-Address
                         case DHCPOptionEnum.Router:
-                            dataBytes = IPAddress.Parse(ddHcps.dData.RouterIP).GetAddressBytes();
+                            dataBytes = IPAddress.Parse(DHCPMessage.dData.RouterIP).GetAddressBytes();
                             break;
                         // IP-Address
                         case DHCPOptionEnum.DomainNameServer:
-                            dataBytes = IPAddress.Parse(ddHcps.dData.DomainIP).GetAddressBytes();
+                            dataBytes = IPAddress.Parse(DHCPMessage.dData.DomainIP).GetAddressBytes();
                             break;
                         // Device Name
                         case DHCPOptionEnum.DomainName:
-                            dataBytes = System.Text.Encoding.ASCII.GetBytes(ddHcps.dData.ServerName);
+                            dataBytes = System.Text.Encoding.ASCII.GetBytes(DHCPMessage.dData.ServerName);
                             break;
                         // already added above
                         case DHCPOptionEnum.ServerIdentifier: break;
                         // Log Server IP-Address
                         case DHCPOptionEnum.LogServer:
-                            dataBytes = IPAddress.Parse(ddHcps.dData.LogServerIP).GetAddressBytes();
+                            dataBytes = IPAddress.Parse(DHCPMessage.dData.LogServerIP).GetAddressBytes();
                             break;
                         // not sent
                         case DHCPOptionEnum.NetBIOSoverTCPIPNameServer: break;
                     }
                     if (dataBytes != null)
-                        CreateOptionElement((DHCPOptionEnum)optionNumber, dataBytes, ref ddHcps.dStruct.D_options);
+                        CreateOptionElement((DHCPOptionEnum)optionNumber, dataBytes, ref DHCPMessage.dStruct.D_options);
                 }
                 // Lease time in network byte order. Example: 2000 = 0x000007D0 gives
                 // {0x00,0x00,0x07,0xD0}. T1 is half the lease time and T2 seven eighths of it.
                 tmpStorage = new byte[4];
-                tmpStorage[3] = (byte)(ddHcps.dData.LeaseTime);
-                tmpStorage[2] = (byte)(ddHcps.dData.LeaseTime >> 8);
-                tmpStorage[1] = (byte)(ddHcps.dData.LeaseTime >> 16);
-                tmpStorage[0] = (byte)(ddHcps.dData.LeaseTime >> 24);
-                CreateOptionElement(DHCPOptionEnum.IPAddressLeaseTime, tmpStorage, ref ddHcps.dStruct.D_options);
-                CreateOptionElement(DHCPOptionEnum.RenewalTimeValue_T1, BitConverter.GetBytes(IPAddress.HostToNetworkOrder((int)(ddHcps.dData.LeaseTime / 2))), ref ddHcps.dStruct.D_options);
-                CreateOptionElement(DHCPOptionEnum.RebindingTimeValue_T2, BitConverter.GetBytes(IPAddress.HostToNetworkOrder((int)(ddHcps.dData.LeaseTime / 8 * 7))), ref ddHcps.dStruct.D_options);
+                tmpStorage[3] = (byte)(DHCPMessage.dData.LeaseTime);
+                tmpStorage[2] = (byte)(DHCPMessage.dData.LeaseTime >> 8);
+                tmpStorage[1] = (byte)(DHCPMessage.dData.LeaseTime >> 16);
+                tmpStorage[0] = (byte)(DHCPMessage.dData.LeaseTime >> 24);
+                CreateOptionElement(DHCPOptionEnum.IPAddressLeaseTime, tmpStorage, ref DHCPMessage.dStruct.D_options);
+                CreateOptionElement(DHCPOptionEnum.RenewalTimeValue_T1, BitConverter.GetBytes(IPAddress.HostToNetworkOrder((int)(DHCPMessage.dData.LeaseTime / 2))), ref DHCPMessage.dStruct.D_options);
+                CreateOptionElement(DHCPOptionEnum.RebindingTimeValue_T2, BitConverter.GetBytes(IPAddress.HostToNetworkOrder((int)(DHCPMessage.dData.LeaseTime / 8 * 7))), ref DHCPMessage.dStruct.D_options);
 
                 // The End-Option must to be enclosed, refer RFC 1533 - 3.2
-                Array.Resize(ref ddHcps.dStruct.D_options, ddHcps.dStruct.D_options.Length + 1);
-                Array.Copy(new byte[] { 0xFF }, 0, ddHcps.dStruct.D_options, ddHcps.dStruct.D_options.Length - 1, 1);
+                Array.Resize(ref DHCPMessage.dStruct.D_options, DHCPMessage.dStruct.D_options.Length + 1);
+                Array.Copy(new byte[] { 0xFF }, 0, DHCPMessage.dStruct.D_options, DHCPMessage.dStruct.D_options.Length - 1, 1);
             }
             catch (Exception ex) { LogMessage?.Invoke(this, new LogMessageEventArgs() { Message = $"DHCP Server: CreateOptionStruct failed", Exception = ex, ReportToUser = true, EventType = LogType.Warn }); }
 
@@ -615,28 +615,28 @@ namespace item.ControllerCore
         /// Send DHCP offer with actual data
         /// </summary>
         /// <param name="msgType">DHCP message type to send</param>
-        /// <param name="ddHcpS">received DHCP message to sent answer</param>
-        public void SendDHCPMessage(DHCPMessageType msgType, DHCPMessageStruct ddHcpS)
+        /// <param name="DHCPMessage">received DHCP message to sent answer</param>
+        public void SendDHCPMessage(DHCPMessageType msgType, DHCPMessageStruct DHCPMessage)
         {
             try
             {
                 // 2 marks the packet as a reply from the server.
-                ddHcpS.dStruct.D_op = 2;
+                DHCPMessage.dStruct.D_op = 2;
                 // An unparsable SubMask throws here, before anything is built, so nothing is sent
                 // and only a warning is logged.
-                byte[] subNetMask = IPAddress.Parse(ddHcpS.dData.SubMask).GetAddressBytes();
-                if (string.IsNullOrWhiteSpace(ddHcpS.dData.IPAddr))
-                    ddHcpS.dStruct.D_yiaddr = new byte[4];
+                byte[] subNetMask = IPAddress.Parse(DHCPMessage.dData.SubMask).GetAddressBytes();
+                if (string.IsNullOrWhiteSpace(DHCPMessage.dData.IPAddr))
+                    DHCPMessage.dStruct.D_yiaddr = new byte[4];
                 else
-                    ddHcpS.dStruct.D_yiaddr = IPAddress.Parse(ddHcpS.dData.IPAddr).GetAddressBytes();
+                    DHCPMessage.dStruct.D_yiaddr = IPAddress.Parse(DHCPMessage.dData.IPAddr).GetAddressBytes();
 
-                byte[] serverName = Encoding.ASCII.GetBytes(ddHcpS.dData.ServerName);
+                byte[] serverName = Encoding.ASCII.GetBytes(DHCPMessage.dData.ServerName);
 
                 // Replaces the received options with the reply's options before the packet is
                 // serialized.
-                CreateOptionStruct(ref ddHcpS, msgType);
+                CreateOptionStruct(ref DHCPMessage, msgType);
 
-                var arrayDHCP = BuildDataStructure(ddHcpS.dStruct);
+                var arrayDHCP = BuildDataStructure(DHCPMessage.dStruct);
                 UDPClient.SendData(arrayDHCP);
             }
             catch (Exception ex) { LogMessage?.Invoke(this, new LogMessageEventArgs() { Message = $"DHCP Server: SendDHCPMessage failed", Exception = ex, ReportToUser = true, EventType = LogType.Warn }); }
@@ -645,31 +645,31 @@ namespace item.ControllerCore
         /// <summary>
         /// Prepare DHCP message to sent as byte array
         /// </summary>
-        /// <param name="ddHcpS">DHCP Data structure to send</param>
+        /// <param name="MessageFields">DHCP Data structure to send</param>
         /// <returns></returns>
-        private byte[] BuildDataStructure(DHCPMessageStruct.DHCPstruct ddHcpS)
+        private byte[] BuildDataStructure(DHCPMessageStruct.DHCPstruct MessageFields)
         {
             try
             {
                 byte[] tmpArr = new byte[0];
                 // This field order is the fixed on-wire header layout, with the options last.
                 // Reordering these calls breaks every packet.
-                AddOptionElement(new byte[] { ddHcpS.D_op }, ref tmpArr);
-                AddOptionElement(new byte[] { ddHcpS.D_htype }, ref tmpArr);
-                AddOptionElement(new byte[] { ddHcpS.D_hlen }, ref tmpArr);
-                AddOptionElement(new byte[] { ddHcpS.D_hops }, ref tmpArr);
-                AddOptionElement(ddHcpS.D_xid, ref tmpArr);
-                AddOptionElement(ddHcpS.D_secs, ref tmpArr);
-                AddOptionElement(ddHcpS.D_flags, ref tmpArr);
-                AddOptionElement(ddHcpS.D_ciaddr, ref tmpArr);
-                AddOptionElement(ddHcpS.D_yiaddr, ref tmpArr);
-                AddOptionElement(ddHcpS.D_siaddr, ref tmpArr);
-                AddOptionElement(ddHcpS.D_giaddr, ref tmpArr);
-                AddOptionElement(ddHcpS.D_chaddr, ref tmpArr);
-                AddOptionElement(ddHcpS.D_sname, ref tmpArr);
-                AddOptionElement(ddHcpS.D_file, ref tmpArr);
-                AddOptionElement(ddHcpS.M_Cookie, ref tmpArr);
-                AddOptionElement(ddHcpS.D_options, ref tmpArr);
+                AddOptionElement(new byte[] { MessageFields.D_op }, ref tmpArr);
+                AddOptionElement(new byte[] { MessageFields.D_htype }, ref tmpArr);
+                AddOptionElement(new byte[] { MessageFields.D_hlen }, ref tmpArr);
+                AddOptionElement(new byte[] { MessageFields.D_hops }, ref tmpArr);
+                AddOptionElement(MessageFields.D_xid, ref tmpArr);
+                AddOptionElement(MessageFields.D_secs, ref tmpArr);
+                AddOptionElement(MessageFields.D_flags, ref tmpArr);
+                AddOptionElement(MessageFields.D_ciaddr, ref tmpArr);
+                AddOptionElement(MessageFields.D_yiaddr, ref tmpArr);
+                AddOptionElement(MessageFields.D_siaddr, ref tmpArr);
+                AddOptionElement(MessageFields.D_giaddr, ref tmpArr);
+                AddOptionElement(MessageFields.D_chaddr, ref tmpArr);
+                AddOptionElement(MessageFields.D_sname, ref tmpArr);
+                AddOptionElement(MessageFields.D_file, ref tmpArr);
+                AddOptionElement(MessageFields.M_Cookie, ref tmpArr);
+                AddOptionElement(MessageFields.D_options, ref tmpArr);
 
                 return tmpArr;
             }
