@@ -78,9 +78,9 @@ namespace item.ControllerCore
             // Set the name, etc.
             _serialPort.PortName = PortName;
             // 9600 baud, 8 data bits, no parity, one stop bit, no handshake.
-            _serialPort.BaudRate = (int)9600;
+            _serialPort.BaudRate = 9600;
             _serialPort.Parity = Parity.None;
-            _serialPort.DataBits = (int)8;
+            _serialPort.DataBits = 8;
             _serialPort.StopBits = StopBits.One;
             _serialPort.Handshake  = Handshake.None;
             _serialPort.ReadTimeout = ControllerCore.TRANSMISSION_TIMEOUT;

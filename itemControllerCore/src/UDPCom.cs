@@ -173,12 +173,12 @@ namespace item.ControllerCore
                 if (connected)
                 {
                     if (udpClient.Send(sendBytes, sendBytes.Length) > 0)
-                        return (Int32)data.Length;
+                        return data.Length;
                 }
                 else
                 {
                     if (udpClient.Send(sendBytes, sendBytes.Length, IPAddr.ToString(), Port) > 0)
-                        return (Int32)data.Length;
+                        return data.Length;
                 }
             }
             catch (Exception)
