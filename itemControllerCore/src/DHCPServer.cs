@@ -113,30 +113,30 @@ namespace item.ControllerCore
             {
                 // Reply fields such as xid, flags and chaddr stay as received, because this same
                 // message is edited and sent back as the answer.
-                DHCPMessageStruct tmpDHCP = new DHCPMessageStruct(e.Message);
-                DHCPMessageType msgtype = GetMessageType(tmpDHCP);
+                DHCPMessageStruct dhcpMessage = new DHCPMessageStruct(e.Message);
+                DHCPMessageType msgtype = GetMessageType(dhcpMessage);
                 // The mac string is the key for both RepeatedPackage and OfferedIPs.
-                string mac = ByteToString(tmpDHCP.dStruct.D_chaddr, tmpDHCP.dStruct.D_hlen);
+                string mac = ByteToString(dhcpMessage.dStruct.D_chaddr, dhcpMessage.dStruct.D_hlen);
                 switch (msgtype)
                 {
                     // A device asks for receiving IP (every 2s. if no answer)
                     case DHCPMessageType.DHCPDISCOVER:
                         // The event goes out for every DISCOVER and the offer whenever an address is
                         // free; RepeatedPackage only suppresses the log line.
-                        DiscoverReceived?.Invoke(tmpDHCP, mac);
+                        DiscoverReceived?.Invoke(dhcpMessage, mac);
                         if (!RepeatedPackage(msgtype, mac)) LogMessage?.Invoke(this, new LogMessageEventArgs() { Message = $"DHCP -> DISCOVER received from: {mac}", ReportToUser = true, EventType = LogType.Info });
-                        OfferIPAddress(tmpDHCP, mac);
+                        OfferIPAddress(dhcpMessage, mac);
                         break;
                     case DHCPMessageType.DHCPOFFER:
-                        OfferReceived?.Invoke(tmpDHCP, mac);
+                        OfferReceived?.Invoke(dhcpMessage, mac);
                         if (!RepeatedPackage(msgtype, mac)) LogMessage?.Invoke(this, new LogMessageEventArgs() {Message =$"DHCP -> OFFER received from: {mac}",ReportToUser = true,EventType = LogType.Info });
                         break;
                     case DHCPMessageType.DHCPREQUEST:
-                        RequestReceived?.Invoke(tmpDHCP, mac);
+                        RequestReceived?.Invoke(dhcpMessage, mac);
                         if (!RepeatedPackage(msgtype, mac)) LogMessage?.Invoke(this, new LogMessageEventArgs() {Message =$"DHCP -> REQUEST received from: {mac}",ReportToUser = true,EventType = LogType.Info });
                         // The reply is always sent, even when the REQUEST repeats within the
                         // threshold.
-                        AcknowledgeRequest(tmpDHCP, mac);
+                        AcknowledgeRequest(dhcpMessage, mac);
                         break;
                     case DHCPMessageType.DHCPDECLINE:
                         if (!RepeatedPackage(msgtype, mac)) LogMessage?.Invoke(this, new LogMessageEventArgs() {Message =$"DHCP -> DECLINE received from: {mac}",ReportToUser = true,EventType = LogType.Info });
@@ -440,20 +440,20 @@ namespace item.ControllerCore
 
             // Options are laid out as code, length, data. Example: bytes 53,1,1 give the code 53
             // and return {1}.
-            int tmpDHCP = 0;
+            int optionCode = 0;
             byte tmpChar;
             byte tmpLen = 0;
 
             try
             {
-                tmpDHCP = (int)DHCPTyp;
+                optionCode = (int)DHCPTyp;
                 int index;
                 // D_options starts right after the magic cookie, which is held separately in
                 // M_Cookie, so index 0 is the first option code.
                 for (index = 0; index < DHCPMessage.dStruct.D_options.Length; index++)
                 {
                     tmpChar = DHCPMessage.dStruct.D_options[index];
-                    if (tmpChar == tmpDHCP)
+                    if (tmpChar == optionCode)
                     {
                         // A length byte that runs past the end of the array throws. The exception
                         // is logged and null is returned.
@@ -522,11 +522,11 @@ namespace item.ControllerCore
         {
             try
             {
-                byte[] tmpDHCP = GetOptionData(DHCPOptionEnum.DHCPMessageType, DHCPMessage);
-                if (tmpDHCP != null)
+                byte[] messageTypeData = GetOptionData(DHCPOptionEnum.DHCPMessageType, DHCPMessage);
+                if (messageTypeData != null)
                 {
                     // Only the first data byte is used as the message type.
-                    return (DHCPMessageType)tmpDHCP[0];
+                    return (DHCPMessageType)messageTypeData[0];
                 }
             }
             catch (Exception ex) { LogMessage?.Invoke(this, new LogMessageEventArgs() { Message = $"DHCP Server: GetMessageType failed", Exception = ex, ReportToUser = true, EventType = LogType.Warn }); }
