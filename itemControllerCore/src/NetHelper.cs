@@ -108,8 +108,8 @@ namespace item.ControllerCore
                 {
                     // A host name that cannot be resolved falls back to loopback rather than
                     // failing.
-                    var dv = GetIPEndPointFromHostName(ep[0], port);
-                    if (dv != null) ipaddy = dv.Address;
+                    var hostEndPoint = GetIPEndPointFromHostName(ep[0], port);
+                    if (hostEndPoint != null) ipaddy = hostEndPoint.Address;
                     else ipaddy = IPAddress.Loopback;
                 }
             }
@@ -119,8 +119,8 @@ namespace item.ControllerCore
                 port = defaultport;
                 if (!IPAddress.TryParse(ep[0], out ipaddy))
                 {
-                    var dv = GetIPEndPointFromHostName(ep[0], port);
-                    if (dv != null) ipaddy = dv.Address;
+                    var hostEndPoint = GetIPEndPointFromHostName(ep[0], port);
+                    if (hostEndPoint != null) ipaddy = hostEndPoint.Address;
                     else ipaddy = IPAddress.Loopback;
                 }
             }
