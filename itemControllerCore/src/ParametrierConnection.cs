@@ -696,8 +696,8 @@ namespace item.ControllerCore
                     string buf;
                     // Subindex 0 is requested with the index alone. Example: "?1000\r", or
                     // "?100001\r" for subindex 1.
-                    if (SubIndex == 0) buf = string.Format("?{0:X4}" + '\r', (int)Index);
-                    else buf = string.Format("?{0:X4}{1:X2}" + '\r', Index, (int)SubIndex);
+                    if (SubIndex == 0) buf = string.Format("?{0:X4}" + '\r', Index);
+                    else buf = string.Format("?{0:X4}{1:X2}" + '\r', Index, SubIndex);
 
                     int count = WriteToSerialPort(buf);
 
