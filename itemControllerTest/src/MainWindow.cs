@@ -79,8 +79,7 @@ namespace itemControllerTest
 			{
 				case ComObjectType.STATUSWORD:
 
-					uint Statusword = register.GetValue<uint>();
-					this.LastStatusWord = Statusword;
+					this.LastStatusWord = register.GetValue<uint>();
 					break;
 
 				case ComObjectType.SPEEDACTUAL:
@@ -176,13 +175,13 @@ namespace itemControllerTest
 			double Acceleration = 3000;
 
 			double TorqueLimit = 0.8;
-			bool HasTorqueLimit = ((CheckBox)FindControl<CheckBox>("CheckboxTorqueLimited")).IsChecked == true;
+			bool HasTorqueLimit = FindControl<CheckBox>("CheckboxTorqueLimited").IsChecked == true;
 
 
-			try { Position = double.Parse(((TextBox)FindControl<TextBox>("TextboxPosition")).Text.Replace(',', '.'), CultureInfo.InvariantCulture); } catch (Exception e0) { Console.WriteLine("Invalid position: " + e0.Message); return; }
-			try { Speed = double.Parse(((TextBox)FindControl<TextBox>("TextboxSpeed")).Text.Replace(',', '.'), CultureInfo.InvariantCulture); } catch (Exception e0) { Console.WriteLine("Invalid speed: " + e0.Message); return; }
-			try { Acceleration = double.Parse(((TextBox)FindControl<TextBox>("TextboxAcceleration")).Text.Replace(',', '.'), CultureInfo.InvariantCulture); } catch (Exception e0) { Console.WriteLine("Invalid acceleration: " + e0.Message); return; }
-			try { TorqueLimit = double.Parse(((TextBox)FindControl<TextBox>("TextboxLimit")).Text.Replace(',', '.'), CultureInfo.InvariantCulture); } catch (Exception e0) { if (HasTorqueLimit) { Console.WriteLine("Invalid torque limit: " + e0.Message); return; } }
+			try { Position = double.Parse(FindControl<TextBox>("TextboxPosition").Text.Replace(',', '.'), CultureInfo.InvariantCulture); } catch (Exception e0) { Console.WriteLine("Invalid position: " + e0.Message); return; }
+			try { Speed = double.Parse(FindControl<TextBox>("TextboxSpeed").Text.Replace(',', '.'), CultureInfo.InvariantCulture); } catch (Exception e0) { Console.WriteLine("Invalid speed: " + e0.Message); return; }
+			try { Acceleration = double.Parse(FindControl<TextBox>("TextboxAcceleration").Text.Replace(',', '.'), CultureInfo.InvariantCulture); } catch (Exception e0) { Console.WriteLine("Invalid acceleration: " + e0.Message); return; }
+			try { TorqueLimit = double.Parse(FindControl<TextBox>("TextboxLimit").Text.Replace(',', '.'), CultureInfo.InvariantCulture); } catch (Exception e0) { if (HasTorqueLimit) { Console.WriteLine("Invalid torque limit: " + e0.Message); return; } }
 
 
 			double SoftwareEndswitchMaximum = await Controller.GetComObjectValueAsync<double>(ComObjectType.SWENDSWITCHMAXIMUMH);
@@ -250,9 +249,7 @@ namespace itemControllerTest
 			}, false);
 
 
-			LogErrorCodes MoveResultCode = await Controller.SendMovementCommandToControllerAsync(MovementMode.MoveToWaypoint, 0, 0, 0, PositioningMode.NoChange, true);
-
-			return MoveResultCode;
+			return await Controller.SendMovementCommandToControllerAsync(MovementMode.MoveToWaypoint, 0, 0, 0, PositioningMode.NoChange, true);
 		}
 
 
@@ -261,8 +258,7 @@ namespace itemControllerTest
 		/// </summary>
 		private async Task<LogErrorCodes> MovementMethod2_AutomaticPositioning(double Position, double Speed, double Acceleration)
 		{
-			LogErrorCodes MoveResultCode = await Controller.SendMovementCommandToControllerAsync(MovementMode.MoveToPosition, Position, Speed, Acceleration, PositioningMode.NoChange, true);
-			return MoveResultCode;
+			return await Controller.SendMovementCommandToControllerAsync(MovementMode.MoveToPosition, Position, Speed, Acceleration, PositioningMode.NoChange, true);
 		}
 
 
@@ -310,9 +306,9 @@ namespace itemControllerTest
 			}
 
 			if (Controller != null && Controller.IsConnected)
-				((Button)FindControl<Button>("ButtonConnect")).Background = new SolidColorBrush(Color.FromRgb(0, 255, 0));
+				FindControl<Button>("ButtonConnect").Background = new SolidColorBrush(Color.FromRgb(0, 255, 0));
 			else
-				((Button)FindControl<Button>("ButtonConnect")).Background = new SolidColorBrush(Color.FromRgb(255, 0, 0));
+				FindControl<Button>("ButtonConnect").Background = new SolidColorBrush(Color.FromRgb(255, 0, 0));
 		}
 	}
 }
