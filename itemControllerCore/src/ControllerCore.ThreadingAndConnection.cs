@@ -74,7 +74,7 @@ namespace item.ControllerCore
                         LastDrehmomentCheck = DateTime.UtcNow + TimeSpan.FromMilliseconds(rand.Next((int)(0.25 * UpdateDrehmomentInterval)));//Introduce Jitter to Average out synchronism effects
                         // The torque check only runs while bit value 4 is set in BETRIEBSART.
                         // Otherwise the due time still advances and nothing is read.
-                        if ((((uint)GetComObjectValue<uint>(ComObjectType.BETRIEBSART)) & 4) != 0) CheckDrehmoment();
+                        if ((GetComObjectValue<uint>(ComObjectType.BETRIEBSART) & 4) != 0) CheckDrehmoment();
                     }
 
                     //Do expensive movement Operations every x ms
@@ -142,7 +142,7 @@ namespace item.ControllerCore
                                     // After the third failed attempt the core goes offline for
                                     // good. OnStopConnection(true) resets ConnectionAttempts to 0
                                     // and disconnects.
-                                    if (ConnectionAttempts >= 3)
+                                    if (ConnectionAttempts >= MaxConnectionAttempts)
                                     {
                                         ComStatus = item.ControllerCore.ComStatus.OFFLINE;
                                         OnStopConnection(true);
@@ -158,7 +158,7 @@ namespace item.ControllerCore
                             LogEvent("Connection attempt #" + ConnectionAttempts + " failed", (int)LogErrorCodes.ConnectionAttemptFailed, _ReportToUser: true, _EventType: LogType.Warn, ex: ex);
                             // Same three-attempt limit as the non-exception path, so both paths
                             // share one attempt counter.
-                            if (ConnectionAttempts >= 3)
+                            if (ConnectionAttempts >= MaxConnectionAttempts)
                             {
                                 ComStatus = item.ControllerCore.ComStatus.OFFLINE;
                                 OnStopConnection(true);
@@ -489,7 +489,7 @@ namespace item.ControllerCore
                     CacheReads++;
                     // Progress is CacheReads out of 268, limited to 0 to 100. For example, 134
                     // reads give 50. CacheReads stops growing at MAXPOSITIONS.
-                    PositionCachePercentage = Math.Min(100, Math.Max(0, (int)(((double)CacheReads / 268.0) * 100.0)));
+                    PositionCachePercentage = Math.Min(100, Math.Max(0, (int)(((double)CacheReads / MAXPOSITIONS) * 100.0)));
                 }
                 // The next call starts its scan after this index.
                 LastCachedPositionIndex = _LastInvalidOrNullIndex;
@@ -507,7 +507,7 @@ namespace item.ControllerCore
                     CacheReads++;
                     // Same progress count as above. Re-reading an invalid position also counts as
                     // a cache read.
-                    PositionCachePercentage = Math.Min(100, Math.Max(0, (int)(((double)CacheReads / 268.0) * 100.0)));
+                    PositionCachePercentage = Math.Min(100, Math.Max(0, (int)(((double)CacheReads / MAXPOSITIONS) * 100.0)));
                 }
                 // Same as above: the next call starts after the position just read.
                 LastCachedPositionIndex = _LastInvalidIndex;
