@@ -18,7 +18,7 @@ namespace item.ControllerCore
         /// <returns></returns>
         public LogErrorCodes SendDeviceCommandToController(IlmuCmd Command)
         {
-            LogEvent("Send Controller Command: " + Command.ToString(), 48, false, LogType.Info);
+            LogEvent("Send Controller Command: " + Command.ToString(), (int)LogErrorCodes.ControllerCommand, false, LogType.Info);
 
             switch (Command)
             {
@@ -92,7 +92,7 @@ namespace item.ControllerCore
                     }
                     // This success log is written even when the reset timed out. The real outcome
                     // is in result.
-                    LogEvent("DeviceReset completed", 36, true, LogType.Success);
+                    LogEvent("DeviceReset completed", (int)LogErrorCodes.DeviceResetCompleted, true, LogType.Success);
                     return result;
 
                 case IlmuCmd.SaveData:
@@ -100,12 +100,12 @@ namespace item.ControllerCore
 
                     if (!Connection.SaveParams())
                     {
-                        LogEvent("SaveParams failed", 35, true, LogType.Warn);
+                        LogEvent("SaveParams failed", (int)LogErrorCodes.SaveParamsFailed, true, LogType.Warn);
                         return LogErrorCodes.SaveParamsFailed;
                     }
                     else
                     {
-                        LogEvent("SaveParams completed", 34, true, LogType.Success);
+                        LogEvent("SaveParams completed", (int)LogErrorCodes.SaveParamsCompleted, true, LogType.Success);
                         return LogErrorCodes.OK;
                     }
 
@@ -115,7 +115,7 @@ namespace item.ControllerCore
                         LogErrorCodes lec = (this.WriteComObject(ComObjectType.SDCARDCOMMAND, SDCardCommand.SAVE_TO_SD));
                         if (lec == LogErrorCodes.OK)
                         {
-                            LogEvent("SaveToSD completed", 38, true, LogType.Success);
+                            LogEvent("SaveToSD completed", (int)LogErrorCodes.SaveToSDCompleted, true, LogType.Success);
                             // On success this returns SaveToSDCompleted, not OK, so callers must
                             // test for that code.
                             return LogErrorCodes.SaveToSDCompleted;
@@ -145,7 +145,7 @@ namespace item.ControllerCore
                                 this.Connection.ClearConnection();
                                 this.ComStatus = ComStatus.CONNECTED;
                                 OnStartConnection(false);
-                                LogEvent("ReadFromSD completed", 37, true, LogType.Success);
+                                LogEvent("ReadFromSD completed", (int)LogErrorCodes.LoadFromSDCompleted, true, LogType.Success);
                                 return LogErrorCodes.LoadFromSDCompleted;
                             }
                         }
@@ -180,7 +180,7 @@ namespace item.ControllerCore
                     }
                     // This is logged as success even when Init failed. The real outcome is in
                     // result2.
-                    LogEvent("DeviceSetFactoryValuesAndReset completed", 39, true, LogType.Success);
+                    LogEvent("DeviceSetFactoryValuesAndReset completed", (int)LogErrorCodes.DeviceToFactorySettingsCompleted, true, LogType.Success);
                     return result2;
 
                 case IlmuCmd.SendAllValuesToController:
@@ -232,7 +232,7 @@ namespace item.ControllerCore
             if (ComStatus != ComStatus.CONNECTED)
             {
                 this.MovementStatus = MovementStatus.OFFLINE;
-                LogEvent("SendMovementCommandToController - Not connected to controller", 1, true, LogType.Error);
+                LogEvent("SendMovementCommandToController - Not connected to controller", (int)LogErrorCodes.NotConnected, true, LogType.Error);
                 return LogErrorCodes.NotConnected;
             }
 
@@ -272,14 +272,14 @@ namespace item.ControllerCore
                 if ( ( !IsDinEnabled(4) && CurrentController.RequiresDin4 ) || ( !IsDinEnabled(5) && CurrentController.RequiresDin5 ) )
                 {
                     this.MovementStatus = MovementStatus.NOSWITCH;
-                    LogEvent("SendMovementCommandToController - Controller or power not enabled.", 2, true, LogType.Error);
+                    LogEvent("SendMovementCommandToController - Controller or power not enabled.", (int)LogErrorCodes.NoPowerOrNotEnabled, true, LogType.Error);
                     return LogErrorCodes.NoPowerOrNotEnabled;
                 }
 
                 if (this.HasError)
                 {
                     this.MovementStatus = MovementStatus.ERROR;
-                    LogEvent("SendMovementCommandToController - controller errors.", 3, true, LogType.Error);
+                    LogEvent("SendMovementCommandToController - controller errors.", (int)LogErrorCodes.ControllerErrorsPresent, true, LogType.Error);
                     return LogErrorCodes.ControllerErrorsPresent;
                 }
 
@@ -289,7 +289,7 @@ namespace item.ControllerCore
                 if ((Movement == MovementMode.MoveToWaypoint || Movement == MovementMode.MoveToPosition) && (statuswert & (uint)StatusWord.PositionReference) == 0)
                 {
                     this.MovementStatus = MovementStatus.NOREFERENCE;
-                    LogEvent("SendMovementCommandToController - No reference position.", 4, true, LogType.Error);
+                    LogEvent("SendMovementCommandToController - No reference position.", (int)LogErrorCodes.NoReferencePosition, true, LogType.Error);
                     return LogErrorCodes.NoReferencePosition;
                 }
 
@@ -307,7 +307,7 @@ namespace item.ControllerCore
                     (statuswert & (uint)StatusWord.EndstufeAktiv) == 0)
                 {
                     this.MovementStatus = MovementStatus.NOENABLE;
-                    LogEvent("SendMovementCommandToController - Controller not enabled.", 5, true, LogType.Error);
+                    LogEvent("SendMovementCommandToController - Controller not enabled.", (int)LogErrorCodes.ControllerNotEnabled, true, LogType.Error);
                     return LogErrorCodes.ControllerNotEnabled;
                 }
             }
@@ -326,7 +326,7 @@ namespace item.ControllerCore
 
                     ReturnValue = Movement_CalibrateMotorStart();
 
-                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + Movement.ToString(), 47, false, LogType.Info);
+                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + Movement.ToString(), (int)LogErrorCodes.MovementCommand, false, LogType.Info);
                     this.MovementMode = Movement;
                     LastMovementSwitch = DateTime.UtcNow;
                     SetMovementStatus(MovementStatus.STARTED);
@@ -336,7 +336,7 @@ namespace item.ControllerCore
                     // match the device.
                     ExecuteAndMergeError(ref ReturnValue , WaitForIdentStartAndEnd(120000));
 
-                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + MovementMode.NormalStop.ToString(), 47, false, LogType.Info);
+                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + MovementMode.NormalStop.ToString(), (int)LogErrorCodes.MovementCommand, false, LogType.Info);
                     this.MovementMode = MovementMode.NormalStop;
 
                     ReadComObjectFromController_Internal(ComObjectType.IDENTSTATUS);
@@ -363,13 +363,13 @@ namespace item.ControllerCore
                     return ReturnValue;
 
                 case MovementMode.CalibrateExtents:
-                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + Movement.ToString(), 47, false, LogType.Info);
+                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + Movement.ToString(), (int)LogErrorCodes.MovementCommand, false, LogType.Info);
                     this.MovementMode = Movement;
                     LastMovementSwitch = DateTime.UtcNow;
                     SetMovementStatus(MovementStatus.STARTED);
 
                     ReturnValue = Movement_DoMessfahrt(ForceMode);
-                    LogEvent("Switching Movement: " + Movement.ToString() + " -> " + this.MovementMode.ToString(), 47, false, LogType.Info);
+                    LogEvent("Switching Movement: " + Movement.ToString() + " -> " + this.MovementMode.ToString(), (int)LogErrorCodes.MovementCommand, false, LogType.Info);
 
                     return ReturnValue;
 
@@ -380,14 +380,14 @@ namespace item.ControllerCore
                     ReturnValue = Movement_PositionierenStart((int)controller_waypoint_positions.virtual_position_0, ForceMode);
                    
 
-                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + Movement.ToString(), 47, false, LogType.Info);
+                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + Movement.ToString(), (int)LogErrorCodes.MovementCommand, false, LogType.Info);
                     this.MovementMode = Movement;
                     LastMovementSwitch = DateTime.UtcNow;
                     SetMovementStatus(MovementStatus.STARTED);
 
                     ExecuteAndMergeError(ref ReturnValue, WaitForMovementStartAndEnd(120000, Position));
 
-                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + MovementMode.NormalStop.ToString(), 47, false, LogType.Info);
+                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + MovementMode.NormalStop.ToString(), (int)LogErrorCodes.MovementCommand, false, LogType.Info);
                     this.MovementMode = MovementMode.NormalStop;
                     // Modes that wait for completion set their status to NORMALEND and return
                     // early, so they skip the STARTED and MovementActive update at the end.
@@ -397,7 +397,7 @@ namespace item.ControllerCore
 
                 case MovementMode.CalibrateMotorVoltage:
                     ReturnValue = this.WriteComObject(ComObjectType.AUTOPARAM, 1);
-                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + Movement.ToString(), 47, false, LogType.Info);
+                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + Movement.ToString(), (int)LogErrorCodes.MovementCommand, false, LogType.Info);
                     this.MovementMode = Movement;
                     LastMovementSwitch = DateTime.UtcNow;
                     SetMovementStatus(MovementStatus.STARTED);
@@ -406,7 +406,7 @@ namespace item.ControllerCore
                     // on and then off again within 5 s.
                     ExecuteAndMergeError(ref ReturnValue, WaitForPowerStageToggleOnAndThenOff(5000));
 
-                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + MovementMode.NormalStop.ToString(), 47, false, LogType.Info);
+                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + MovementMode.NormalStop.ToString(), (int)LogErrorCodes.MovementCommand, false, LogType.Info);
                     this.MovementMode = MovementMode.NormalStop;
                     this.SetMovementStatus(MovementStatus.NORMALEND);
 
@@ -417,14 +417,14 @@ namespace item.ControllerCore
 
                 case MovementMode.CalibrateAngleEncoder:
                     ReturnValue = this.WriteComObject(ComObjectType.AUTOPARAM, 2);
-                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + Movement.ToString(), 47, false, LogType.Info);
+                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + Movement.ToString(), (int)LogErrorCodes.MovementCommand, false, LogType.Info);
                     this.MovementMode = Movement;
                     LastMovementSwitch = DateTime.UtcNow;
                     SetMovementStatus(MovementStatus.STARTED);
 
                     ExecuteAndMergeError(ref ReturnValue, WaitForPowerStageToggleOnAndThenOff(5000));
 
-                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + MovementMode.NormalStop.ToString(), 47, false, LogType.Info);
+                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + MovementMode.NormalStop.ToString(), (int)LogErrorCodes.MovementCommand, false, LogType.Info);
                     this.MovementMode = MovementMode.NormalStop;
 
                     this.SetMovementStatus(MovementStatus.NORMALEND);
@@ -437,14 +437,14 @@ namespace item.ControllerCore
                 case MovementMode.StartReferencingProcess:
                     ReturnValue = Movement_ReferenzfahrtStart(ForceMode);
 
-                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + Movement.ToString(), 47, false, LogType.Info);
+                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + Movement.ToString(), (int)LogErrorCodes.MovementCommand, false, LogType.Info);
                     this.MovementMode = Movement;
                     LastMovementSwitch = DateTime.UtcNow;
                     this.SetMovementStatus(MovementStatus.STARTED);
 
                     ExecuteAndMergeError(ref ReturnValue, WaitForReferencingOnAndThenOff(120000));
 
-                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + MovementMode.NormalStop.ToString(), 47, false, LogType.Info);
+                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + MovementMode.NormalStop.ToString(), (int)LogErrorCodes.MovementCommand, false, LogType.Info);
                     this.MovementMode = MovementMode.NormalStop;
                     this.SetMovementStatus(MovementStatus.NORMALEND);
 
@@ -457,14 +457,14 @@ namespace item.ControllerCore
                 case MovementMode.NoDriveReferencing:
                     ReturnValue = StartReferencing(ReferenceDirection.NO_MOVEMENT, ForceMode);
 
-                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + Movement.ToString(), 47, false, LogType.Info);
+                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + Movement.ToString(), (int)LogErrorCodes.MovementCommand, false, LogType.Info);
                     this.MovementMode = Movement;
                     LastMovementSwitch = DateTime.UtcNow;
                     this.SetMovementStatus(MovementStatus.STARTED);
 
                     ExecuteAndMergeError(ref ReturnValue, WaitForReferencingOnAndThenOff(120000));
 
-                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + MovementMode.NormalStop.ToString(), 47, false, LogType.Info);
+                    LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + MovementMode.NormalStop.ToString(), (int)LogErrorCodes.MovementCommand, false, LogType.Info);
                     this.MovementMode = MovementMode.NormalStop;
                     this.SetMovementStatus(MovementStatus.NORMALEND);
 
@@ -519,7 +519,7 @@ namespace item.ControllerCore
 
             // Non-blocking modes return right after starting. MovementActive stays true until a
             // stop clears it.
-            LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + Movement.ToString(), 47, false, LogType.Info);
+            LogEvent("Switching Movement: " + this.MovementMode.ToString() + " -> " + Movement.ToString(), (int)LogErrorCodes.MovementCommand, false, LogType.Info);
             this.MovementMode = Movement;
             if (Movement != MovementMode.NormalStop && Movement != MovementMode.NotAus)
             {
@@ -638,7 +638,7 @@ namespace item.ControllerCore
             // instead of an error.
             if (CurrentMotor.HasAbsoluteEncoder)
             {
-                LogEvent("Send Encoder Command: " + cmd.ToString(), 49, false, LogType.Info);
+                LogEvent("Send Encoder Command: " + cmd.ToString(), (int)LogErrorCodes.EncoderCommand, false, LogType.Info);
                 System.Threading.Thread.Sleep(250);
                 return this.WriteComObject(ComObjectType.ENCODER_SENDCOMMAND, (int)cmd);
             }

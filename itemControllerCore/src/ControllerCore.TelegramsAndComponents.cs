@@ -177,7 +177,7 @@ namespace item.ControllerCore
                 if (ConnectInfo.ConnectMethod != ComDeviceType.RS232)
                 {
                     UnsubscribeFromTelegram();
-                    LogEvent("Telegram Data can only be read with a serial connection.", 52, true, Logger.LogType.Warn);
+                    LogEvent("Telegram Data can only be read with a serial connection.", (Int32)LogErrorCodes.TelegramNoSerialDevice, true, Logger.LogType.Warn);
                 }
                 return false;
             }
