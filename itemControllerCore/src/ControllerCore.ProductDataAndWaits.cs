@@ -581,7 +581,7 @@ namespace item.ControllerCore
 
 					// Any nonzero connect result counts as connected. The serial number is then
 					// read to confirm it is the expected unit.
-					if ((uint)Connection.Connect(cUrl.ConnectMethod) != 0)
+					if (Connection.Connect(cUrl.ConnectMethod) != ComDeviceType.NONE)
 					{
 						success = GetConnectionSerial() == Serial;
 					}
@@ -962,7 +962,7 @@ namespace item.ControllerCore
 					// method's result. The XML file is still written with whatever entries were
 					// collected.
 					logerr = WriteComObject(ComObjectType.ERRORINDEX, i);
-					if ((uint)logerr != 0)
+					if (logerr != LogErrorCodes.OK)
 						break;
 
 					errDesc.Index = i;
@@ -998,7 +998,7 @@ namespace item.ControllerCore
 					WarningDescription warnDesc = new WarningDescription();
 
 					logerr = WriteComObject(ComObjectType.ERRORINDEX, i);
-					if ((uint)logerr != 0)
+					if (logerr != LogErrorCodes.OK)
 						break;
 
 					// With C#'s default unchecked arithmetic, int.MinValue + int.MinValue wraps to
