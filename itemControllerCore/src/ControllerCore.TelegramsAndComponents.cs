@@ -878,7 +878,7 @@ namespace item.ControllerCore
             ExecuteAndMergeError(ref ret, WriteComObject(ComObjectType.PRODNOLINEARUNIT, 0));
             ExecuteAndMergeError(ref ret, WriteComObject(ComObjectType.SECURITYDISTANCE, 0));
 
-            UInt32 originalCW225 = (UInt32)GetComObjectValue<UInt32>(ComObjectType.CONFIGWORD225);
+            UInt32 originalCW225 = GetComObjectValue<UInt32>(ComObjectType.CONFIGWORD225);
             // Clears only bit 8 of config word 225 and keeps every other bit. For example,
             // 0x00000135 becomes 0x00000035.
             UInt32 cw225 = originalCW225 & ((~((UInt32)(1 << 8))) & 0xFFFFFFFF);
@@ -889,7 +889,7 @@ namespace item.ControllerCore
             // are checked.
             ExecuteAndMergeError(ref ret, ApplySafetyModule());
 
-            UInt32 loadmask = (UInt32)GetComObjectValue<UInt32>(ComObjectType.MOTOR_PARAMETER_LOAD_MASK);
+            UInt32 loadmask = GetComObjectValue<UInt32>(ComObjectType.MOTOR_PARAMETER_LOAD_MASK);
             // The load mask is only rewritten when it is not already all ones, which avoids
             // needless writes.
             if (loadmask != 0xffffffff)
@@ -897,7 +897,7 @@ namespace item.ControllerCore
                 LogEvent("Setting parameter load mask", (Int32)LogErrorCodes.OK, true, Logger.LogType.Success);
                 ExecuteAndMergeError(ref ret, WriteComObject(ComObjectType.MOTOR_PARAMETER_LOAD_MASK, 0xffffffff));
             }
-            UInt32 savemask = (UInt32)GetComObjectValue<UInt32>(ComObjectType.MOTOR_PARAMETER_SAVE_MASK);
+            UInt32 savemask = GetComObjectValue<UInt32>(ComObjectType.MOTOR_PARAMETER_SAVE_MASK);
             if (savemask != 0x0f)
             {
                 LogEvent("Setting parameter save mask", (Int32)LogErrorCodes.OK, true, Logger.LogType.Success);
