@@ -367,9 +367,9 @@ namespace item.ControllerCore
                             if (WriteComObject(ComObjectType.PROFINETRECEIVETELEGRAMPOINTER, (UInt32)TelegramIndex) != LogErrorCodes.OK)
                                 return null;
                             UInt32 Index = 0;
-                            // MaxReadErrors serves as the number of slots read per telegram, so
+                            // Ten slots (Slot0 to Slot9) are read per telegram, so
                             // every telegram gets that many entries, unused ones included.
-                            for (Int32 i = 0; i < MaxReadErrors; i++)
+                            for (Int32 i = 0; i < 10; i++)
                             {
                                 Int32 Value = GetComObjectValue<Int32>(ComObjectType.PROFINETRECEIVEPNUPOINTERBASE + i);
                                 Int32 PNU = (Int32)(Value & 0xFFFF0000) >> 16;
@@ -397,7 +397,7 @@ namespace item.ControllerCore
                             if (WriteComObject(ComObjectType.PROFINETSENDTELEGRAMPOINTER, (UInt32)TelegramIndex - 4) != LogErrorCodes.OK)
                                 return null;
                             UInt32 Index = 0;
-                            for (Int32 i = 0; i < MaxReadErrors; i++)
+                            for (Int32 i = 0; i < 10; i++)
                             {
                                 Int32 Value = GetComObjectValue<Int32>(ComObjectType.PROFINETSENDPNUPOINTERBASE + i);
                                 Int32 PNU = (Int32)(Value & 0xFFFF0000) >> 16;

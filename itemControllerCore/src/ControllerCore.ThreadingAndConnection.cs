@@ -559,7 +559,7 @@ namespace item.ControllerCore
                         // changing CurrentErrorCodes or raising an event.
                         if (_EErrorSuberr > 0)
                         {
-                            for (int _J = 0; _J < MaxReadErrors; _J++)
+                            for (int _J = 0; _J < 10; _J++)
                             {
                                 if (Bit.IsSet(_EErrorSuberr, _J))
                                 {
@@ -586,7 +586,7 @@ namespace item.ControllerCore
                         int _EErrorSuberr = GetComObjectValue<int>(ComObjectType.ERRORS_SUB_ERROR_INDEX, (_I + 33), ComObjectType.ERRORS_SUB_ERROR_0_9);
                         if (_EErrorSuberr > 0)
                         {
-                            for (int _J = 0; _J < MaxReadErrors; _J++)
+                            for (int _J = 0; _J < 10; _J++)
                             {
                                 if (Bit.IsSet(_EErrorSuberr, _J))
                                 {
@@ -608,7 +608,7 @@ namespace item.ControllerCore
                         int _EErrorSuberr = GetComObjectValue<int>(ComObjectType.ERRORS_SUB_ERROR_INDEX, (_I + 65), ComObjectType.ERRORS_SUB_ERROR_0_9);
                         if (_EErrorSuberr > 0)
                         {
-                            for (int _J = 0; _J < MaxReadErrors; _J++)
+                            for (int _J = 0; _J < 10; _J++)
                             {
                                 if (Bit.IsSet(_EErrorSuberr, _J))
                                 {
@@ -969,8 +969,6 @@ namespace item.ControllerCore
             // For example, method -17 gives 0x01 | 0x10 = 0x11.
             if (method == -17 || method == -18 || method == -1 || method == -2) _RetVar |= 0x01;
             if (method == 17 || method == 18 || method == 1 || method == 2) _RetVar |= 0x02;
-            // The list includes MaxReadErrors as a method number, so the accepted set depends on
-            // that value.
             if (method == 23
              || method == 27
              || method == -23
@@ -978,7 +976,7 @@ namespace item.ControllerCore
              || method == 7
              || method == 11
              || method == 8
-             || method == MaxReadErrors
+             || method == 10
              || method == 12
              || method == 14
             ) _RetVar |= 0x04;
