@@ -443,8 +443,8 @@ namespace item.ControllerCore
             PositionInfo _Position;
             // Index of the first invalid position found in this scan, used only when no valid,
             // stale position comes after it.
-            int _LastInvalidIndex = -1;
-            int _LastInvalidOrNullIndex = -1;
+            int _FirstInvalidIndex = -1;
+            int _StaleValidIndex = -1;
             // The scan starts after the last index that was read and runs to MAXPOSITIONS, so
             // repeated calls walk through the table in order.
             for (int _I = LastCachedPositionIndex + 1; _I < MAXPOSITIONS; _I++)
@@ -462,7 +462,7 @@ namespace item.ControllerCore
                 else if (!IsPositionValid(_I))
                 {
                     //Store last invalid position index
-                    if (_LastInvalidIndex == -1) _LastInvalidIndex = _I;
+                    if (_FirstInvalidIndex == -1) _FirstInvalidIndex = _I;
                     // The scan goes on after an invalid entry in case a valid, stale one comes
                     // later. Such an entry is read first.
                     continue;
@@ -470,17 +470,17 @@ namespace item.ControllerCore
                 else
                 {
                     //Position index is valid and old enough, update it whenever there is time for it.
-                    _LastInvalidOrNullIndex = _I;
+                    _StaleValidIndex = _I;
                     // Stops at the first valid position that is old enough, so each call reads at
                     // most one position.
                     break;
                 }
             }
             // A valid, stale position takes priority over an invalid one.
-            if (_LastInvalidOrNullIndex >= 0)
+            if (_StaleValidIndex >= 0)
             {
                 //There is CPU time left and we found an invalid index, go and read the position
-                _Position = GetPositionFromController(_LastInvalidOrNullIndex);
+                _Position = GetPositionFromController(_StaleValidIndex);
                 //Raise exposed event on position cache change
                 if (_Position != null) PositionChanged?.Invoke(this, _Position);
                 //Use this read to determine the position read progress
@@ -492,13 +492,13 @@ namespace item.ControllerCore
                     PositionCachePercentage = Math.Min(100, Math.Max(0, (int)(((double)CacheReads / MAXPOSITIONS) * 100.0)));
                 }
                 // The next call starts its scan after this index.
-                LastCachedPositionIndex = _LastInvalidOrNullIndex;
+                LastCachedPositionIndex = _StaleValidIndex;
             }
             //No invalid ones found, repeat this in case of an invalidated position index
-            else if (_LastInvalidIndex >= 0)
+            else if (_FirstInvalidIndex >= 0)
             {
                 //There is CPU time left but there are no new positions available, but we found one that is invalid - renew!
-                _Position = GetPositionFromController(_LastInvalidIndex);
+                _Position = GetPositionFromController(_FirstInvalidIndex);
                 //Raise exposed event on position cache change
                 if (_Position != null) PositionChanged?.Invoke(this, _Position);
                 //Use this read to determine the position read progress
@@ -510,7 +510,7 @@ namespace item.ControllerCore
                     PositionCachePercentage = Math.Min(100, Math.Max(0, (int)(((double)CacheReads / MAXPOSITIONS) * 100.0)));
                 }
                 // Same as above: the next call starts after the position just read.
-                LastCachedPositionIndex = _LastInvalidIndex;
+                LastCachedPositionIndex = _FirstInvalidIndex;
             }
             else
             {
