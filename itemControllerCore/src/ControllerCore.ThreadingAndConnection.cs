@@ -74,7 +74,7 @@ namespace item.ControllerCore
                         LastDrehmomentCheck = DateTime.UtcNow + TimeSpan.FromMilliseconds(rand.Next((int)(0.25 * UpdateDrehmomentInterval)));//Introduce Jitter to Average out synchronism effects
                         // The torque check only runs while bit value 4 is set in BETRIEBSART.
                         // Otherwise the due time still advances and nothing is read.
-                        if ((((uint)GetComObjectValue<uint>(ComObjectType.BETRIEBSART)) & 4) != 0) CheckDrehmoment();
+                        if ((GetComObjectValue<uint>(ComObjectType.BETRIEBSART) & 4) != 0) CheckDrehmoment();
                     }
 
                     //Do expensive movement Operations every x ms
@@ -142,7 +142,7 @@ namespace item.ControllerCore
                                     // After the third failed attempt the core goes offline for
                                     // good. OnStopConnection(true) resets ConnectionAttempts to 0
                                     // and disconnects.
-                                    if (ConnectionAttempts >= 3)
+                                    if (ConnectionAttempts >= MaxConnectionAttempts)
                                     {
                                         ComStatus = item.ControllerCore.ComStatus.OFFLINE;
                                         OnStopConnection(true);
@@ -158,7 +158,7 @@ namespace item.ControllerCore
                             LogEvent("Connection attempt #" + ConnectionAttempts + " failed", (int)LogErrorCodes.ConnectionAttemptFailed, _ReportToUser: true, _EventType: LogType.Warn, ex: ex);
                             // Same three-attempt limit as the non-exception path, so both paths
                             // share one attempt counter.
-                            if (ConnectionAttempts >= 3)
+                            if (ConnectionAttempts >= MaxConnectionAttempts)
                             {
                                 ComStatus = item.ControllerCore.ComStatus.OFFLINE;
                                 OnStopConnection(true);
@@ -443,8 +443,8 @@ namespace item.ControllerCore
             PositionInfo _Position;
             // Index of the first invalid position found in this scan, used only when no valid,
             // stale position comes after it.
-            int _LastInvalidIndex = -1;
-            int _LastInvalidOrNullIndex = -1;
+            int _FirstInvalidIndex = -1;
+            int _StaleValidIndex = -1;
             // The scan starts after the last index that was read and runs to MAXPOSITIONS, so
             // repeated calls walk through the table in order.
             for (int _I = LastCachedPositionIndex + 1; _I < MAXPOSITIONS; _I++)
@@ -462,7 +462,7 @@ namespace item.ControllerCore
                 else if (!IsPositionValid(_I))
                 {
                     //Store last invalid position index
-                    if (_LastInvalidIndex == -1) _LastInvalidIndex = _I;
+                    if (_FirstInvalidIndex == -1) _FirstInvalidIndex = _I;
                     // The scan goes on after an invalid entry in case a valid, stale one comes
                     // later. Such an entry is read first.
                     continue;
@@ -470,17 +470,17 @@ namespace item.ControllerCore
                 else
                 {
                     //Position index is valid and old enough, update it whenever there is time for it.
-                    _LastInvalidOrNullIndex = _I;
+                    _StaleValidIndex = _I;
                     // Stops at the first valid position that is old enough, so each call reads at
                     // most one position.
                     break;
                 }
             }
             // A valid, stale position takes priority over an invalid one.
-            if (_LastInvalidOrNullIndex >= 0)
+            if (_StaleValidIndex >= 0)
             {
                 //There is CPU time left and we found an invalid index, go and read the position
-                _Position = GetPositionFromController(_LastInvalidOrNullIndex);
+                _Position = GetPositionFromController(_StaleValidIndex);
                 //Raise exposed event on position cache change
                 if (_Position != null) PositionChanged?.Invoke(this, _Position);
                 //Use this read to determine the position read progress
@@ -489,16 +489,16 @@ namespace item.ControllerCore
                     CacheReads++;
                     // Progress is CacheReads out of 268, limited to 0 to 100. For example, 134
                     // reads give 50. CacheReads stops growing at MAXPOSITIONS.
-                    PositionCachePercentage = Math.Min(100, Math.Max(0, (int)(((double)CacheReads / 268.0) * 100.0)));
+                    PositionCachePercentage = Math.Min(100, Math.Max(0, (int)(((double)CacheReads / MAXPOSITIONS) * 100.0)));
                 }
                 // The next call starts its scan after this index.
-                LastCachedPositionIndex = _LastInvalidOrNullIndex;
+                LastCachedPositionIndex = _StaleValidIndex;
             }
             //No invalid ones found, repeat this in case of an invalidated position index
-            else if (_LastInvalidIndex >= 0)
+            else if (_FirstInvalidIndex >= 0)
             {
                 //There is CPU time left but there are no new positions available, but we found one that is invalid - renew!
-                _Position = GetPositionFromController(_LastInvalidIndex);
+                _Position = GetPositionFromController(_FirstInvalidIndex);
                 //Raise exposed event on position cache change
                 if (_Position != null) PositionChanged?.Invoke(this, _Position);
                 //Use this read to determine the position read progress
@@ -507,10 +507,10 @@ namespace item.ControllerCore
                     CacheReads++;
                     // Same progress count as above. Re-reading an invalid position also counts as
                     // a cache read.
-                    PositionCachePercentage = Math.Min(100, Math.Max(0, (int)(((double)CacheReads / 268.0) * 100.0)));
+                    PositionCachePercentage = Math.Min(100, Math.Max(0, (int)(((double)CacheReads / MAXPOSITIONS) * 100.0)));
                 }
                 // Same as above: the next call starts after the position just read.
-                LastCachedPositionIndex = _LastInvalidIndex;
+                LastCachedPositionIndex = _FirstInvalidIndex;
             }
             else
             {
@@ -559,7 +559,7 @@ namespace item.ControllerCore
                         // changing CurrentErrorCodes or raising an event.
                         if (_EErrorSuberr > 0)
                         {
-                            for (int _J = 0; _J < MaxReadErrors; _J++)
+                            for (int _J = 0; _J < 10; _J++)
                             {
                                 if (Bit.IsSet(_EErrorSuberr, _J))
                                 {
@@ -586,7 +586,7 @@ namespace item.ControllerCore
                         int _EErrorSuberr = GetComObjectValue<int>(ComObjectType.ERRORS_SUB_ERROR_INDEX, (_I + 33), ComObjectType.ERRORS_SUB_ERROR_0_9);
                         if (_EErrorSuberr > 0)
                         {
-                            for (int _J = 0; _J < MaxReadErrors; _J++)
+                            for (int _J = 0; _J < 10; _J++)
                             {
                                 if (Bit.IsSet(_EErrorSuberr, _J))
                                 {
@@ -608,7 +608,7 @@ namespace item.ControllerCore
                         int _EErrorSuberr = GetComObjectValue<int>(ComObjectType.ERRORS_SUB_ERROR_INDEX, (_I + 65), ComObjectType.ERRORS_SUB_ERROR_0_9);
                         if (_EErrorSuberr > 0)
                         {
-                            for (int _J = 0; _J < MaxReadErrors; _J++)
+                            for (int _J = 0; _J < 10; _J++)
                             {
                                 if (Bit.IsSet(_EErrorSuberr, _J))
                                 {
@@ -969,8 +969,6 @@ namespace item.ControllerCore
             // For example, method -17 gives 0x01 | 0x10 = 0x11.
             if (method == -17 || method == -18 || method == -1 || method == -2) _RetVar |= 0x01;
             if (method == 17 || method == 18 || method == 1 || method == 2) _RetVar |= 0x02;
-            // The list includes MaxReadErrors as a method number, so the accepted set depends on
-            // that value.
             if (method == 23
              || method == 27
              || method == -23
@@ -978,7 +976,7 @@ namespace item.ControllerCore
              || method == 7
              || method == 11
              || method == 8
-             || method == MaxReadErrors
+             || method == 10
              || method == 12
              || method == 14
             ) _RetVar |= 0x04;
