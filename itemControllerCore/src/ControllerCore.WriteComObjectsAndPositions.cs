@@ -122,7 +122,7 @@ namespace item.ControllerCore
         {
             // Object IDs 1511 to 1513 are read-only and always throw here instead of returning an
             // error code.
-            if ((int) ObjectType >= 1511 && (int) ObjectType <= 1513)
+            if (ObjectType >= ComObjectType.ILMUNAME1 && ObjectType <= ComObjectType.ILMUNAME3)
             {
                 throw new Exception("WriteComObject: Trying to set ComObject 'ILMUNAME', which is READONLY. Use ControllerCore.Name instead.");
             }
@@ -157,7 +157,7 @@ namespace item.ControllerCore
                         index);
                     // If the index write fails the value is not written, so it cannot land at a
                     // stale index.
-                    if (ret != (int) LogErrorCodes.OK)
+                    if (ret != LogErrorCodes.OK)
                         return ret;
                 }
 
@@ -257,7 +257,7 @@ namespace item.ControllerCore
                 // PointerAccessLocker; another thread moving the pointer in between would land
                 // these values in a different position.
                 if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) !=
-                    (int) LogErrorCodes.OK)
+                    LogErrorCodes.OK)
                     return LogErrorCodes.NoWrite_ErrorReturned;
 
                 // The cache is updated with the caller's object before the controller writes, so
@@ -332,7 +332,7 @@ namespace item.ControllerCore
                 // The pointer is written before the cache entry is replaced, so if that write fails
                 // the method returns with the cache unchanged, and no PositionChanged is raised.
                 if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) !=
-                    (int) LogErrorCodes.OK)
+                    LogErrorCodes.OK)
                     return LogErrorCodes.NoWrite_ErrorReturned;
 
                 PositionData[PositionIndex] = new PositionInfo(TotalFeedConstant) { Index = PositionIndex };
@@ -378,7 +378,7 @@ namespace item.ControllerCore
                 lock (PointerAccessLocker)
                 {
                     if (WriteComObject(ComObjectType.POSITIONPOINTER, i) !=
-                        (int) LogErrorCodes.OK)
+                        LogErrorCodes.OK)
                         continue;
 
                     ExecuteAndMergeError(ref output, WriteComObject(ComObjectType.POSITIONCONTROLWORD, 0));
@@ -441,7 +441,7 @@ namespace item.ControllerCore
             {
                 LogEvent("ResetPosition: " + PositionIndex, 0, true, LogType.Debug, null);
                 if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) !=
-                    (int) LogErrorCodes.OK)
+                    LogErrorCodes.OK)
                     return LogErrorCodes.NoWrite_ErrorReturned;
 
                 PositionData[PositionIndex] = new PositionInfo(TotalFeedConstant) { Index = PositionIndex };
@@ -511,7 +511,7 @@ namespace item.ControllerCore
                 data = GetCachedPosition(PositionIndex);
 
                 if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) !=
-                    (int) LogErrorCodes.OK)
+                    LogErrorCodes.OK)
                     return LogErrorCodes.NoWrite_ErrorReturned;
 
                 // The current control word is read from the controller so that bits not touched by
@@ -680,7 +680,7 @@ namespace item.ControllerCore
                 LogEvent("SetPositionSuccessors: " + PositionIndex, 0, true, LogType.Debug, null);
                 data = GetCachedPosition(PositionIndex);
                 if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) !=
-                    (int) LogErrorCodes.OK)
+                    LogErrorCodes.OK)
                     return LogErrorCodes.NoWrite_ErrorReturned;
 
                 // With both successors negative nothing is written, but PositionChanged is still
@@ -734,7 +734,7 @@ namespace item.ControllerCore
                 data = GetCachedPosition(PositionIndex);
 
                 if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) !=
-                    (int) LogErrorCodes.OK)
+                    LogErrorCodes.OK)
                     return LogErrorCodes.NoWrite_ErrorReturned;
 
                 // Read-modify-write on the controller's current word, so only the requested bits
@@ -774,7 +774,7 @@ namespace item.ControllerCore
                 data = GetCachedPosition(PositionIndex);
 
                 if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) !=
-                    (int) LogErrorCodes.OK)
+                    LogErrorCodes.OK)
                     return LogErrorCodes.NoWrite_ErrorReturned;
 
                 // Same read-modify-write as for the first control word, on POSITIONCONTROLWORD2.
