@@ -28,7 +28,7 @@ namespace item.ControllerCore
                 var motor = GetMotorData(ProductNumber);
                 if (motor == null)
                 {
-                    LogEvent("WriteMotorParameters failed - motor not found in product list", 56, true, LogType.Error,
+                    LogEvent("WriteMotorParameters failed - motor not found in product list", (int)LogErrorCodes.MotorParameters_MotorNotFound, true, LogType.Error,
                         null);
                     return LogErrorCodes.MotorParameters_MotorNotFound;
                 }
@@ -91,7 +91,7 @@ namespace item.ControllerCore
             }
             catch (Exception ex)
             {
-                LogEvent("WriteMotorParameters failed", 55, true, LogType.Error, ex);
+                LogEvent("WriteMotorParameters failed", (int)LogErrorCodes.MotorParameters_WriteFailed, true, LogType.Error, ex);
             }
 
             // Reached only when an exception was thrown; the exception is logged and the steps
@@ -190,13 +190,13 @@ namespace item.ControllerCore
             // The connection reports 1 for success, 0 for a lost connection, 2 for an error
             // returned by the controller and 3 for an unknown error; any other value is treated as
             // unknown too.
-            if (error == 1)
+            if (error == (int)ParametrierResult.PARAMETRIER_OK)
             {
-                LogEvent($"Write: {Index.ToString()}|{SubIndex.ToString()} = {Value.ToString()}", 0x2e, false,
+                LogEvent($"Write: {Index.ToString()}|{SubIndex.ToString()} = {Value.ToString()}", (int)LogErrorCodes.WriteCompleted, false,
                     LogType.Debug);
                 return LogErrorCodes.OK;
             }
-            else if (error == 0)
+            else if (error == (int)ParametrierResult.PARAMETRIER_CONNECTION_FAILED)
             {
                 // Only a connection that was up is switched to TRYCONNECTION and logged, so
                 // repeated failures while disconnected do not flood the log.
@@ -205,34 +205,34 @@ namespace item.ControllerCore
                     this.ComStatus = item.ControllerCore.ComStatus.TRYCONNECTION;
                     LogEvent(
                         $"ComObject: 0x{Index:X4}:{SubIndex} = {Value} - Unable to write - Connection failed",
-                        0x11, true,
+                        (int)LogErrorCodes.NoWrite_ConnectionFailed, true,
                         LogType.Error);
                 }
 
                 return LogErrorCodes.NoWrite_ConnectionFailed;
             }
 
-            else if (error == 2)
+            else if (error == (int)ParametrierResult.PARAMETRIER_ERROR)
             {
                 var code = (ComError) this.GetConnectionErrorValue();
                 LogEvent($"ComObject: 0x{Index:X4}:{SubIndex} = {Value} - Unable to write - Error: {code.ToString()}",
-                    0x12, true,
+                    (int)LogErrorCodes.NoWrite_ErrorReturned, true,
                     LogType.Error);
 
 
                 return LogErrorCodes.NoWrite_ErrorReturned;
             }
-            else if (error == 3)
+            else if (error == (int)ParametrierResult.PARAMETRIER_UNKNOWN_ERROR)
             {
                 var code = (ComError) this.GetConnectionErrorValue();
                 LogEvent(
                     $"ComObject: 0x{Index:X4}:{SubIndex} = {Value} - Unable to write - Unknown error: {code.ToString()}",
-                    19, true,
+                    (int)LogErrorCodes.NoWrite_UnknownError, true,
                     LogType.Error);
                 return LogErrorCodes.NoWrite_UnknownError;
             }
 
-            LogEvent($"ComObject: 0x{Index:X4}:{SubIndex} = {Value} - Unable to write - Unknown error.", 19, true,
+            LogEvent($"ComObject: 0x{Index:X4}:{SubIndex} = {Value} - Unable to write - Unknown error.", (int)LogErrorCodes.NoWrite_UnknownError, true,
                 LogType.Error);
             return LogErrorCodes.NoWrite_UnknownError;
         }
