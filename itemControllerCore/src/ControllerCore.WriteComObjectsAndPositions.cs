@@ -646,15 +646,15 @@ namespace item.ControllerCore
                         // With only one successor given, the stored word is read back so the other
                         // half is kept unchanged.
                         var old = this.GetComObjectValue<uint>(ComObjectType.POSITIONSUCCESSOR);
-                        var db = new PositionInfo(TotalFeedConstant) { Successor = old };
+                        var successorInfo = new PositionInfo(TotalFeedConstant) { Successor = old };
 
                         if (Successor1 >= 0)
-                            db.Successor1 = (uint) Successor1;
+                            successorInfo.Successor1 = (uint) Successor1;
                         else
-                            db.Successor2 = (uint) Successor2;
+                            successorInfo.Successor2 = (uint) Successor2;
 
-                        ExecuteAndMergeError(ref ret, WriteComObject(ComObjectType.POSITIONSUCCESSOR, db.Successor));
-                        data.Successor = db.Successor;
+                        ExecuteAndMergeError(ref ret, WriteComObject(ComObjectType.POSITIONSUCCESSOR, successorInfo.Successor));
+                        data.Successor = successorInfo.Successor;
                         data.LastReadSuccessor = System.DateTime.UtcNow;
                     }
                 }
@@ -699,15 +699,15 @@ namespace item.ControllerCore
                     else
                     {
                         var old = this.GetComObjectValue<uint>(ComObjectType.POSITIONSUCCESSOR);
-                        var db = new PositionInfo(TotalFeedConstant) { Successor = old };
+                        var successorInfo = new PositionInfo(TotalFeedConstant) { Successor = old };
 
                         if (Successor1 >= 0)
-                            db.Successor1 = (uint) Successor1;
+                            successorInfo.Successor1 = (uint) Successor1;
                         else
-                            db.Successor2 = (uint) Successor2;
+                            successorInfo.Successor2 = (uint) Successor2;
 
-                        ExecuteAndMergeError(ref ret, WriteComObject(ComObjectType.POSITIONSUCCESSOR, db.Successor));
-                        data.Successor = db.Successor;
+                        ExecuteAndMergeError(ref ret, WriteComObject(ComObjectType.POSITIONSUCCESSOR, successorInfo.Successor));
+                        data.Successor = successorInfo.Successor;
                         data.LastReadSuccessor = System.DateTime.UtcNow;
                     }
                 }
