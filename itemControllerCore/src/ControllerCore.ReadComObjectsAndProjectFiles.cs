@@ -30,7 +30,7 @@ namespace item.ControllerCore
                 // The position pointer must be written before the control word is read or written,
                 // because the control word object always refers to whichever position the pointer
                 // selects. The lock keeps other pointer users from moving it in between.
-                if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != 0) return LogErrorCodes.NoWrite_ErrorReturned;
+                if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != LogErrorCodes.OK) return LogErrorCodes.NoWrite_ErrorReturned;
                 uint newControlword = GetComObjectValue<uint>(ComObjectType.POSITIONCONTROLWORD);
                 // The raw control word is wrapped in a temporary PositionInfo so that only the
                 // successor mode bits change and every other bit read from the controller is kept.
@@ -96,7 +96,7 @@ namespace item.ControllerCore
             { // read only one variable
                 lock (PointerAccessLocker)
                 {
-                    if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != 0) return null;
+                    if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != LogErrorCodes.OK) return null;
                     // If the read fails, GetValue falls back to -1, which is non-zero, so the
                     // position counts as valid and a full read follows.
                     cachedPos.Endpos = ReadComObjectFromController_Internal(ComObjectType.POSITIONENDH).GetValue<double>(-1);
@@ -456,24 +456,24 @@ namespace item.ControllerCore
             // while connected), 2 means a controller error, 3 and anything else mean an unknown
             // error. Every failure returns 0, which callers cannot tell apart from a real value of
             // 0.
-            if (readSuccess == 1)
+            if (readSuccess == (int)ParametrierResult.PARAMETRIER_OK)
             {
-                LogEvent(string.Format("Read: {0}:{1} = {2}", Index.ToString(), SubIndex.ToString(), result.ToString()), 45, false, LogType.Debug);
+                LogEvent(string.Format("Read: {0}:{1} = {2}", Index.ToString(), SubIndex.ToString(), result.ToString()), (int)LogErrorCodes.ReadCompleted, false, LogType.Debug);
                 return result;
             }
-            else if (readSuccess == 0)
+            else if (readSuccess == (int)ParametrierResult.PARAMETRIER_CONNECTION_FAILED)
             {
                 if (IsConnected)
                 {
                     LogEvent(string.Format("ComObject: 0x{0:X4}:{1} - Unable to read - Connection failed", Index, SubIndex), 17, true, LogType.Error);
                 }
             }
-            else if (readSuccess == 2)
+            else if (readSuccess == (int)ParametrierResult.PARAMETRIER_ERROR)
             {
                 ComError comError = (ComError)GetConnectionErrorValue();
                 LogEvent(string.Format("ComObject: 0x{0:X4}:{1} - Unable to read - Error: {2}", Index, SubIndex, comError.ToString()), 18, true, LogType.Error);
             }
-            else if (readSuccess == 3)
+            else if (readSuccess == (int)ParametrierResult.PARAMETRIER_UNKNOWN_ERROR)
             {
                 ComError comError = (ComError)GetConnectionErrorValue();
                 LogEvent(string.Format("ComObject: 0x{0:X4}:{1} - Unable to read - Unknown error: {2}", Index, SubIndex, comError.ToString()), 19, true, LogType.Error);
@@ -608,7 +608,7 @@ namespace item.ControllerCore
             // the default, V2 parser.
             if (version == -1)
             {
-                LogEvent("LoadConfigurationFile failed - Version not detected. Defaulting to newest supported version and trying to import.", MaxReadErrors, true, LogType.Warn);
+                LogEvent("LoadConfigurationFile failed - Version not detected. Defaulting to newest supported version and trying to import.", (int)LogErrorCodes.IMD_IMS_Read_VersionNotDetected, true, LogType.Warn);
                 version = 9999999;
             }
             LogErrorCodes ret = LogErrorCodes.OK;
@@ -792,7 +792,7 @@ namespace item.ControllerCore
                     ret = IMDFile_V2.SerializeCurrentStateToXML(this, Filename);
                     break;
                 default:
-                    LogEvent("SaveConfigurationFile failed - Version not supported. Defaulting to newest supported version and saving.", 7, true, LogType.Warn);
+                    LogEvent("SaveConfigurationFile failed - Version not supported. Defaulting to newest supported version and saving.", (int)LogErrorCodes.IMD_IMS_Write_UnsupportedVersion, true, LogType.Warn);
                     ret = IMDFile_V2.SerializeCurrentStateToXML(this, Filename);
                     // On an unsupported version, the file is still written as V2, but the caller
                     // gets a distinct code to show that the requested version was ignored.
