@@ -818,8 +818,7 @@ namespace item.ControllerCore
         /// </summary>
         public LogErrorCodes ReadFromSDCard()
         {
-            LogErrorCodes result = SendDeviceCommandToController(IlmuCmd.ReadFromSD);
-            return result;
+            return SendDeviceCommandToController(IlmuCmd.ReadFromSD);
         }
         /// <summary>
         /// command controller to write settings to its SD
@@ -836,8 +835,7 @@ namespace item.ControllerCore
         /// </summary>
         public LogErrorCodes SaveToSDCard()
         {
-            LogErrorCodes result = SendDeviceCommandToController(IlmuCmd.SaveToSD);
-            return result;
+            return SendDeviceCommandToController(IlmuCmd.SaveToSD);
         }
         #endregion
 
