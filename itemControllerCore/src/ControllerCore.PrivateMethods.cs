@@ -75,7 +75,7 @@ namespace item.ControllerCore
                             }
                             catch (Exception ex)
                             {
-                                LogEvent("Exception while reading file on ComObject: " + cObj.Name + " with value: " + cObj.Value, 9, true, LogType.Warn, ex);
+                                LogEvent("Exception while reading file on ComObject: " + cObj.Name + " with value: " + cObj.Value, (int)LogErrorCodes.IMD_IMS_Read_BadFormat, true, LogType.Warn, ex);
                                 continue;
                             }
                         }
@@ -94,7 +94,7 @@ namespace item.ControllerCore
                         }
                         catch (Exception ex)
                         {
-                            LogEvent("Exception while reading file on ComObject: " + cObj.Name + " with value: " + cObj.Value, 9, true, LogType.Warn, ex);
+                            LogEvent("Exception while reading file on ComObject: " + cObj.Name + " with value: " + cObj.Value, (int)LogErrorCodes.IMD_IMS_Read_BadFormat, true, LogType.Warn, ex);
                             continue;
                         }
                     }
@@ -490,7 +490,7 @@ namespace item.ControllerCore
                 // The pointer selects which position slot the POSITION* objects refer to. A
                 // nonzero result means the slot was not selected, so any read would hit the wrong
                 // position. The method therefore stops and returns null.
-                if ((int)WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != 0) return null;
+                if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != LogErrorCodes.OK) return null;
 
                 Data.Successor = ReadComObjectFromController_Internal(ComObjectType.POSITIONSUCCESSOR).GetValue<uint>();
                 Data.LastReadSuccessor = DateTime.UtcNow;
@@ -504,7 +504,7 @@ namespace item.ControllerCore
             {
                 PositionInfo Data = GetCachedPosition(PositionIndex);
 
-                if ((int)WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != 0) return false;
+                if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != LogErrorCodes.OK) return false;
 
                 Data.Endpos = ReadComObjectFromController_Internal(ComObjectType.POSITIONENDH).GetValue<double>();
                 Data.LastReadEndpos = DateTime.UtcNow;
@@ -520,7 +520,7 @@ namespace item.ControllerCore
             {
                 PositionInfo Data = GetCachedPosition(PositionIndex);
 
-                if ((int)WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != 0) return null;
+                if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != LogErrorCodes.OK) return null;
 
                 Data.Endpos = GetComObjectValue<double>(ComObjectType.POSITIONENDH);
                 // For an invalid slot the cached entry is replaced with an empty position, and the
@@ -584,7 +584,7 @@ namespace item.ControllerCore
 
                 // If the pointer cannot be set, the cached values are returned unchanged rather
                 // than null.
-                if ((int)WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != 0) return Data;
+                if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != LogErrorCodes.OK) return Data;
 
                 Data.Endpos = GetComObjectValue<double>(ComObjectType.POSITIONENDH);
                 Data.Speed = GetComObjectValue<double>(ComObjectType.POSITIONSPEED);
@@ -624,7 +624,7 @@ namespace item.ControllerCore
 
                 // All five writes below go to the slot selected here. The lock keeps another
                 // caller from moving the pointer in between.
-                if ((int)WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != 0) return LogErrorCodes.NoWrite_ErrorReturned;
+                if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != LogErrorCodes.OK) return LogErrorCodes.NoWrite_ErrorReturned;
 
                 ExecuteAndMergeError(ref error, WriteComObject(ComObjectType.POSITIONENDH, data.Endpos));
                 ExecuteAndMergeError(ref error, WriteComObject(ComObjectType.POSITIONSPEED, data.Speed));
