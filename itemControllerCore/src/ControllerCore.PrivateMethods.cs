@@ -171,11 +171,11 @@ namespace item.ControllerCore
                 }));
 
                 Byte[] sendBytes = System.Text.Encoding.ASCII.GetBytes("BOOT?");
-                foreach (string i in IP)
+                foreach (string ip in IP)
                 {
-                    int li = i.LastIndexOf('.');
-                    if (li < 5) continue;
-                    string baseIP = (i.Substring(0, li + 1));
+                    int lastDot = ip.LastIndexOf('.');
+                    if (lastDot < 5) continue;
+                    string baseIP = (ip.Substring(0, lastDot + 1));
                     for (int k = 1; k < 255; ++k)
                     {
                         try
@@ -225,17 +225,17 @@ namespace item.ControllerCore
         {
             ComDeviceType rValue;
             string[] ports = SerialPort.GetPortNames();
-            foreach (string i in ports)
+            foreach (string portName in ports)
             {
                 // Only port names starting with "COM" are probed.
-                if (!i.StartsWith("COM")) continue;
+                if (!portName.StartsWith("COM")) continue;
                 try
                 {
-                    Connection.SetComPort(i);
+                    Connection.SetComPort(portName);
                     rValue = Connection.Connect(ComDeviceType.RS232);
                     if (rValue == ComDeviceType.RS232)
                     {
-                        ConnectionInfo foundDevice = new ConnectionInfo() { URL = "serial://" + i };
+                        ConnectionInfo foundDevice = new ConnectionInfo() { URL = "serial://" + portName };
                         GetConnectionInfo(ref foundDevice);
                         ret["SER" + foundDevice.Serial] = foundDevice;
                     }
@@ -261,11 +261,11 @@ namespace item.ControllerCore
                 }));
 
                 Byte[] sendBytes = System.Text.Encoding.ASCII.GetBytes("BOOT?");
-                foreach (string i in IP)
+                foreach (string ip in IP)
                 {
-                    int li = i.LastIndexOf('.');
-                    if (li < 5) continue;
-                    string baseIP = (i.Substring(0, li + 1));
+                    int lastDot = ip.LastIndexOf('.');
+                    if (lastDot < 5) continue;
+                    string baseIP = (ip.Substring(0, lastDot + 1));
                     for (int k = 1; k < 255; ++k)
                     {
                         try
@@ -315,16 +315,16 @@ namespace item.ControllerCore
         {
             ComDeviceType rValue;
             string[] ports = SerialPort.GetPortNames();
-            foreach (string i in ports)
+            foreach (string portName in ports)
             {
-                if (!i.StartsWith("COM")) continue;
+                if (!portName.StartsWith("COM")) continue;
                 try
                 {
-                    Connection.SetComPort(i);
+                    Connection.SetComPort(portName);
                     rValue = Connection.Connect(ComDeviceType.RS232);
                     if (rValue == ComDeviceType.RS232)
                     {
-                        ConnectionInfo foundDevice = new ConnectionInfo() { URL = "serial://" + i };
+                        ConnectionInfo foundDevice = new ConnectionInfo() { URL = "serial://" + portName };
                         GetConnectionInfo(ref foundDevice);
                         // A non-matching device still passes through finally, so its port is
                         // disconnected before the next one is tried.
