@@ -252,9 +252,9 @@ namespace item.ControllerCore
                         }
                         else if (Object.OutUnitType == ComUnitType.POSL)
                         {
-                            ComObjectType NextID = (ComObjectType)((int)ObjectType - 1);
-                            if (ComObjects.ContainsKey(NextID))
-                                le = ReadSingleRegisterFromController_Internal(ComObjects[NextID]);
+                            ComObjectType PreviousID = (ComObjectType)((int)ObjectType - 1);
+                            if (ComObjects.ContainsKey(PreviousID))
+                                le = ReadSingleRegisterFromController_Internal(ComObjects[PreviousID]);
                         }
                     }
                 }
@@ -777,8 +777,8 @@ namespace item.ControllerCore
             foreach (ComObject obj in ComObjects.Values)
             {
                 // IDs 0x590 to 0x5A5 are skipped by the bulk refresh.
-                if ((int)obj.ID >= 0x590 &&
-                    (int)obj.ID <= 0x5A5)
+                if (obj.ID >= ComObjectType.POSITIONCONTROLWORD &&
+                    obj.ID <= ComObjectType.POSITIONTOLERANZZEIT)
                     continue;
                 RaiseComObjectChangedEvent(obj);
             }
