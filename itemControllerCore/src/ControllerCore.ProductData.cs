@@ -424,7 +424,7 @@ namespace item.ControllerCore
             }
             catch (Exception e)
             {
-                LogEvent("Loading default Min/Max file failed", 12, true, LogType.Error, e);
+                LogEvent("Loading default Min/Max file failed", (int)LogErrorCodes.MIN_MAX_Read_BadFormat, true, LogType.Error, e);
             }
         }
 
@@ -440,7 +440,7 @@ namespace item.ControllerCore
             }
             catch (Exception e)
             {
-                LogEvent("Loading default ProductData file failed", 13, true, LogType.Error, e);
+                LogEvent("Loading default ProductData file failed", (int)LogErrorCodes.ProductData_Read_BadFormat, true, LogType.Error, e);
             }
         }
 
