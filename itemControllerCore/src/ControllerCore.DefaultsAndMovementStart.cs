@@ -153,7 +153,7 @@ namespace item.ControllerCore
             // Unlike WriteTempSensor, this only toggles bit 16 and leaves bits 17 to 19 as they
             // were.
             if (!data.IsLinear) val |= (1u << 16);
-            else val &= unchecked((uint)~(1u << 16));
+            else val &= ~(1u << 16);
             this.Set(ComObjectType.IOHCONTROLBITS, val);
             this.Set(ComObjectType.TEMPRES25, data.Resistance25);
             this.Set(ComObjectType.TEMPRES100, data.Resistance100);
@@ -508,7 +508,7 @@ namespace item.ControllerCore
                 WriteComObject(ComObjectType.DREHMOMENTSOLLWERT, 0);
             }
             // Ist die Endstufe nicht aktiv (z.B. nach einem STOP), muss sie hier wieder aktiviert werden
-            if ((ComObjects[ComObjectType.STATUSWORD].GetValue<uint>() & 2u) == 0) WriteComObject(ComObjectType.REGLERFREIGABE, 1u);
+            if ((ComObjects[ComObjectType.STATUSWORD].GetValue<uint>() & (uint)StatusWord.EndstufeAktiv) == 0) WriteComObject(ComObjectType.REGLERFREIGABE, 1u);
             // Starte Drehzahlregelung
             return WriteComObject(ComObjectType.DREHZAHLSOLLWERT, SollDrehzahl);
         }
@@ -531,7 +531,7 @@ namespace item.ControllerCore
             }
             // This check uses the cached status word, not a fresh read. After enabling, the method
             // waits a fixed 500 ms instead of polling the controller.
-            if ((Get(ComObjectType.STATUSWORD).GetValue<uint>() & 2u) == 0)
+            if ((Get(ComObjectType.STATUSWORD).GetValue<uint>() & (uint)StatusWord.EndstufeAktiv) == 0)
             {
                 // Endstufe ist offline
                 WriteComObject(ComObjectType.REGLERFREIGABE, 1u);
@@ -624,7 +624,7 @@ namespace item.ControllerCore
         {
 
             // Referenzposition?
-            if ((ReadComObjectFromController_Internal(ComObjectType.STATUSWORD).GetValue<uint>() & (1u << 18)) == 0)
+            if ((ReadComObjectFromController_Internal(ComObjectType.STATUSWORD).GetValue<uint>() & (uint)StatusWord.ReferenceIsValid) == 0)
             {
                 MovementStatus = MovementStatus.NOREFERENCE;
                 return LogErrorCodes.NoReferencePosition;
