@@ -640,14 +640,14 @@ namespace item.ControllerCore
         /// </summary>
         private LogErrorCodes Movement_CalibrateMotorStart()
         {
-            double tmp;
+            double SWEndRange;
 
             // Temporary increase encoder range to automatically stop calibration at endswitch if something is wrong
-            tmp = Math.Max(100000, Math.Abs(GetComObjectValue<double>(ComObjectType.POSACTUAL)) * 2);
+            SWEndRange = Math.Max(100000, Math.Abs(GetComObjectValue<double>(ComObjectType.POSACTUAL)) * 2);
             // These writes overwrite the software limits that CalculateLinearMotionUnitData set
             // from the unit data. They stay widened until that data is applied again.
-            WriteComObject(ComObjectType.SWENDSWITCHMINIMUMH, -tmp);
-            WriteComObject(ComObjectType.SWENDSWITCHMAXIMUMH, tmp);
+            WriteComObject(ComObjectType.SWENDSWITCHMINIMUMH, -SWEndRange);
+            WriteComObject(ComObjectType.SWENDSWITCHMAXIMUMH, SWEndRange);
 
             if (CurrentController.Series == "BL")
             {
