@@ -76,8 +76,8 @@ namespace item.ControllerCore
                     // StepEndDetectTS is refreshed only while the axis really moves (>0.01 change
                     // and speed above 0.25), so TimeSinceStepStart means time since the last
                     // detected motion.
-                    double dT = Math.Abs(DoneDistance - LastTMVal);
-                    if (dT > 0.01)
+                    double MovedDistance = Math.Abs(DoneDistance - LastTMVal);
+                    if (MovedDistance > 0.01)
                     {
                         if (Math.Abs(ActualSpeed) > 0.25)
                         {
@@ -127,7 +127,7 @@ namespace item.ControllerCore
                                 uint CurSelector = GetComObjectValue<uint>(ComObjectType.REGLERFREIGABESELECTOR);
                                 if ((CurSelector == 1 && IsDinEnabled(5)) || CurSelector == 17)
                                 {
-                                    var result = WriteComObject(ComObjectType.REGLERFREIGABE, 1u); //switch UE on
+                                    WriteComObject(ComObjectType.REGLERFREIGABE, 1u); //switch UE on
                                     Thread.Sleep(500);
                                 }
                                 else if (CurrentController.Series == "BL" && CurSelector != 17)
@@ -524,7 +524,7 @@ namespace item.ControllerCore
             uint CurStatusword = GetComObjectValue<uint>(ComObjectType.STATUSWORD);
             // If bit 11 of the status word is set, value 38 is written to the enable object to
             // clear the error.
-            if ((CurStatusword & (1 << 11)) != 0)
+            if ((CurStatusword & (uint)StatusWord.Reset) != 0)
                 WriteComObject(ComObjectType.REGLERFREIGABE, 38u);
         }
 
@@ -592,7 +592,7 @@ namespace item.ControllerCore
                 WriteComObject(ComObjectType.TORQUESELECTIONMATRIX, 16); //M' = M
             }
             //Check if Ue is on
-            if ((ComObjects[ComObjectType.STATUSWORD].GetValue<uint>(-1) & 2) == 0)
+            if ((ComObjects[ComObjectType.STATUSWORD].GetValue<uint>(-1) & (uint)StatusWord.EndstufeAktiv) == 0)
                 WriteComObject(ComObjectType.REGLERFREIGABE, 1u); //Ue on
 
             return LogErrorCodes.OK;
@@ -617,7 +617,7 @@ namespace item.ControllerCore
             }
             else
             {
-                Numerator = (int)((double)(10000 * 1000) / TotalFeedConstant);
+                Numerator = (int)(10000 * 1000 / TotalFeedConstant);
                 Divisor = (10000 * 1000);
             }
             WriteComObject(ComObjectType.POSNUMERATOR, Numerator);
@@ -634,7 +634,7 @@ namespace item.ControllerCore
         {
             // MOTIONTYPE 0 gives a feed constant of 1; otherwise feed constant divided by gear
             // reduction.
-            TotalFeedConstant = Get(ComObjectType.MOTIONTYPE).GetValue<uint>(-1) != 0 ? ((double)CurrentILMU.FeedConstant / CurrentGearbox.GearReduction) : 1L;
+            TotalFeedConstant = Get(ComObjectType.MOTIONTYPE).GetValue<uint>(-1) != 0 ? (CurrentILMU.FeedConstant / CurrentGearbox.GearReduction) : 1L;
         }
 
         /// <summary>
