@@ -75,7 +75,7 @@ namespace item.ControllerCore
                             }
                             catch (Exception ex)
                             {
-                                LogEvent("Exception while reading file on ComObject: " + cObj.Name + " with value: " + cObj.Value, 9, true, LogType.Warn, ex);
+                                LogEvent("Exception while reading file on ComObject: " + cObj.Name + " with value: " + cObj.Value, (int)LogErrorCodes.IMD_IMS_Read_BadFormat, true, LogType.Warn, ex);
                                 continue;
                             }
                         }
@@ -94,7 +94,7 @@ namespace item.ControllerCore
                         }
                         catch (Exception ex)
                         {
-                            LogEvent("Exception while reading file on ComObject: " + cObj.Name + " with value: " + cObj.Value, 9, true, LogType.Warn, ex);
+                            LogEvent("Exception while reading file on ComObject: " + cObj.Name + " with value: " + cObj.Value, (int)LogErrorCodes.IMD_IMS_Read_BadFormat, true, LogType.Warn, ex);
                             continue;
                         }
                     }
@@ -171,11 +171,11 @@ namespace item.ControllerCore
                 }));
 
                 Byte[] sendBytes = System.Text.Encoding.ASCII.GetBytes("BOOT?");
-                foreach (string i in IP)
+                foreach (string ip in IP)
                 {
-                    int li = i.LastIndexOf('.');
-                    if (li < 5) continue;
-                    string baseIP = (i.Substring(0, li + 1));
+                    int lastDot = ip.LastIndexOf('.');
+                    if (lastDot < 5) continue;
+                    string baseIP = (ip.Substring(0, lastDot + 1));
                     for (int k = 1; k < 255; ++k)
                     {
                         try
@@ -225,17 +225,17 @@ namespace item.ControllerCore
         {
             ComDeviceType rValue;
             string[] ports = SerialPort.GetPortNames();
-            foreach (string i in ports)
+            foreach (string portName in ports)
             {
                 // Only port names starting with "COM" are probed.
-                if (!i.StartsWith("COM")) continue;
+                if (!portName.StartsWith("COM")) continue;
                 try
                 {
-                    Connection.SetComPort(i);
+                    Connection.SetComPort(portName);
                     rValue = Connection.Connect(ComDeviceType.RS232);
                     if (rValue == ComDeviceType.RS232)
                     {
-                        ConnectionInfo foundDevice = new ConnectionInfo() { URL = "serial://" + i };
+                        ConnectionInfo foundDevice = new ConnectionInfo() { URL = "serial://" + portName };
                         GetConnectionInfo(ref foundDevice);
                         ret["SER" + foundDevice.Serial] = foundDevice;
                     }
@@ -261,11 +261,11 @@ namespace item.ControllerCore
                 }));
 
                 Byte[] sendBytes = System.Text.Encoding.ASCII.GetBytes("BOOT?");
-                foreach (string i in IP)
+                foreach (string ip in IP)
                 {
-                    int li = i.LastIndexOf('.');
-                    if (li < 5) continue;
-                    string baseIP = (i.Substring(0, li + 1));
+                    int lastDot = ip.LastIndexOf('.');
+                    if (lastDot < 5) continue;
+                    string baseIP = (ip.Substring(0, lastDot + 1));
                     for (int k = 1; k < 255; ++k)
                     {
                         try
@@ -315,16 +315,16 @@ namespace item.ControllerCore
         {
             ComDeviceType rValue;
             string[] ports = SerialPort.GetPortNames();
-            foreach (string i in ports)
+            foreach (string portName in ports)
             {
-                if (!i.StartsWith("COM")) continue;
+                if (!portName.StartsWith("COM")) continue;
                 try
                 {
-                    Connection.SetComPort(i);
+                    Connection.SetComPort(portName);
                     rValue = Connection.Connect(ComDeviceType.RS232);
                     if (rValue == ComDeviceType.RS232)
                     {
-                        ConnectionInfo foundDevice = new ConnectionInfo() { URL = "serial://" + i };
+                        ConnectionInfo foundDevice = new ConnectionInfo() { URL = "serial://" + portName };
                         GetConnectionInfo(ref foundDevice);
                         // A non-matching device still passes through finally, so its port is
                         // disconnected before the next one is tried.
@@ -490,7 +490,7 @@ namespace item.ControllerCore
                 // The pointer selects which position slot the POSITION* objects refer to. A
                 // nonzero result means the slot was not selected, so any read would hit the wrong
                 // position. The method therefore stops and returns null.
-                if ((int)WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != 0) return null;
+                if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != LogErrorCodes.OK) return null;
 
                 Data.Successor = ReadComObjectFromController_Internal(ComObjectType.POSITIONSUCCESSOR).GetValue<uint>();
                 Data.LastReadSuccessor = DateTime.UtcNow;
@@ -504,7 +504,7 @@ namespace item.ControllerCore
             {
                 PositionInfo Data = GetCachedPosition(PositionIndex);
 
-                if ((int)WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != 0) return false;
+                if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != LogErrorCodes.OK) return false;
 
                 Data.Endpos = ReadComObjectFromController_Internal(ComObjectType.POSITIONENDH).GetValue<double>();
                 Data.LastReadEndpos = DateTime.UtcNow;
@@ -520,7 +520,7 @@ namespace item.ControllerCore
             {
                 PositionInfo Data = GetCachedPosition(PositionIndex);
 
-                if ((int)WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != 0) return null;
+                if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != LogErrorCodes.OK) return null;
 
                 Data.Endpos = GetComObjectValue<double>(ComObjectType.POSITIONENDH);
                 // For an invalid slot the cached entry is replaced with an empty position, and the
@@ -584,7 +584,7 @@ namespace item.ControllerCore
 
                 // If the pointer cannot be set, the cached values are returned unchanged rather
                 // than null.
-                if ((int)WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != 0) return Data;
+                if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != LogErrorCodes.OK) return Data;
 
                 Data.Endpos = GetComObjectValue<double>(ComObjectType.POSITIONENDH);
                 Data.Speed = GetComObjectValue<double>(ComObjectType.POSITIONSPEED);
@@ -624,7 +624,7 @@ namespace item.ControllerCore
 
                 // All five writes below go to the slot selected here. The lock keeps another
                 // caller from moving the pointer in between.
-                if ((int)WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != 0) return LogErrorCodes.NoWrite_ErrorReturned;
+                if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) != LogErrorCodes.OK) return LogErrorCodes.NoWrite_ErrorReturned;
 
                 ExecuteAndMergeError(ref error, WriteComObject(ComObjectType.POSITIONENDH, data.Endpos));
                 ExecuteAndMergeError(ref error, WriteComObject(ComObjectType.POSITIONSPEED, data.Speed));

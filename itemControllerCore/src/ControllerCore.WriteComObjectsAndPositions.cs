@@ -28,7 +28,7 @@ namespace item.ControllerCore
                 var motor = GetMotorData(ProductNumber);
                 if (motor == null)
                 {
-                    LogEvent("WriteMotorParameters failed - motor not found in product list", 56, true, LogType.Error,
+                    LogEvent("WriteMotorParameters failed - motor not found in product list", (int)LogErrorCodes.MotorParameters_MotorNotFound, true, LogType.Error,
                         null);
                     return LogErrorCodes.MotorParameters_MotorNotFound;
                 }
@@ -91,7 +91,7 @@ namespace item.ControllerCore
             }
             catch (Exception ex)
             {
-                LogEvent("WriteMotorParameters failed", 55, true, LogType.Error, ex);
+                LogEvent("WriteMotorParameters failed", (int)LogErrorCodes.MotorParameters_WriteFailed, true, LogType.Error, ex);
             }
 
             // Reached only when an exception was thrown; the exception is logged and the steps
@@ -122,7 +122,7 @@ namespace item.ControllerCore
         {
             // Object IDs 1511 to 1513 are read-only and always throw here instead of returning an
             // error code.
-            if ((int) ObjectType >= 1511 && (int) ObjectType <= 1513)
+            if (ObjectType >= ComObjectType.ILMUNAME1 && ObjectType <= ComObjectType.ILMUNAME3)
             {
                 throw new Exception("WriteComObject: Trying to set ComObject 'ILMUNAME', which is READONLY. Use ControllerCore.Name instead.");
             }
@@ -157,7 +157,7 @@ namespace item.ControllerCore
                         index);
                     // If the index write fails the value is not written, so it cannot land at a
                     // stale index.
-                    if (ret != (int) LogErrorCodes.OK)
+                    if (ret != LogErrorCodes.OK)
                         return ret;
                 }
 
@@ -190,13 +190,13 @@ namespace item.ControllerCore
             // The connection reports 1 for success, 0 for a lost connection, 2 for an error
             // returned by the controller and 3 for an unknown error; any other value is treated as
             // unknown too.
-            if (error == 1)
+            if (error == (int)ParametrierResult.PARAMETRIER_OK)
             {
-                LogEvent($"Write: {Index.ToString()}|{SubIndex.ToString()} = {Value.ToString()}", 0x2e, false,
+                LogEvent($"Write: {Index.ToString()}|{SubIndex.ToString()} = {Value.ToString()}", (int)LogErrorCodes.WriteCompleted, false,
                     LogType.Debug);
                 return LogErrorCodes.OK;
             }
-            else if (error == 0)
+            else if (error == (int)ParametrierResult.PARAMETRIER_CONNECTION_FAILED)
             {
                 // Only a connection that was up is switched to TRYCONNECTION and logged, so
                 // repeated failures while disconnected do not flood the log.
@@ -205,34 +205,34 @@ namespace item.ControllerCore
                     this.ComStatus = item.ControllerCore.ComStatus.TRYCONNECTION;
                     LogEvent(
                         $"ComObject: 0x{Index:X4}:{SubIndex} = {Value} - Unable to write - Connection failed",
-                        0x11, true,
+                        (int)LogErrorCodes.NoWrite_ConnectionFailed, true,
                         LogType.Error);
                 }
 
                 return LogErrorCodes.NoWrite_ConnectionFailed;
             }
 
-            else if (error == 2)
+            else if (error == (int)ParametrierResult.PARAMETRIER_ERROR)
             {
                 var code = (ComError) this.GetConnectionErrorValue();
                 LogEvent($"ComObject: 0x{Index:X4}:{SubIndex} = {Value} - Unable to write - Error: {code.ToString()}",
-                    0x12, true,
+                    (int)LogErrorCodes.NoWrite_ErrorReturned, true,
                     LogType.Error);
 
 
                 return LogErrorCodes.NoWrite_ErrorReturned;
             }
-            else if (error == 3)
+            else if (error == (int)ParametrierResult.PARAMETRIER_UNKNOWN_ERROR)
             {
                 var code = (ComError) this.GetConnectionErrorValue();
                 LogEvent(
                     $"ComObject: 0x{Index:X4}:{SubIndex} = {Value} - Unable to write - Unknown error: {code.ToString()}",
-                    19, true,
+                    (int)LogErrorCodes.NoWrite_UnknownError, true,
                     LogType.Error);
                 return LogErrorCodes.NoWrite_UnknownError;
             }
 
-            LogEvent($"ComObject: 0x{Index:X4}:{SubIndex} = {Value} - Unable to write - Unknown error.", 19, true,
+            LogEvent($"ComObject: 0x{Index:X4}:{SubIndex} = {Value} - Unable to write - Unknown error.", (int)LogErrorCodes.NoWrite_UnknownError, true,
                 LogType.Error);
             return LogErrorCodes.NoWrite_UnknownError;
         }
@@ -257,7 +257,7 @@ namespace item.ControllerCore
                 // PointerAccessLocker; another thread moving the pointer in between would land
                 // these values in a different position.
                 if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) !=
-                    (int) LogErrorCodes.OK)
+                    LogErrorCodes.OK)
                     return LogErrorCodes.NoWrite_ErrorReturned;
 
                 // The cache is updated with the caller's object before the controller writes, so
@@ -332,7 +332,7 @@ namespace item.ControllerCore
                 // The pointer is written before the cache entry is replaced, so if that write fails
                 // the method returns with the cache unchanged, and no PositionChanged is raised.
                 if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) !=
-                    (int) LogErrorCodes.OK)
+                    LogErrorCodes.OK)
                     return LogErrorCodes.NoWrite_ErrorReturned;
 
                 PositionData[PositionIndex] = new PositionInfo(TotalFeedConstant) { Index = PositionIndex };
@@ -378,7 +378,7 @@ namespace item.ControllerCore
                 lock (PointerAccessLocker)
                 {
                     if (WriteComObject(ComObjectType.POSITIONPOINTER, i) !=
-                        (int) LogErrorCodes.OK)
+                        LogErrorCodes.OK)
                         continue;
 
                     ExecuteAndMergeError(ref output, WriteComObject(ComObjectType.POSITIONCONTROLWORD, 0));
@@ -441,7 +441,7 @@ namespace item.ControllerCore
             {
                 LogEvent("ResetPosition: " + PositionIndex, 0, true, LogType.Debug, null);
                 if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) !=
-                    (int) LogErrorCodes.OK)
+                    LogErrorCodes.OK)
                     return LogErrorCodes.NoWrite_ErrorReturned;
 
                 PositionData[PositionIndex] = new PositionInfo(TotalFeedConstant) { Index = PositionIndex };
@@ -511,7 +511,7 @@ namespace item.ControllerCore
                 data = GetCachedPosition(PositionIndex);
 
                 if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) !=
-                    (int) LogErrorCodes.OK)
+                    LogErrorCodes.OK)
                     return LogErrorCodes.NoWrite_ErrorReturned;
 
                 // The current control word is read from the controller so that bits not touched by
@@ -646,15 +646,15 @@ namespace item.ControllerCore
                         // With only one successor given, the stored word is read back so the other
                         // half is kept unchanged.
                         var old = this.GetComObjectValue<uint>(ComObjectType.POSITIONSUCCESSOR);
-                        var db = new PositionInfo(TotalFeedConstant) { Successor = old };
+                        var successorInfo = new PositionInfo(TotalFeedConstant) { Successor = old };
 
                         if (Successor1 >= 0)
-                            db.Successor1 = (uint) Successor1;
+                            successorInfo.Successor1 = (uint) Successor1;
                         else
-                            db.Successor2 = (uint) Successor2;
+                            successorInfo.Successor2 = (uint) Successor2;
 
-                        ExecuteAndMergeError(ref ret, WriteComObject(ComObjectType.POSITIONSUCCESSOR, db.Successor));
-                        data.Successor = db.Successor;
+                        ExecuteAndMergeError(ref ret, WriteComObject(ComObjectType.POSITIONSUCCESSOR, successorInfo.Successor));
+                        data.Successor = successorInfo.Successor;
                         data.LastReadSuccessor = System.DateTime.UtcNow;
                     }
                 }
@@ -680,7 +680,7 @@ namespace item.ControllerCore
                 LogEvent("SetPositionSuccessors: " + PositionIndex, 0, true, LogType.Debug, null);
                 data = GetCachedPosition(PositionIndex);
                 if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) !=
-                    (int) LogErrorCodes.OK)
+                    LogErrorCodes.OK)
                     return LogErrorCodes.NoWrite_ErrorReturned;
 
                 // With both successors negative nothing is written, but PositionChanged is still
@@ -699,15 +699,15 @@ namespace item.ControllerCore
                     else
                     {
                         var old = this.GetComObjectValue<uint>(ComObjectType.POSITIONSUCCESSOR);
-                        var db = new PositionInfo(TotalFeedConstant) { Successor = old };
+                        var successorInfo = new PositionInfo(TotalFeedConstant) { Successor = old };
 
                         if (Successor1 >= 0)
-                            db.Successor1 = (uint) Successor1;
+                            successorInfo.Successor1 = (uint) Successor1;
                         else
-                            db.Successor2 = (uint) Successor2;
+                            successorInfo.Successor2 = (uint) Successor2;
 
-                        ExecuteAndMergeError(ref ret, WriteComObject(ComObjectType.POSITIONSUCCESSOR, db.Successor));
-                        data.Successor = db.Successor;
+                        ExecuteAndMergeError(ref ret, WriteComObject(ComObjectType.POSITIONSUCCESSOR, successorInfo.Successor));
+                        data.Successor = successorInfo.Successor;
                         data.LastReadSuccessor = System.DateTime.UtcNow;
                     }
                 }
@@ -734,7 +734,7 @@ namespace item.ControllerCore
                 data = GetCachedPosition(PositionIndex);
 
                 if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) !=
-                    (int) LogErrorCodes.OK)
+                    LogErrorCodes.OK)
                     return LogErrorCodes.NoWrite_ErrorReturned;
 
                 // Read-modify-write on the controller's current word, so only the requested bits
@@ -774,7 +774,7 @@ namespace item.ControllerCore
                 data = GetCachedPosition(PositionIndex);
 
                 if (WriteComObject(ComObjectType.POSITIONPOINTER, PositionIndex) !=
-                    (int) LogErrorCodes.OK)
+                    LogErrorCodes.OK)
                     return LogErrorCodes.NoWrite_ErrorReturned;
 
                 // Same read-modify-write as for the first control word, on POSITIONCONTROLWORD2.
