@@ -668,7 +668,7 @@ namespace item.ControllerCore
                             }
                             catch (Exception ex)
                             {
-                                LogEvent("Invalid number conversion in HexToInt - Wrong format", 29, 
+                                LogEvent("Invalid number conversion in HexToInt - Wrong format", (int)LogErrorCodes.InvalidHexConversion, 
                                     true, LogType.Warn, ex);
                                 return 3;
                             }
@@ -680,7 +680,7 @@ namespace item.ControllerCore
             }
             catch (Exception ex)
             {
-                LogEvent("SDO Write Exception", 25, 
+                LogEvent("SDO Write Exception", (int)LogErrorCodes.SDOWriteException, 
                     true, LogType.Warn, ex);
             }
             return 3;
@@ -734,7 +734,7 @@ namespace item.ControllerCore
                         }
                         catch (Exception ex)
                         {
-                            LogEvent("Invalid number conversion - Wrong format", 29, 
+                            LogEvent("Invalid number conversion - Wrong format", (int)LogErrorCodes.InvalidHexConversion, 
                                 true, LogType.Warn, ex);
                             return 3;
                         }
@@ -748,7 +748,7 @@ namespace item.ControllerCore
                         }
                         catch (Exception ex)
                         {
-                            LogEvent("Invalid number conversion in HexToInt - Wrong format", 29, 
+                            LogEvent("Invalid number conversion in HexToInt - Wrong format", (int)LogErrorCodes.InvalidHexConversion, 
                                 true, LogType.Warn, ex);
                             return 3;
                         }
@@ -759,7 +759,7 @@ namespace item.ControllerCore
             }
             catch (Exception ex)
             {
-                LogEvent("SDO Read Exception", 27, 
+                LogEvent("SDO Read Exception", (int)LogErrorCodes.SDOReadException, 
                     true, LogType.Warn, ex);
             }
             return 3;
@@ -797,7 +797,7 @@ namespace item.ControllerCore
                         }
                         catch (Exception ex)
                         {
-                            LogEvent("Invalid number conversion in HexToInt - Wrong format", 29, 
+                            LogEvent("Invalid number conversion in HexToInt - Wrong format", (int)LogErrorCodes.InvalidHexConversion, 
                                 true, LogType.Warn, ex);
                             return 3;
                         }
@@ -808,7 +808,7 @@ namespace item.ControllerCore
             }
             catch (Exception ex)
             {
-                LogEvent("KO Write Exception", 26, 
+                LogEvent("KO Write Exception", (int)LogErrorCodes.KOWriteException, 
                     true, LogType.Warn, ex);
             }
             return 3;
@@ -859,7 +859,7 @@ namespace item.ControllerCore
                         }
                         catch (Exception ex)
                         {
-                            LogEvent("Invalid number conversion - Wrong format", 29, 
+                            LogEvent("Invalid number conversion - Wrong format", (int)LogErrorCodes.InvalidHexConversion, 
                                 true, LogType.Warn, ex);
                             return 3;
                         }
@@ -873,7 +873,7 @@ namespace item.ControllerCore
                         }
                         catch(Exception ex)
                         {
-                            LogEvent("Invalid number conversion in HexToInt - Wrong format", 29, 
+                            LogEvent("Invalid number conversion in HexToInt - Wrong format", (int)LogErrorCodes.InvalidHexConversion, 
                                 true, LogType.Warn, ex);
                             return 3;
                         }
@@ -884,7 +884,7 @@ namespace item.ControllerCore
             }
             catch (Exception ex)
             {
-                LogEvent("KO Read Exception", 28, true, LogType.Warn, ex);
+                LogEvent("KO Read Exception", (int)LogErrorCodes.KOReadException, true, LogType.Warn, ex);
             }
             return 3;
         }
@@ -923,7 +923,7 @@ namespace item.ControllerCore
             }
             catch (Exception ex)
             {
-                LogEvent("Telegram Read Exception", 51, true, LogType.Warn, ex);
+                LogEvent("Telegram Read Exception", (int)LogErrorCodes.TelegramReadException, true, LogType.Warn, ex);
             }
             return 0;
         }
@@ -1037,7 +1037,7 @@ namespace item.ControllerCore
                         }
                         catch (Exception ex)
                         {
-                            LogEvent("Invalid number conversion in HexToInt - Wrong format", 29, 
+                            LogEvent("Invalid number conversion in HexToInt - Wrong format", (int)LogErrorCodes.InvalidHexConversion, 
                                 true, LogType.Warn, ex);
                             return -1;
                         }

@@ -207,7 +207,7 @@ namespace item.ControllerCore
                 // Read data
                 int SequenceNumberRead;
                 string strReadData;
-                int ResycCounter = 0;
+                int ResyncCounter = 0;
                 Byte[] recBytes;
 
                 // Replies with a lower sequence number are stale and are dropped, up to 6 receives
@@ -227,8 +227,8 @@ namespace item.ControllerCore
                         int.TryParse(strReadData.Substring(0, 4), System.Globalization.NumberStyles.HexNumber, null, out SequenceNumberRead);
                     }
 
-                    ResycCounter += 1;
-                } while ((SequenceNumberRead < SequenceNumber) && (ResycCounter < 6));
+                    ResyncCounter += 1;
+                } while ((SequenceNumberRead < SequenceNumber) && (ResyncCounter < 6));
 
                 if (SequenceNumberRead == SequenceNumber)
                 {
